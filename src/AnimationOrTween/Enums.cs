@@ -1,0 +1,9 @@
+namespace AnimationOrTween
+{
+	/// <summary>
+	/// Values are signs, so Reverse is minus one and Forward plus one.
+	/// </summary>
+	public enum Direction { Reverse = -1, Toggle = 0, Forward = 1 }
+	public enum EnableCondition { DoNothing = 0, EnableThenPlay = 1 }
+	public enum DisableCondition { DisableAfterReverse = -1, DoNotDisable = 0, DisableAfterForward = 1 }
+}
