@@ -3,7 +3,6 @@ using RalviTra.Library.Databases;
 using RalviTra.Library.Localization;
 using RalviTra.Library.Social.Facebook;
 using FennoRo.GamePlay;
-using FennoRo.GamePlay.GameInventory;
 using UnityEngine;
 
 public class FriendCard : MonoBehaviour

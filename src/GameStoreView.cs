@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using HutongGames.Utility;
 using RalviTra.Library;
 using RalviTra.Library.Utilities;
 using UnityEngine;

@@ -150,7 +150,7 @@ public class LevelEndChallengeButton : MonoBehaviour
 	{
 		// The flag is cleared whether the challenge succeeded or failed.
 		SendingChallenge = false;
-		if(error == FennoRo.Network.Error.NoError)
+		if(error == FennoRo.Network.Error.None)
 		{
 			ShowState(ButtonState.Sent);
 		}

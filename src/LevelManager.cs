@@ -8,6 +8,7 @@ using RalviTra.Library.Audio;
 using RalviTra.Library.Databases;
 using RalviTra.Library.Localization;
 using RalviTra.Library.Social.Facebook;
+using FennoRo;
 using FennoRo.GamePlay;
 using FennoRo.Network;
 using Object = UnityEngine.Object;

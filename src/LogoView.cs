@@ -88,7 +88,7 @@ public class LogoView : NGUIView
 	{
 		// Only one prompt is shown per start: update first, then social connect on session 3, then
 		// rating on session 5.
-		if (_versionState == VersionChecker.VersionState.OutDated)
+		if (_versionState == VersionChecker.VersionState.Outdated)
 		{
 			UIManager.ShowUIView("VersionUpdate");
 			IsBlockingMenu = true;

@@ -6,7 +6,6 @@ using FennoRo.GamePlay;
 using FennoRo.Network;
 using RalviTra.Library.Localization;
 using RalviTra.Library.Social.Facebook;
-using RalviTra.UIManager;
 using System.Collections.Generic;
 
 /// <summary>
@@ -238,7 +237,7 @@ public class MultiplayerResultView : NGUIView {
     private void ChallengeSendCallback(Error error, params object[] objects) {
         ChallengeLoading.SetActive(false);
         
-        if (error != Error.Success) {
+        if (error != Error.None) {
             ChallengeFailed.SetActive(true);
             return;
         }

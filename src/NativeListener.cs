@@ -6,7 +6,6 @@ using System;
 using RalviTra.Library.Extensions;
 using RalviTra.Library.IO;
 using RalviTra.Library.Net;
-using RalviTra.Library.Net.Server;
 using RalviTra.Library.Utilities;
 using FennoRo.GamePlay;
 using FennoRo.Network;

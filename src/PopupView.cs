@@ -23,7 +23,7 @@ public class PopupView : NGUIView
     private bool _inputEnabled;
     private Action _callback;
 
-    public void ShowMessage(string message, PopupIcon icon, float displayTime, bool center = true, Action callback = null)
+    public void ShowMessage(string message, PopupIcon icon, float displayTime = 1.5f, bool center = true, Action callback = null)
     {
         // Only one popup at a time; a second request while showing is dropped, including its
         // callback.

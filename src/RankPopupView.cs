@@ -1,7 +1,6 @@
 using RalviTra.Library.Localization;
 using UnityEngine;
 using FennoRo.GamePlay;
-using RalviTra.UIManager;
 
 /// <summary>
 /// Popup shown on rank-up, with the new rank, the coin reward and two rotating ray sprites.

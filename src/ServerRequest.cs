@@ -4,7 +4,6 @@ using System.Text;
 using RalviTra.Library.Extensions;
 using RalviTra.Library.IO;
 using RalviTra.Library.Net;
-using RalviTra.Library.Net.Server;
 using UnityEngine;
 
 public class ServerRequest : MonoBehaviour

@@ -1,6 +1,5 @@
 using FennoRo.GamePlay;
 using UnityEngine;
-using RalviTra.UIManager;
 
 /// <summary>
 /// In-game settings screen. It pauses the level while open and briefly previews the steering wheel

@@ -1,7 +1,5 @@
 using UnityEngine;
 using FennoRo.GamePlay;
-using RalviTra.UIManager;
-using FennoRo.Sound;
 
 /// <summary>
 /// Skip prompt for cutscenes. The first touch shows the hint, and a second touch after releasing

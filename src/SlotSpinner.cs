@@ -6,7 +6,6 @@ using System.Linq;
 using RalviTra.Library.Audio;
 using RalviTra.Library.UI;
 
-using MiniJSON;
 
 using UnityEngine;
 

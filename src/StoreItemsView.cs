@@ -69,7 +69,7 @@ public class StoreItemsView : NGUIView
     {
         // Only a show from the fully hidden state does anything, so the table is not reset while
         // the view is animating.
-        if (previousVisibilityState != UIViewVisibilityState.Invisible)
+        if (previousVisibilityState != UIViewVisibilityState.Hidden)
         {
             return;
         }

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using HutongGames.Utility;
 using RalviTra.Library;
 using UnityEngine;
 using GamePlay = FennoRo.GamePlay;
@@ -69,7 +68,7 @@ public class StoreView : NGUIView
             return;
         }
 
-        if (previousVisibilityState == UIViewVisibilityState.Invisible)
+        if (previousVisibilityState == UIViewVisibilityState.Hidden)
         {
             this.StatsView.PlayAnimation("MenuStatistics-Down");
             GamePlay.GameManager.Instance.MainMenuCamera.Store(false);

@@ -51,7 +51,7 @@ public class TutorialTrigger : MonoBehaviour
         if (Context == DisplayContext.GyroscopeInput && GameManager.Instance.Settings.InputType != FennoRo.GamePlay.Settings.InputControllers.GyroController)
             return;
 
-        if (Context == DisplayContext.WheelInput && GameManager.Instance.Settings.InputType != FennoRo.GamePlay.Settings.InputControllers.TouchWheelController)
+        if (Context == DisplayContext.WheelInput && GameManager.Instance.Settings.InputType != FennoRo.GamePlay.Settings.InputControllers.WheelController)
             return;
 
         // To make sure that this trigger zone does not trigger repeatedly.

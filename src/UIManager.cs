@@ -157,7 +157,7 @@ public sealed class UIManager : MonoBehaviour
 		OnUIViewReceivedFocus(new UIViewReceivedFocusEventArgs(uiView));
 	}
 	
-	public UIView HideUIView (string uiViewName, bool playTransition)
+	public UIView HideUIView (string uiViewName, bool playTransition = true)
 	{
 		UIView uiView = GetUIView(uiViewName);
 		if (uiView == null)
@@ -189,7 +189,7 @@ public sealed class UIManager : MonoBehaviour
 		}
 	}
 	
-	public void HideAllUIViews (bool playTransition)
+	public void HideAllUIViews (bool playTransition = true)
 	{
 		// The list is copied first because HideUIView removes entries from the visible list during
 		// the loop.

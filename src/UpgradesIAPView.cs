@@ -17,7 +17,7 @@ public class UpgradesIAPView
 
     protected void Show(UIViewVisibilityState previousVisibilityState)
     {
-        if (previousVisibilityState != UIViewVisibilityState.Invisible)
+        if (previousVisibilityState != UIViewVisibilityState.Hidden)
         {
             return;
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using HutongGames.Utility;
 using UnityEngine;
 using FennoRo;
 

@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using FennoRo.GamePlay;
-using FennoRo.GamePlay.Settings;
 
 public class WheelControllerView : NGUIView
 {
@@ -53,7 +52,7 @@ public class WheelControllerView : NGUIView
         SetDockingSide(GameManager.Instance.Settings.HandMode);
 
         // Enable or disable the wheel based on the user's settings
-        if (GameManager.Instance.Settings.InputType != InputType.Wheel)
+        if (GameManager.Instance.Settings.InputType != Settings.InputControllers.WheelController)
         {
             // Hidden, not destroyed, so size and docking are still applied in case the input type
             // changes.
@@ -99,13 +98,13 @@ public class WheelControllerView : NGUIView
         StartCoroutine(CalculateRadius());
     }
 
-    public void SetDockingSide(HandType side)
+    public void SetDockingSide(Settings.HandType side)
     {
         Vector3 localPosition = _childTransform.localPosition;
 
         // Right-handed mode anchors bottom-left with a positive x offset; the sign flip keeps the
         // wheel inside the screen on either side.
-        if (side == HandType.Right)
+        if (side == Settings.HandType.RightHand)
         {
             if (localPosition.x < 0)
             {

@@ -294,7 +294,7 @@ public class YetiAppearanceManager : MonoBehaviour
     private IEnumerator AddDefaultSkin()
     {
         yield return new WaitForEndOfFrame();
-        GameManager.Instance.Inventory.EquipItem(StandardSkinId, isFree: true);
+        GameManager.Instance.Inventory.EquipItem(StandardSkinId, addIfNotAvailable: true);
     }
 
     public void CostumeChanged(ItemData item)
@@ -371,7 +371,7 @@ public class YetiAppearanceManager : MonoBehaviour
     private IEnumerator AddDefaultSnowboard()
     {
         yield return new WaitForEndOfFrame();
-        GameManager.Instance.Inventory.EquipItem(StandardSnowboardId, isFree: true);
+        GameManager.Instance.Inventory.EquipItem(StandardSnowboardId, addIfNotAvailable: true);
     }
 
     public void ProtectionChanged(ItemData item)

@@ -106,7 +106,7 @@ public class YetiPlayer : Yeti
 
 	private void ProtectionBrokenCallback( ItemProtection sender, ProtectionBrokenArgs eventArgs )
 	{
-		AppearanceManager.ProtectionChanged(null);
+		AppearanceManager.ProtectionChanged((ItemProtection)null);
 		// Unsubscribes so a broken item no longer holds a reference to this player.
 		sender.ProtectionBrokenEvent -= ProtectionBrokenCallback;
 		Protection = null;

@@ -6,7 +6,6 @@ using RalviTra.Library.Audio;
 using RalviTra.Library.Databases;
 using RalviTra.Library.Localization;
 using RalviTra.Library.Net;
-using RalviTra.Library.Scene;
 using RalviTra.Library.Utilities;
 using UnityEngine;
 using FennoRo.Network;
@@ -658,7 +657,7 @@ namespace FennoRo.GamePlay
         {
             // Crash and rewind handlers are attached when the level becomes ready and detached
             // when it finishes. This pairing keeps a reloaded level from receiving them twice.
-            if (eventArgs.OldState == LevelManager.State.Loading && eventArgs.NewState == LevelManager.State.Ready)
+            if (eventArgs.OldState == LevelManager.State.Initializing && eventArgs.NewState == LevelManager.State.Ready)
             {
                 if (_levelUI == null)
                 {
@@ -905,7 +904,7 @@ namespace FennoRo.GamePlay
                             showActionButtons = true;
                             showLandingInfo = true;
 
-                            if (Settings.InputType == Settings.InputgTypeOptions.Wheel && _levelManager.YetiPlayer.YetiInput.IsEnabled)
+                            if (Settings.InputType == Settings.InputControllers.WheelController && _levelManager.YetiPlayer.YetiInput.IsEnabled)
                             {
                                 showWheelController = true;
                             }
@@ -1375,7 +1374,7 @@ namespace FennoRo.GamePlay
 
         private void OnCutsceneStateChanged(CutsceneManager cutsceneManager, CutsceneStateChangedEventArgs eventArgs)
         {
-            if (eventArgs.OldState == CutsceneManager.State.Loading && eventArgs.NewState == CutsceneManager.State.Ready)
+            if (eventArgs.OldState == CutsceneManager.State.Initializing && eventArgs.NewState == CutsceneManager.State.Ready)
             {
                 CoroutineStarter.Instance.StartCoroutine(OnCutsceneLoadedEvent(new CutsceneLoadedEventArgs(cutsceneManager)));
 

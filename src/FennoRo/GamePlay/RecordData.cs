@@ -238,7 +238,7 @@ namespace FennoRo.GamePlay
             if (State != RecordState.Rewinding && State != RecordState.Idle)
             {
                 //Play rewind sound - when adding another sound management check this for problems!
-                _rewindAudio = AudioManager.Instance.Play2DSoundFx("game", "rewind", isLooping: true, pause: true);
+                _rewindAudio = AudioManager.Instance.Play2DSoundFx("game", "rewind", loop: true);
                 _rewindTimer = 0.0f;
                 _lastRewindTime = 0.0f;
 

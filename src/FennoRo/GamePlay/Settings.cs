@@ -1,6 +1,5 @@
 using System;
 using RalviTra.Library.Audio;
-using RalviTra.Library.Handlers;
 using RalviTra.Library.Localization;
 using RalviTra.Library.Social.Facebook;
 using UnityEngine;

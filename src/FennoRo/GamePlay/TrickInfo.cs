@@ -1,4 +1,3 @@
-using RalviTra.Library.GamePlay;
 using UnityEngine;
 
 namespace FennoRo.GamePlay

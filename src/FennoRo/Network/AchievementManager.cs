@@ -253,7 +253,7 @@ namespace FennoRo.Network
         /// <param name="achievementId">Achievement identifier.</param>
         /// <param name="callback">Callback.</param>
         /// <param name="param">Parameter.</param>
-        public void UnlockAchievement (string achievementId, Action<Error, object[]> callback, params object[] param)
+        public void UnlockAchievement (string achievementId, Action<Error, object[]> callback = null, params object[] param)
 		{
             // Before the first load the request is only queued; the callback fires later, when the
             // queue is replayed.

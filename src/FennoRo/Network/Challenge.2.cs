@@ -17,7 +17,8 @@ namespace FennoRo.Network
     {
         None = 0,
         Starter = 1,
-        Target = 2
+        Target = 2,
+        Draw = 3
     }
 
     public enum ChallengeType

@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Globalization;
-using RalviTra.Library.Analytics;
 using RalviTra.Library.Databases;
 using RalviTra.Library.Social.Facebook;
 using FennoRo.GamePlay;
@@ -350,7 +349,7 @@ namespace FennoRo.Network
         /// with the challenge. You must have the IChallenge value to ensure the challenge is the one you want to
         /// complete.
         /// </summary>
-        public void CompleteChallenge(int challengeId, string challengeValue, Action<Error, object[]> callback, params object[] param)
+        public void CompleteChallenge(int challengeId, string challengeValue, Action<Error, object[]> callback = null, params object[] param)
         {
             if (!YetiFacebook.IsLoggedIn)
             {
@@ -425,7 +424,7 @@ namespace FennoRo.Network
 
             if (callback == null) return;
 
-            callback(success ? Error.Success : Error.DatabaseError, values);
+            callback(success ? Error.None : Error.PostFailed, values);
         }
 
         /// <summary>
@@ -524,7 +523,7 @@ namespace FennoRo.Network
             // The caller is told the result before the created event and the reload happen.
             if (callback != null)
             {
-                callback(success ? Error.Success : Error.DatabaseError, values);
+                callback(success ? Error.None : Error.PostFailed, values);
             }
 
             if (!success) return;
@@ -534,7 +533,7 @@ namespace FennoRo.Network
             LoadAllChallenges();
         }
 
-        public void UpdateChallenge(IChallenge challenge, Action<Error, object[]> callback, params object[] values)
+        public void UpdateChallenge(IChallenge challenge, Action<Error, object[]> callback = null, params object[] values)
         {
             // Unlike the other paths, this sends only the first name, without the last initial.
             var chalName = FacebookTF.Instance.CurrentUserData.FirstName;
@@ -542,7 +541,7 @@ namespace FennoRo.Network
             GameManager.Instance.DatabaseConnection.UpdateChallenge(chalName, challenge, (succes, vals) => DatabaseCallback(succes, callback, vals), values);
         }
 
-        public void UpdateChallengeWithGhost(Challenge challenge, List<Hashtable> ghostData, Action<Error, object[]> callback, params object[] values)
+        public void UpdateChallengeWithGhost(Challenge challenge, List<Hashtable> ghostData, Action<Error, object[]> callback = null, params object[] values)
         {
             //SEE RELEASE NOTES... We will no longer save ghosts in challenges.
             challenge.GhostFile = string.Empty;
@@ -558,7 +557,7 @@ namespace FennoRo.Network
         {
             if (callback == null) return;
 
-            callback(success ? Error.Success : Error.DatabaseError, values);
+            callback(success ? Error.None : Error.PostFailed, values);
         }
 
         /// <summary>

@@ -118,7 +118,7 @@ namespace FennoRo.Network
     /// The callback gets IdNotFound and nothing is posted if the board is not in the local list.
     /// LoadLeaderboards or UpdateLeaderboard must have brought it in first.
     /// </summary>
-    public void PostScore(string boardId, int score, Action<Error, object[]> callback, params object[] param)
+    public void PostScore(string boardId, int score, Action<Error, object[]> callback = null, params object[] param)
     {
       if (DoesLeaderboardExist(boardId, callback, param) == null)
         return;

@@ -27,7 +27,7 @@ namespace FennoRo.Network
         /// <param name="score">The score value to post</param>
         /// <param name="callback">A callback function to be called when complete. This will provide a bool value yay or nay for a success.</param>
         /// <param name="values">Optional parameters that will be passed back with the callback.</param>
-        public static void PostScore(string levelName, int score, DatabaseCallback callback, params object[] values)
+        public static void PostScore(string levelName, int score, DatabaseCallback callback = null, params object[] values)
         {
             if (!YetiFacebook.IsLoggedIn || string.IsNullOrEmpty(levelName))
             {

@@ -48,7 +48,7 @@ namespace RalviTra.Library.Utilities
         ///<summary>
         /// Add passed named event with passed parameters to queue for later send.
         /// </summary>
-        public static void LogEvent(string eventName, Dictionary<string, object> arguments)
+        public static void LogEvent(string eventName, Dictionary<string, object> arguments = null)
         {
             // Only queues the event; it is sent later by the throttled coroutine once a session
             // has started.
@@ -66,7 +66,7 @@ namespace RalviTra.Library.Utilities
         ///<summary>
         /// Add passed end timed event with passed parameters to queue for later send.
         /// </summary>
-        public static void EndTimedEvent(string eventName, Dictionary<string, object> arguments)
+        public static void EndTimedEvent(string eventName, Dictionary<string, object> arguments = null)
         {
             Flurry.FlurryManager.EndTimedEvent(eventName, DictionaryToFlurry(arguments));
         }

@@ -1,0 +1,225 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+
+using RalviTra.Library.IO;
+
+using UnityEngine;
+
+namespace FennoRo.GamePlay
+{
+    /// <summary>
+    /// Process-wide item catalogue: loads every ItemData from the Items table, hands out the items
+    /// of each store category and keeps the store products that Unibill reports for IAP items.
+    /// </summary>
+    public class ItemManager
+    {
+        /// <summary>
+        /// The store tabs; each shows the item types listed in GetShopItems.
+        /// </summary>
+        public enum StoreCategory
+        {
+            Coins,
+            Rewinds,
+            Upgrades,
+            Yeti
+        }
+
+        public delegate void ItemsLoadedEventHandler(ItemManager sender, ItemsLoadedEventArgs eventArgs);
+        public delegate void IAPStateChangedEventHandler(ItemManager sender, IAPStateChangedEventArgs eventArgs);
+
+        public static readonly ItemManager Instance = new ItemManager();
+
+        public event ItemsLoadedEventHandler ItemsLoadedEvent;
+        public event IAPStateChangedEventHandler IAPStateChangedEvent;
+
+        /// <summary>
+        /// Resources path of the item table (a JSON list of the objects ItemData.CreateItemData reads).
+        /// </summary>
+        private const string ItemsResourcePath = "Data/Items";
+
+        private readonly List<ItemData> _items = new List<ItemData>();
+        private readonly Dictionary<ItemData, Product> _iapProducts = new Dictionary<ItemData, Product>();
+        private bool _isIAPAvailable;
+
+        private ItemManager()
+        {
+        }
+
+        #region Properties
+
+        /// <summary>
+        /// True once the table has been read successfully.
+        /// </summary>
+        public bool ItemsLoaded { get; private set; }
+
+        public List<ItemData> Items
+        {
+            get { return _items; }
+        }
+
+        /// <summary>
+        /// The items every player owns, added to the inventory on each load.
+        /// </summary>
+        public List<ItemData> DefaultItems
+        {
+            get { return _items.Where(item => item.IsDefault).ToList(); }
+        }
+
+        /// <summary>
+        /// Store products by item; only IAP items whose product the store reported are in here.
+        /// </summary>
+        public Dictionary<ItemData, Product> IAPProducts
+        {
+            get { return _iapProducts; }
+        }
+
+        /// <summary>
+        /// Every assignment raises IAPStateChangedEvent, also when the value stays the same, so a
+        /// view that asked for a status refresh always hears the answer.
+        /// </summary>
+        public bool IsIAPAvailable
+        {
+            get { return _isIAPAvailable; }
+            set
+            {
+                _isIAPAvailable = value;
+                OnIAPStateChanged(new IAPStateChangedEventArgs(value));
+            }
+        }
+
+        #endregion
+
+        private void OnItemsLoaded(ItemsLoadedEventArgs eventArgs)
+        {
+            var handler = ItemsLoadedEvent;
+            if (handler != null)
+            {
+                handler(this, eventArgs);
+            }
+        }
+
+        private void OnIAPStateChanged(IAPStateChangedEventArgs eventArgs)
+        {
+            var handler = IAPStateChangedEvent;
+            if (handler != null)
+            {
+                handler(this, eventArgs);
+            }
+        }
+
+        /// <summary>
+        /// Reads the item table from Resources and raises ItemsLoadedEvent with the result. Entries
+        /// that ItemData cannot read are skipped.
+        /// </summary>
+        public void LoadAllItems()
+        {
+            var textAsset = Resources.Load(ItemsResourcePath) as TextAsset;
+
+            if (textAsset == null)
+            {
+                Debug.LogError("Could not load the item table: Resources/" + ItemsResourcePath + " not found.");
+                OnItemsLoaded(new ItemsLoadedEventArgs(false));
+                return;
+            }
+
+            var table = MiniJSON.JsonDecode(textAsset.text) as ArrayList;
+
+            if (table == null)
+            {
+                Debug.LogError("Could not load the item table: Resources/" + ItemsResourcePath + " is not a JSON list.");
+                OnItemsLoaded(new ItemsLoadedEventArgs(false));
+                return;
+            }
+
+            _items.Clear();
+            _iapProducts.Clear();
+
+            foreach (var entry in table)
+            {
+                var itemTable = entry as Hashtable;
+                if (itemTable == null)
+                {
+                    continue;
+                }
+
+                var itemData = ItemData.CreateItemData(itemTable);
+                if (itemData == null)
+                {
+                    continue;
+                }
+
+                _items.Add(itemData);
+            }
+
+            ItemsLoaded = true;
+            OnItemsLoaded(new ItemsLoadedEventArgs(true));
+        }
+
+        /// <summary>
+        /// Returns the item with this id, or null when the table has none.
+        /// </summary>
+        public ItemData GetItem(int itemId)
+        {
+            return _items.FirstOrDefault(item => item.ItemId == itemId);
+        }
+
+        /// <summary>
+        /// The items a player can buy in one store tab: available items that are neither given by
+        /// default nor kept as rewards, in table order.
+        /// </summary>
+        public List<ItemData> GetShopItems(StoreCategory category)
+        {
+            return _items.Where(item => item.IsAvailable && !item.IsDefault && !item.IsReward && GetCategory(item.ItemType) == category).ToList();
+        }
+
+        /// <summary>
+        /// Links a store product to the item whose IAP id it carries. A product no item names is
+        /// ignored; a product reported again replaces the earlier one.
+        /// </summary>
+        public void AddIAPProduct(Product product)
+        {
+            var item = _items.FirstOrDefault(i => !string.IsNullOrEmpty(i.IAPID) && i.IAPID == product.Id);
+
+            if (item == null)
+            {
+                Debug.LogWarning("No item for store product " + product.Id + ".");
+                return;
+            }
+
+            _iapProducts[item] = product;
+        }
+
+        private static StoreCategory GetCategory(ItemType itemType)
+        {
+            switch (itemType)
+            {
+                case ItemType.Coin:
+                case ItemType.Counterfeit:
+                    return StoreCategory.Coins;
+
+                case ItemType.Rewind:
+                case ItemType.RewindPermanent:
+                    return StoreCategory.Rewinds;
+
+                case ItemType.UpgradeKit:
+                case ItemType.Protection:
+                case ItemType.Magnet:
+                case ItemType.Snowboard:
+                case ItemType.Binding:
+                case ItemType.Flux:
+                    return StoreCategory.Upgrades;
+
+                case ItemType.Scarf:
+                case ItemType.Skin:
+                case ItemType.Trail:
+                case ItemType.Costume:
+                    return StoreCategory.Yeti;
+
+                default:
+                    throw new ArgumentOutOfRangeException("itemType", itemType, "No store category for this item type.");
+            }
+        }
+    }
+}

@@ -1,0 +1,25 @@
+// Stand-in for the studio's PHP game server: the console program that runs it on 127.0.0.1.
+using System;
+using System.Globalization;
+using System.Threading;
+
+namespace StudioServer
+{
+    public static class Program
+    {
+        private const int DefaultPort = 8765;
+
+        public static void Main(string[] args)
+        {
+            string portText = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
+            int port = string.IsNullOrEmpty(portText) ? DefaultPort : int.Parse(portText, CultureInfo.InvariantCulture);
+
+            GameServer server = new GameServer(port);
+            server.Start();
+            Console.WriteLine("Game server stand-in listening on http://127.0.0.1:" + server.Port.ToString(CultureInfo.InvariantCulture));
+
+            // Runs until the process is stopped (Ctrl+C).
+            Thread.Sleep(Timeout.Infinite);
+        }
+    }
+}

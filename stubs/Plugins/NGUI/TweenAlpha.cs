@@ -1,0 +1,18 @@
+// Stand-in for NGUI 2's TweenAlpha (NGUI not available here): tweens the alpha of the widget on its
+// object or below.
+using UnityEngine;
+
+public class TweenAlpha : UITweener
+{
+    public float from = 1f;
+    public float to = 1f;
+
+    protected override void OnUpdate(float factor)
+    {
+        UIWidget widget = GetComponentInChildren<UIWidget>();
+        if (widget != null)
+        {
+            widget.alpha = Mathf.Lerp(from, to, factor);
+        }
+    }
+}

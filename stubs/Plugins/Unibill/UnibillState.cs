@@ -1,0 +1,6 @@
+// Stand-in for the Unibill plug-in's UnibillState (plug-in not available here).
+public enum UnibillState
+{
+    SUCCESS,
+    CRITICAL_ERROR
+}

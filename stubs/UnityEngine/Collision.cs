@@ -1,0 +1,27 @@
+// Stand-in for UnityEngine's Collision and ContactPoint (no physics engine here).
+namespace UnityEngine
+{
+    public struct ContactPoint
+    {
+        public Vector3 normal { get; set; }
+    }
+
+    public class Collision
+    {
+        public Collider collider { get; set; }
+
+        public ContactPoint[] contacts { get; set; }
+
+        public Vector3 relativeVelocity { get; set; }
+
+        public GameObject gameObject
+        {
+            get { return collider != null ? collider.gameObject : null; }
+        }
+
+        public Transform transform
+        {
+            get { return collider != null ? collider.transform : null; }
+        }
+    }
+}

@@ -1,0 +1,9 @@
+// Stand-in for UnityEngine's HideFlags (engine not available here).
+namespace UnityEngine
+{
+    public enum HideFlags
+    {
+        None = 0,
+        HideAndDontSave = 13
+    }
+}
