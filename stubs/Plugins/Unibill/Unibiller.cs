@@ -52,13 +52,25 @@ public static class Unibiller
         }
     }
 
+    /// <summary>
+    /// The store answers on a later frame, as a real store connection does.
+    /// </summary>
     public static void Initialise()
     {
-        Initialised = true;
-        Action<UnibillState> handler = onBillerReady;
-        if (handler != null)
+        new GameObject("Unibiller").AddComponent<BillerReadyAnswer>();
+    }
+
+    private class BillerReadyAnswer : MonoBehaviour
+    {
+        public void Update()
         {
-            handler(UnibillState.SUCCESS);
+            Initialised = true;
+            Destroy(gameObject);
+            Action<UnibillState> handler = onBillerReady;
+            if (handler != null)
+            {
+                handler(UnibillState.SUCCESS);
+            }
         }
     }
 
