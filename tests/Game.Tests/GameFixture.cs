@@ -23,6 +23,7 @@ public sealed class GameFixture : IDisposable
         Server = new GameServer(0);
         Server.Start();
         Environment.SetEnvironmentVariable("HTTP_PROXY", "http://127.0.0.1:" + Server.Port);
+        Environment.SetEnvironmentVariable("NO_PROXY", "127.0.0.1,localhost");
     }
 
     public string DataPath { get; private set; }
