@@ -55,17 +55,21 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// What the Java library's UnitySendMessage(receiver, method, message) does.
+        /// What the Java library's UnitySendMessage(receiver, method, message) does: the message
+        /// reaches the scene in the next frame.
         /// </summary>
         private static void SendToUnity(string receiver, string methodName, string message)
         {
-            GameObject gameObject = GameObject.Find(receiver);
-            if (gameObject == null)
+            EngineLoop.Post(delegate
             {
-                Debug.LogWarning("SendMessage: object " + receiver + " not found!");
-                return;
-            }
-            gameObject.SendMessage(methodName, message);
+                GameObject gameObject = GameObject.Find(receiver);
+                if (gameObject == null)
+                {
+                    Debug.LogWarning("SendMessage: object " + receiver + " not found!");
+                    return;
+                }
+                gameObject.SendMessage(methodName, message);
+            });
         }
     }
 

@@ -15,6 +15,7 @@ namespace UnityEngine
         private static readonly List<MonoBehaviour> _pendingStarts = new List<MonoBehaviour>();
         private static readonly List<Coroutine> _coroutines = new List<Coroutine>();
         private static readonly List<Object> _pendingDestroys = new List<Object>();
+        private static readonly List<Action> _posted = new List<Action>();
 
         /// <summary>
         /// Every GameObject of the scene (not the assets), in creation order.
@@ -32,7 +33,7 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// One frame: time step, pending Starts, FixedUpdate, its coroutines, Update, the coroutines
+        /// One frame: time step, pending Starts, messages posted from native code, FixedUpdate, its coroutines, Update, the coroutines
         /// waiting on null, seconds, other coroutines or downloads, LateUpdate, the end-of-frame
         /// coroutines, then the deferred destroys.
         /// </summary>
@@ -52,6 +53,13 @@ namespace UnityEngine
                 }
             }
 
+            Action[] posted = _posted.ToArray();
+            _posted.Clear();
+            foreach (Action action in posted)
+            {
+                action();
+            }
+
             SendToStarted("FixedUpdate");
             ResumeCoroutines(CoroutinePhase.FixedUpdate);
             SendToStarted("Update");
@@ -65,6 +73,15 @@ namespace UnityEngine
                 _pendingDestroys.RemoveAt(0);
                 Object.DestroyNow(obj);
             }
+        }
+
+        /// <summary>
+        /// Runs the action in the next frame, after the pending Starts: how messages from native
+        /// code (UnitySendMessage) reach the scene.
+        /// </summary>
+        internal static void Post(Action action)
+        {
+            _posted.Add(action);
         }
 
         private static void SendToStarted(string message)

@@ -307,23 +307,55 @@ namespace UnityEngine
             return clone;
         }
 
+        /// <summary>
+        /// Every OnDestroy of the hierarchy runs while the whole hierarchy is still reachable, as in
+        /// Unity; then the objects die.
+        /// </summary>
         internal void DestroyHierarchy()
         {
-            foreach (Transform child in _transform)
+            List<GameObject> hierarchy = new List<GameObject>();
+            CollectHierarchy(hierarchy);
+            foreach (GameObject gameObject in hierarchy)
             {
-                child.gameObject.DestroyHierarchy();
-            }
-            foreach (Component component in _components.ToArray())
-            {
-                if (!(component is Transform))
+                foreach (Component component in gameObject._components.ToArray())
                 {
-                    DestroyComponent(component);
+                    MonoBehaviour behaviour = component as MonoBehaviour;
+                    if (behaviour != null)
+                    {
+                        SendDestroy(behaviour);
+                    }
                 }
             }
             _transform.SetParentRaw(null);
-            _transform._destroyed = true;
-            _destroyed = true;
-            EngineLoop.SceneObjects.Remove(this);
+            foreach (GameObject gameObject in hierarchy)
+            {
+                foreach (Component component in gameObject._components)
+                {
+                    component._destroyed = true;
+                }
+                gameObject._transform._destroyed = true;
+                gameObject._destroyed = true;
+                EngineLoop.SceneObjects.Remove(gameObject);
+            }
+        }
+
+        private void CollectHierarchy(List<GameObject> hierarchy)
+        {
+            hierarchy.Add(this);
+            foreach (Transform child in _transform)
+            {
+                child.gameObject.CollectHierarchy(hierarchy);
+            }
+        }
+
+        private static void SendDestroy(MonoBehaviour behaviour)
+        {
+            behaviour.Deactivate(true);
+            if (behaviour._awoken)
+            {
+                Messages.Send(behaviour, "OnDestroy", null);
+            }
+            EngineLoop.Unregister(behaviour);
         }
 
         internal void DestroyComponent(Component component)
@@ -331,12 +363,7 @@ namespace UnityEngine
             MonoBehaviour behaviour = component as MonoBehaviour;
             if (behaviour != null)
             {
-                behaviour.Deactivate(true);
-                if (behaviour._awoken)
-                {
-                    Messages.Send(behaviour, "OnDestroy", null);
-                }
-                EngineLoop.Unregister(behaviour);
+                SendDestroy(behaviour);
             }
             _components.Remove(component);
             component._destroyed = true;

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -95,9 +96,19 @@ public class LibraryTests
         }
     }
 
+    /// <summary>
+    /// A placeholder clip of the tests' own, so that the game's audio sets (which share Audio/Blank) don't own it too.
+    /// </summary>
+    private static void ShipTestClip()
+    {
+        string audio = Path.Combine(AppContext.BaseDirectory, "Resources", "Audio");
+        File.Copy(Path.Combine(audio, "Blank.wav"), Path.Combine(audio, "TestClip.wav"), true);
+    }
+
     [Fact]
     public void AudioManagerLoadsAnAudioSetFromResourcesAndUnloadsIt()
     {
+        ShipTestClip();
         var events = new List<AudioSetLoadedEventArgs>();
         AudioManager.AudioSetLoadedEventHandler onLoaded = (audioManager, eventArgs) => events.Add(eventArgs);
         AudioManager.Instance.AudioSetLoadedEvent += onLoaded;
@@ -106,7 +117,7 @@ public class LibraryTests
             AudioManager.Instance.LoadAudioSet("Test-Menu", Text("TestMenu",
                 "<audioset>\n" +
                 "  <!-- clips of the test set -->\n" +
-                "  <audiopath audio_key=\"test_click\" path=\"Audio/Blank\"/>\n" +
+                "  <audiopath audio_key=\"test_click\" path=\"Audio/TestClip\"/>\n" +
                 "  <AudioPath audio_key=\"test_missing\" path=\"Audio/NoSuchClip\"/>\n" +
                 "  <audiopath audio_key=\"test_no_path\"/>\n" +
                 "</audioset>"));
@@ -117,7 +128,7 @@ public class LibraryTests
             Assert.True(AudioManager.Instance.IsAudioSetLoaded("TEST-MENU"));
 
             var click = AudioManager.Instance.Play2DSoundFx("tests", "test_click");
-            Assert.Equal("Blank", click.clip.name);
+            Assert.Equal("TestClip", click.clip.name);
             Assert.True(click.isPlaying);
             Assert.Null(AudioManager.Instance.Play2DSoundFx("tests", "test_missing"));
             Assert.Null(AudioManager.Instance.Play2DSoundFx("tests", "test_no_path"));
@@ -136,20 +147,21 @@ public class LibraryTests
     [Fact]
     public void AudioManagerKeepsAClipTwoSetsShareAndReportsABrokenSet()
     {
+        ShipTestClip();
         var events = new List<AudioSetLoadedEventArgs>();
         AudioManager.AudioSetLoadedEventHandler onLoaded = (audioManager, eventArgs) => events.Add(eventArgs);
         AudioManager.Instance.AudioSetLoadedEvent += onLoaded;
         try
         {
-            AudioManager.Instance.LoadAudioSet("test-level", Text("TestLevel", "<audioset><audiopath audio_key=\"test_jump\" path=\"Audio/Blank\"/></audioset>"));
-            AudioManager.Instance.LoadAudioSet("test-hud", Text("TestHud", "<audioset><audiopath audio_key=\"test_coin\" path=\"Audio/Blank\"/></audioset>"));
+            AudioManager.Instance.LoadAudioSet("test-level", Text("TestLevel", "<audioset><audiopath audio_key=\"test_jump\" path=\"Audio/TestClip\"/></audioset>"));
+            AudioManager.Instance.LoadAudioSet("test-hud", Text("TestHud", "<audioset><audiopath audio_key=\"test_coin\" path=\"Audio/TestClip\"/></audioset>"));
             AudioManager.Instance.UnLoadAudioSet("test-level");
             Assert.NotNull(AudioManager.Instance.Play2DSoundFx("tests", "test_coin"));
             AudioManager.Instance.UnLoadAudioSet("test-hud");
             Assert.Null(AudioManager.Instance.Play2DSoundFx("tests", "test_coin"));
 
             events.Clear();
-            AudioManager.Instance.LoadAudioSet("test-broken", Text("TestBroken", "<audioset><audiopath audio_key=\"test_x\" path=\"Audio/Blank\">"));
+            AudioManager.Instance.LoadAudioSet("test-broken", Text("TestBroken", "<audioset><audiopath audio_key=\"test_x\" path=\"Audio/TestClip\">"));
             var failed = Assert.Single(events);
             Assert.False(failed.Success);
             Assert.Equal("test-broken", failed.AudioSetName);

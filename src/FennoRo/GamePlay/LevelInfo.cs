@@ -338,7 +338,7 @@ namespace FennoRo.GamePlay {
 		}
 
 		public void AddCoins( int coins ) {
-			if( BestCoinRun > coins || BestCoinRun < 0 ) {
+			if( BestCoinRun < coins || BestCoinRun < 0 ) {
 				BestCoinRun = coins;
 			}
 

@@ -30,6 +30,11 @@ namespace FennoRo.Network
         /// </summary>
         private static bool _isLoggingIn;
 
+        /// <summary>
+        /// The running five-second fallback; kept so that a login response can stop it.
+        /// </summary>
+        private static IEnumerator _noUrlDelay;
+
         static YetiFacebook()
         {
             FacebookTF.Init();
@@ -37,7 +42,10 @@ namespace FennoRo.Network
 
         private static void OnLoggedInEvent(LogInEventArgs eventargs)
         {
-            GameManager.Instance.Settings.FacebookConnected = true;
+            // Only a successful login is remembered, so a failed one does not auto-login at the
+            // next start.
+            if (eventargs.Success)
+                GameManager.Instance.Settings.FacebookConnected = true;
             var handler = LoggedInEvent;
             if (handler != null)
                 handler(FacebookTF.Instance, eventargs);
@@ -108,7 +116,7 @@ namespace FennoRo.Network
         private static void FacebookLoginResponseEvent(FacebookTF facebook, FacebookLoginResponseEventArgs eventArgs)
         {
             // A real response arrived, so the five-second fallback must not also report a failure.
-            CoroutineStarter.Instance.StopCoroutine("NoUrlDelay");
+            CoroutineStarter.Instance.StopCoroutine(_noUrlDelay);
             NativeListener.BackgroundSwitchEvent -= AppSwitched;
             if (eventArgs != null)
             {
@@ -167,8 +175,11 @@ namespace FennoRo.Network
                 return;
             }
             // Resuming without a login response within five seconds is treated as a cancelled
-            // login.
-            CoroutineStarter.Instance.StartCoroutine("NoUrlDelay");
+            // login; a second return restarts the wait. Started from the enumerator: a name would
+            // be looked up on CoroutineStarter.
+            CoroutineStarter.Instance.StopCoroutine(_noUrlDelay);
+            _noUrlDelay = NoUrlDelay();
+            CoroutineStarter.Instance.StartCoroutine(_noUrlDelay);
         }
 
         private static IEnumerator NoUrlDelay()

@@ -53,7 +53,7 @@ public static class Unibiller
     }
 
     /// <summary>
-    /// The store answers on a later frame, as a real store connection does.
+    /// The store answers after a moment, as a real store connection does.
     /// </summary>
     public static void Initialise()
     {
@@ -62,8 +62,20 @@ public static class Unibiller
 
     private class BillerReadyAnswer : MonoBehaviour
     {
+        private const float ConnectionTime = 0.5f;
+
+        private float _startTime = -1f;
+
         public void Update()
         {
+            if (_startTime < 0f)
+            {
+                _startTime = Time.realtimeSinceStartup;
+            }
+            if (Time.realtimeSinceStartup - _startTime < ConnectionTime)
+            {
+                return;
+            }
             Initialised = true;
             Destroy(gameObject);
             Action<UnibillState> handler = onBillerReady;

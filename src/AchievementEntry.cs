@@ -1,0 +1,24 @@
+using FennoRo.Network;
+using UnityEngine;
+
+/// <summary>
+/// One row of the achievements list in the Leaderboards view, filled through the write-only
+/// Achievement property.
+/// </summary>
+public class AchievementEntry : MonoBehaviour
+{
+    public UILabel NameLabel;
+    public UILabel DescriptionLabel;
+    public GameObject CompletedIndicator;
+
+    public IAchievement Achievement
+    {
+        set
+        {
+            NameLabel.text = value.Name;
+            // A completed achievement shows what was done, an open one what is still to do.
+            DescriptionLabel.text = value.IsCompleted ? value.CompletedDescription : value.IncompleteDescription;
+            CompletedIndicator.SetActive(value.IsCompleted);
+        }
+    }
+}
