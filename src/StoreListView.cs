@@ -95,8 +95,8 @@ public class StoreListView : NGUIView
 					chosenData = pack.Key;
 				}
 			}
-			else if (chosenData == null || chosenData.MaxUses >= pack.Key.MaxUses) {
-				// A covering pack replaces the current choice when it is no larger than it.
+			else if (chosenData == null || chosenData.MaxUses < missingCoins || chosenData.MaxUses >= pack.Key.MaxUses) {
+				// A covering pack replaces a choice that does not cover, or one that is no smaller.
 				chosenData = pack.Key;
 			}
 		}

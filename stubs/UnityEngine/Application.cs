@@ -95,11 +95,21 @@ namespace UnityEngine
         }
 
         /// <summary>
+        /// Raised by LoadLevelAdditiveAsync with the scene's name, where Unity would create the scene's
+        /// objects: a test standing in for the scene builds them here.
+        /// </summary>
+        public static event Action<string> LevelLoadRequested;
+
+        /// <summary>
         /// No scene is shipped: nothing loads and the operation is complete at once.
         /// </summary>
         public static AsyncOperation LoadLevelAdditiveAsync(string levelName)
         {
             Debug.Log("LoadLevelAdditiveAsync: no scene " + levelName + " here; nothing loaded.");
+            if (LevelLoadRequested != null)
+            {
+                LevelLoadRequested(levelName);
+            }
             return new AsyncOperation();
         }
     }

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input and its types (no device here: no touches, keys or tilt).
+// Stand-in for UnityEngine's Input and its types (no device here: no keys or tilt; touches only from a test's own call).
 namespace UnityEngine
 {
     public enum KeyCode
@@ -18,6 +18,13 @@ namespace UnityEngine
 
     public struct Touch
     {
+        public Touch(int fingerId, Vector2 position, TouchPhase phase)
+        {
+            this.fingerId = fingerId;
+            this.position = position;
+            this.phase = phase;
+        }
+
         public int fingerId { get; }
 
         public Vector2 position { get; }
@@ -33,15 +40,24 @@ namespace UnityEngine
     public static class Input
     {
         private static readonly Gyroscope Gyro = new Gyroscope();
+        private static Touch[] _touches = new Touch[0];
 
         public static int touchCount
         {
-            get { return 0; }
+            get { return _touches.Length; }
         }
 
         public static Touch[] touches
         {
-            get { return new Touch[0]; }
+            get { return (Touch[])_touches.Clone(); }
+        }
+
+        /// <summary>
+        /// The fingers on the screen from now on: none, unless a test's own call puts some there.
+        /// </summary>
+        public static void SetTouchesForTest(params Touch[] fingers)
+        {
+            _touches = fingers;
         }
 
         public static Vector3 mousePosition

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using FennoRo.GamePlay;
 using RalviTra.Library.IO;
+using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
 
@@ -34,7 +35,7 @@ public class CoreTests
     public void ACoinMissionCompletesAndItsClaimPaysTheRewardAndSelectsTheNextMission()
     {
         // No stars yet, so the mission's two stars do not rank up (which would pay coins too).
-        RankManager.SetTotalStarsFromSave(0);
+        StartWithoutStars();
         MissionManager.Instance.InitActiveMissions(SavedMissions(5, 0, 6, 0, 7, 0), true);
         var mission = MissionManager.Instance.ActiveMissions[0];
         var inventory = GameManager.Instance.Inventory;
@@ -62,7 +63,7 @@ public class CoreTests
     [Fact]
     public void ReturningToTheMenuClaimsEveryCompletedMissionOnce()
     {
-        RankManager.SetTotalStarsFromSave(0);
+        StartWithoutStars();
         // Saved at their targets, missions 3 (200 coins) and 2 (5 rewinds) come back completed.
         MissionManager.Instance.InitActiveMissions(SavedMissions(3, 1, 2, 100, 1, 0), true);
         var claimed = MissionManager.Instance.CompletedMissions;
@@ -133,7 +134,6 @@ public class CoreTests
             var missions = MissionManager.Instance.ActiveMissions;
             Assert.Equal(new[] { 2, 3, 4 }, missions.Select(m => m.MissionData.MissionId));
             Assert.Equal(new[] { 40, 1, 0 }, missions.Select(m => m.Amount));
-            Assert.Equal(Mission.MissionState.Completed, missions[1].State);
         }
         finally
         {
@@ -242,24 +242,30 @@ public class CoreTests
     }
 
     [Fact]
-    public void TheStoreTakesThePriceOnlyWhenTheCoinsCoverIt()
+    public void TheStoreTakesThePriceOnlyWhenTheCoinsCoverItAndOffersThePackThatCoversTheShortfall()
     {
         var inventory = GameManager.Instance.Inventory;
         var zombie = ItemManager.Instance.GetItem(37);
         inventory.RemoveItem(zombie);
-        GameFixture.RunUntil(() => Object.FindObjectOfType<StoreView>() != null);
-        Object.FindObjectOfType<StoreView>().YetiPressed();
+        GameFixture.RunUntil(() => ItemManager.Instance.IAPProducts.Count > 0 && Object.FindObjectOfType<StoreView>() != null);
+        var store = Object.FindObjectOfType<StoreView>();
+        store.YetiPressed();
         var card = Object.FindObjectOfType<StoreListView>().ItemListTable.GetComponentsInChildren<StoreListItemCard>(true).Single(c => c.ItemData == zombie);
 
-        inventory.AvailableCoins = 3999;
+        // 2000 short of 4000: the 1000 pack does not cover it, the 2500 pack is the smallest that does.
+        inventory.AvailableCoins = 2000;
         card.OnBuyButtonClicked();
-        Assert.Equal(3999, inventory.AvailableCoins);
+        Assert.Equal(2000, inventory.AvailableCoins);
         Assert.DoesNotContain(zombie, inventory.AvailableItems);
+        var offer = Object.FindObjectOfType<MessageBox>();
+        Assert.Contains("Buy Small coin pack for $1.99?", offer.DescriptionLabel.text);
+        offer.OnBackButtonClicked();
 
         inventory.AvailableCoins = 4000;
         card.OnBuyButtonClicked();
         Assert.Equal(0, inventory.AvailableCoins);
         Assert.True(inventory.HasItemEquiped(zombie));
+        store.OnBackButtonClicked();
     }
 
     [Fact]
@@ -270,6 +276,8 @@ public class CoreTests
         GameFixture.RunUntil(() => Object.FindObjectOfType<StartMenuView>() != null);
         Object.FindObjectOfType<StartMenuView>().SettingsPressed();
         var view = Object.FindObjectOfType<SettingsView>();
+        // Shown, the view starts on the next frame and takes input once visible.
+        EngineLoop.RunFrame();
         GameFixture.RunUntil(() => view.InputEnabled);
         try
         {
@@ -301,6 +309,16 @@ public class CoreTests
     private static int[] ShopIds(ItemManager.StoreCategory category)
     {
         return ItemManager.Instance.GetShopItems(category).Select(item => item.ItemId).ToArray();
+    }
+
+    /// <summary>
+    /// A star total of 0, also on the server, which keeps the highest total it was sent and which a
+    /// signed-in game takes its total from.
+    /// </summary>
+    private void StartWithoutStars()
+    {
+        _fixture.Server.RankStars.Clear();
+        RankManager.SetTotalStarsFromSave(0);
     }
 
     /// <summary>

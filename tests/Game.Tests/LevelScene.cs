@@ -1,0 +1,307 @@
+using System.Collections.Generic;
+using FennoRo.GamePlay;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+/// <summary>
+/// A story level scene (C01L01...) as Unity would load it, for tests. The scenes are not shipped
+/// and the engine stand-in loads nothing, so this builds what a level scene holds, with the
+/// project's own components and their serialized fields, at the moment the game asks for the scene
+/// (Application.LevelLoadRequested, raised by LoadLevelAdditiveAsync):
+///   one root named after the scene holding the LevelManager (UnloadLevel destroys that object, so
+///   everything of the scene lies under it), the GameCamera (Camera, RewindEffect, PostRewindEffect),
+///   the YetiPlayer with its parts (body, limb rigidbodies and joints, head with YetiHeadCrash,
+///   feet, the Snowboard with YetiSnowboard, SnowboardEffects, nose and tail SurfaceTriggers, the
+///   renderers and lists YetiAppearanceManager binds, YetiLanding), and the Start and End checkpoints.
+/// Everything else is the game's own code.
+///
+/// Use:
+///   LevelScene scene = LevelScene.Play(fixture, 1, 2);   // boots, loads C01L02 and taps the loading screen: Playing
+/// or, to drive the start yourself (e.g. a tap on a level button):
+///   LevelScene scene = LevelScene.Expect("C01L02");      // builds the scene when the game loads it
+///   ...the game's own call that loads the level...
+///   scene.WaitUntilReady();                              // Ready, level UI made, "tap to start" shown
+///   scene.TapLoadingScreen();                            // LoadingScreenDismisser.OnClick: Playing
+///   LevelScene.BackToMenu();                             // at the end: the game back in the menu
+/// LevelUI() and MenuUI() find the level and menu UIManagers.
+/// </summary>
+public sealed class LevelScene
+{
+    private string _sceneName;
+
+    /// <summary>The scene's root, named after the scene; it holds the LevelManager.</summary>
+    public GameObject Root { get; private set; }
+
+    public LevelManager LevelManager { get; private set; }
+
+    public YetiPlayer YetiPlayer { get; private set; }
+
+    public GameCamera GameCamera { get; private set; }
+
+    public Checkpoint Start { get; private set; }
+
+    public Checkpoint End { get; private set; }
+
+    /// <summary>
+    /// Boots the game if needed and plays a story level the way the level select does for a level
+    /// past the first (the first plays its cutscene, then this same call): story mode,
+    /// TransitionToLevel with the loading screen, the scene's objects, Ready, the loading screen's
+    /// tap, Playing. Returns once the level is Playing and the transition has ended.
+    /// </summary>
+    public static LevelScene Play(GameFixture fixture, int chapter, int level)
+    {
+        fixture.Boot();
+        LevelScene scene = Expect(string.Format("C{0:D2}L{1:D2}", chapter, level));
+        GameManager.Instance.CurrentGameState = GameManager.GameState.StoryMode;
+        Assert.True(GameManager.Instance.TransitionToLevel(chapter, level, true));
+        scene.WaitUntilReady();
+        scene.TapLoadingScreen();
+        return scene;
+    }
+
+    /// <summary>
+    /// Builds the scene's objects the next time the game loads the named scene.
+    /// </summary>
+    public static LevelScene Expect(string sceneName)
+    {
+        LevelScene scene = new LevelScene { _sceneName = sceneName };
+        Application.LevelLoadRequested += scene.OnLevelLoadRequested;
+        return scene;
+    }
+
+    /// <summary>
+    /// Runs frames until the scene is loaded, the level is Ready, the transition has faded in on
+    /// the loading screen and the loading screen shows its "tap to start".
+    /// </summary>
+    public void WaitUntilReady()
+    {
+        GameFixture.RunUntil(() => LevelManager != null && LevelManager.LevelState == LevelManager.State.Ready
+            && !GameManager.Instance.TransitionManager.TransitionInProgress
+            && LoadingScreen() != null && LoadingScreen().TapToStartLabel.activeSelf);
+    }
+
+    /// <summary>
+    /// The player's tap on the loading screen (NGUI sends OnClick to its tap area), then a frame.
+    /// </summary>
+    public void TapLoadingScreen()
+    {
+        LoadingScreen().OnClick();
+        EngineLoop.RunFrame();
+        Assert.Equal(LevelManager.State.Playing, LevelManager.LevelState);
+    }
+
+    /// <summary>
+    /// Back to the start menu the way the in-game menu's button goes (TransitionToMenu), then frames
+    /// until the level is unloaded and the menu stands, as the other test classes expect the game.
+    /// Does nothing when no level is loaded.
+    /// </summary>
+    public static void BackToMenu()
+    {
+        if (GameManager.Instance.LevelManager == null)
+        {
+            return;
+        }
+        GameManager.Instance.TransitionToMenu();
+        GameFixture.RunUntil(() => GameManager.Instance.LevelManager == null && MenuUI() != null
+            && !GameManager.Instance.TransitionManager.TransitionInProgress);
+    }
+
+    /// <summary>The level UI (Prefabs/UI/LevelUI) while it stands.</summary>
+    public static UIManager LevelUI()
+    {
+        return FindUI("Stats");
+    }
+
+    /// <summary>The menu UI (Prefabs/UI/MenuUI) while it stands.</summary>
+    public static UIManager MenuUI()
+    {
+        return FindUI("StartMenu");
+    }
+
+    private static UIManager FindUI(string viewName)
+    {
+        foreach (Object ui in Object.FindObjectsOfType(typeof(UIManager)))
+        {
+            if (((UIManager)ui).GetUIView(viewName) != null)
+            {
+                return (UIManager)ui;
+            }
+        }
+        return null;
+    }
+
+    /// <summary>The loading screen's tap area, while the loading screen stands.</summary>
+    public static LoadingScreenDismisser LoadingScreen()
+    {
+        return Object.FindObjectOfType(typeof(LoadingScreenDismisser)) as LoadingScreenDismisser;
+    }
+
+    private void OnLevelLoadRequested(string sceneName)
+    {
+        if (sceneName != _sceneName)
+        {
+            return;
+        }
+        Application.LevelLoadRequested -= OnLevelLoadRequested;
+        Build();
+    }
+
+    /// <summary>
+    /// The scene's objects, made inactive and activated at once as a loaded scene is, so every
+    /// Awake finds the whole scene.
+    /// </summary>
+    private void Build()
+    {
+        Root = new GameObject(_sceneName);
+        Root.SetActive(false);
+
+        GameObject cameraObject = Child(Root, "GameCamera");
+        cameraObject.AddComponent<Camera>();
+        cameraObject.AddComponent<RewindEffect>();
+        cameraObject.AddComponent<PostRewindEffect>();
+        GameCamera = cameraObject.AddComponent<GameCamera>();
+
+        YetiPlayer = BuildYeti(Child(Root, "YetiPlayer"));
+
+        Start = BuildCheckpoint("Start", Checkpoint.CheckpointType.Start, new Vector3(0f, 0f, 2f));
+        End = BuildCheckpoint("End", Checkpoint.CheckpointType.End, new Vector3(500f, -100f, 2f));
+
+        LevelManager = Root.AddComponent<LevelManager>();
+        LevelManager.GameCamera = GameCamera;
+
+        Root.SetActive(true);
+    }
+
+    private Checkpoint BuildCheckpoint(string name, Checkpoint.CheckpointType type, Vector3 position)
+    {
+        GameObject checkpointObject = Child(Root, name);
+        checkpointObject.transform.position = position;
+        checkpointObject.AddComponent<BoxCollider>().isTrigger = true;
+        Checkpoint checkpoint = checkpointObject.AddComponent<Checkpoint>();
+        checkpoint.Type = type;
+        return checkpoint;
+    }
+
+    private static YetiPlayer BuildYeti(GameObject yeti)
+    {
+        yeti.tag = "Player";
+
+        // The body: the main rigidbody, with the head (YetiHeadCrash freezes its parent's body).
+        GameObject body = Child(yeti, "Body");
+        body.tag = "Player";
+        Rigidbody mainRigidbody = body.AddComponent<Rigidbody>();
+        body.AddComponent<BoxCollider>();
+        ConfigurableJoint spine = body.AddComponent<ConfigurableJoint>();
+        GameObject head = Child(body, "Head");
+        head.AddComponent<SphereCollider>();
+        YetiHeadCrash headCrash = head.AddComponent<YetiHeadCrash>();
+
+        // Limbs: one rigidbody and joint each.
+        List<Rigidbody> limbBodies = new List<Rigidbody>();
+        Yeti.ConfigJoints left = new Yeti.ConfigJoints
+        {
+            LowerArm = Limb(yeti, "LeftLowerArm", limbBodies),
+            UpperArm = Limb(yeti, "LeftUpperArm", limbBodies),
+            UpperLeg = Limb(yeti, "LeftUpperLeg", limbBodies),
+            LowerLeg = Limb(yeti, "LeftLowerLeg", limbBodies),
+            Foot = Limb(yeti, "LeftFoot", limbBodies)
+        };
+        Yeti.ConfigJoints right = new Yeti.ConfigJoints
+        {
+            LowerArm = Limb(yeti, "RightLowerArm", limbBodies),
+            UpperArm = Limb(yeti, "RightUpperArm", limbBodies),
+            UpperLeg = Limb(yeti, "RightUpperLeg", limbBodies),
+            LowerLeg = Limb(yeti, "RightLowerLeg", limbBodies),
+            Foot = Limb(yeti, "RightFoot", limbBodies)
+        };
+        headCrash.GameObjectsToFreeze = limbBodies;
+
+        // The snowboard, with its nose and tail surface triggers and its effects.
+        GameObject board = Child(yeti, "Snowboard");
+        board.tag = "Snowboard";
+        board.AddComponent<Rigidbody>();
+        BoxCollider boardCollider = board.AddComponent<BoxCollider>();
+        boardCollider.sharedMaterial = new PhysicMaterial();
+        YetiSnowboard snowboard = board.AddComponent<YetiSnowboard>();
+        snowboard.PhysicMaterial = boardCollider;
+        snowboard.NoseSurface = Surface(board, "Nose");
+        snowboard.TailSurface = Surface(board, "Tail");
+        SnowboardEffects effects = board.AddComponent<SnowboardEffects>();
+        effects.SnowPuffEmitter = Particles(board, "SnowPuff");
+        effects.GrindMetalEmitter = Particles(board, "GrindMetal");
+        effects.GrindWoodEmitter = Particles(board, "GrindWood");
+        effects.GrindStoneEmitter = Particles(board, "GrindStone");
+        effects.GrindIceEmitter = Particles(board, "GrindIce");
+        effects.WaterTrailEmitter = Particles(board, "WaterTrail");
+        GameObject boardModel = Child(board, "SimpleSnowboard");
+        boardModel.AddComponent<MeshRenderer>();
+
+        // The looks: a skin with its head, the emotions, the boards, scarf and trail.
+        YetiAppearanceManager appearance = yeti.AddComponent<YetiAppearanceManager>();
+        appearance.SkinRenderer = Child(yeti, "SkinModel").AddComponent<SkinnedMeshRenderer>();
+        appearance.ScarfBaseRenderer = Child(yeti, "Scarf").AddComponent<MeshRenderer>();
+        appearance.ScarfTrailRenderer = Child(yeti, "ScarfTrail").AddComponent<MeshRenderer>();
+        appearance.TrailRenderer = Child(yeti, "Trail").AddComponent<MeshRenderer>();
+        appearance.SnowboardMaterial = new Material(new Shader());
+        appearance.Skins.Add(new YetiAppearanceManager.Skin
+        {
+            Name = "Yeti",
+            SkinRenderer = Child(yeti, "YetiSkin").AddComponent<SkinnedMeshRenderer>(),
+            SkinHeadRenderer = Child(yeti, "YetiHead").AddComponent<SkinnedMeshRenderer>()
+        });
+        appearance.Emotions.Add(new YetiAppearanceManager.Emotion { Name = "Default", MaterialOffset = Vector2.zero });
+        appearance.Snowboards.Add(new YetiAppearanceManager.Snowboard { Name = "SimpleSnowboard", BoardObject = boardModel });
+
+        YetiLanding landing = yeti.AddComponent<YetiLanding>();
+        landing.HardLandingParticleSystem = Particles(yeti, "HardLanding");
+        landing.SnowRainParticleSystem = Particles(yeti, "SnowRain");
+
+        YetiPlayer player = yeti.AddComponent<YetiPlayer>();
+        player.MainRigidbody = mainRigidbody;
+        player.LeftFootRigidbody = left.Foot.GetComponent<Rigidbody>();
+        player.RightFootRigidbody = right.Foot.GetComponent<Rigidbody>();
+        player.Spine = spine;
+        player.LeftJoints = left;
+        player.RightJoints = right;
+        player.LeftJointInfo = new Yeti.JointInfo();
+        player.RightJointInfo = new Yeti.JointInfo();
+        player.UpJointInfo = new Yeti.JointInfo();
+        player.DownJointInfo = new Yeti.JointInfo();
+        player.RotationInputMin = 0.1f;
+        player.RotationInputMax = 0.9f;
+        player.JointBreakForce = 100f;
+        player.JointBreakTorque = 100f;
+        player.CrashJointLimitValue = 30f;
+        player.YetiLanding = landing;
+        player.YetiHeadCrash = headCrash;
+        player.SnowboardEffects = effects;
+        return player;
+    }
+
+    private static ConfigurableJoint Limb(GameObject yeti, string name, List<Rigidbody> bodies)
+    {
+        GameObject limb = Child(yeti, name);
+        bodies.Add(limb.AddComponent<Rigidbody>());
+        return limb.AddComponent<ConfigurableJoint>();
+    }
+
+    private static SurfaceTrigger Surface(GameObject board, string name)
+    {
+        GameObject surface = Child(board, name);
+        surface.AddComponent<BoxCollider>().isTrigger = true;
+        return surface.AddComponent<SurfaceTrigger>();
+    }
+
+    private static ParticleSystem Particles(GameObject parent, string name)
+    {
+        return Child(parent, name).AddComponent<ParticleSystem>();
+    }
+
+    private static GameObject Child(GameObject parent, string name)
+    {
+        GameObject child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child;
+    }
+}
