@@ -709,8 +709,8 @@ public class LevelEndView : NGUIView
 	/// <summary>
 	/// Runs three counters one after another, score then coins then time, sharing one timer. Each
 	/// counter resets the timer and hands over to the next when it finishes. A zero value skips its
-	/// counter in the same frame. A play time under one second ends the chain without showing the
-	/// card list.
+	/// counter in the same frame. A play time under one second ends the chain, and the tick sound,
+	/// without showing the card list.
 	/// </summary>
 	private void UpdateBigStats()
 	{
@@ -802,7 +802,8 @@ public class LevelEndView : NGUIView
             {
                 this._bigStatsCountTimer = 0.0f;
                 this._runningBigStatsTimeCounter = false;
-                BigStatsCoinsValueLabel.text = "00:00:00";
+                _statsTickTimerRunning = false;
+                BigStatsTimeValueLabel.text = "00:00:00";
 
                 if (Everyplay.IsRecording())
                     EveryplayOverlay.StopRecording();

@@ -128,14 +128,15 @@ public class LevelManager : MonoBehaviour, IRewindable
     {
         get
         {
+            // Once the double-coins bonus has been paid, CollectedCoins has been doubled, so the
+            // flag answers instead, with or without item 10.
+            if (ReceivedDoubleCoinsBonus)
+                return true;
+
             if (GameManager.Instance.Inventory.HasItemEquiped(10))
             {
-                if (ReceivedDoubleCoinsBonus)
-                    return true;
-
                 // With item 10 equipped each coin counts as 2, so collected coins are halved
-                // before comparing with the level's coin count. Once the double-coins bonus has
-                // been paid, CollectedCoins has been doubled again, so the flag answers instead.
+                // before comparing with the level's coin count.
                 return CollectedCoins / 2 == _totalCoins;
             }
             else

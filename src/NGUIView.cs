@@ -189,8 +189,9 @@ public class NGUIView : UIView
     protected override void PlayDisappearAnimation(
         TransitionAnimationFinishedCallback transitionAnimationFinishedCallback)
     {
+        // Stops the opposite set first, as PlayAppearAnimation does.
         StopTransitionTweens(GetAppearTransitionTweens());
-        StopTransitionAnimations(GetDisappearTransitionAnimations());
+        StopTransitionAnimations(GetAppearTransitionAnimations());
 
         if (!HasDisappearAnimation())
         {

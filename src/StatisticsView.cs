@@ -28,6 +28,9 @@ public class StatisticsView : NGUIView
         inventory.UpgradeKitsUpdatedEvent += this.UpgradeKyesUpdated;
 
         NetworkManager.Instance.AchievementManager.AchievementUpdatedEvent += this.AchievementsUpdated;
+        // Mended: the list arrives (and, on Android, comes back after each unlock) by this event
+        // alone, so without it the count stayed at what Awake read, "0/0" before the first load.
+        NetworkManager.Instance.AchievementManager.AchievementsLoadedEvent += this.AchievementsLoaded;
 
         // The coin count uses the "n0" format: whole number with group separators, so 12345 shows
         // as "12,345" in an English culture.
@@ -52,6 +55,7 @@ public class StatisticsView : NGUIView
         GameManager.Instance.Inventory.FluxRocketsUpdatedEvent -= this.FluxRocketsUpdated;
         GameManager.Instance.Inventory.UpgradeKitsUpdatedEvent -= this.UpgradeKyesUpdated;
         NetworkManager.Instance.AchievementManager.AchievementUpdatedEvent -= this.AchievementsUpdated;
+        NetworkManager.Instance.AchievementManager.AchievementsLoadedEvent -= this.AchievementsLoaded;
     }
 
     protected override void Show(UIViewVisibilityState previousVisibilityState)
@@ -97,6 +101,11 @@ public class StatisticsView : NGUIView
     }
 
     private void AchievementsUpdated(AchievementManager sender, AchievementArgs eventArgs)
+    {
+        this.UpdateAchievementsLabel();
+    }
+
+    private void AchievementsLoaded(AchievementManager sender, AchievementsLoadedArgs eventArgs)
     {
         this.UpdateAchievementsLabel();
     }

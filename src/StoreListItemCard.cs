@@ -1,4 +1,5 @@
 using System.Globalization;
+using RalviTra.Library.Localization;
 using UnityEngine;
 using FennoRo.GamePlay;
 
@@ -36,6 +37,8 @@ public class StoreListItemCard : MonoBehaviour
     public UIButton BuyButton;
     public UIButton EquipButton;
     public UIButton UnequipButton;
+    public UIButton UpgradeButton;
+    public UpgradeStar[] UpgradeStars;
 
     protected ExpandState _expandState;
 
@@ -126,6 +129,28 @@ public class StoreListItemCard : MonoBehaviour
         BoughtCheckmark.SetActive(isInInventory);
 
         UpdateButtons(isEquipped, isInInventory);
+        UpdateUpgrades();
+    }
+
+    /// <summary>
+    /// An owned upgradeable item shows a star for each of its upgrades, lit for those done, and
+    /// the upgrade button while upgrades are left. Stars only light up: a card is rebuilt with
+    /// its list.
+    /// </summary>
+    private void UpdateUpgrades()
+    {
+        Inventory.InventoryUpgradeableItem upgradeItem = GameManager.Instance.Inventory.GetUpgradeItem(ItemData);
+        int upgrades = upgradeItem != null ? upgradeItem.ItemUpgradeData.NumberOfUpgrades : 0;
+        int done = upgradeItem != null ? upgradeItem.Upgrades : 0;
+        UpgradeButton.gameObject.SetActive(done < upgrades);
+        for (int i = 0; i < UpgradeStars.Length; i++)
+        {
+            UpgradeStars[i].gameObject.SetActive(i < upgrades);
+            if (i < done)
+            {
+                UpgradeStars[i].Show();
+            }
+        }
     }
 
     /// <summary>
@@ -163,6 +188,25 @@ public class StoreListItemCard : MonoBehaviour
     public void OnUnequipButtonClicked()
     {
         ParentView.UnequipItem(ItemData);
+    }
+
+    /// <summary>
+    /// Each upgrade takes one upgrade kit ("5 upgrade kits" are "five upgrades"); without a kit
+    /// the store's failure popup says so.
+    /// </summary>
+    public void OnUpgradeButtonClicked()
+    {
+        Inventory inventory = GameManager.Instance.Inventory;
+        if (inventory.AvailableUpgradeKits <= 0)
+        {
+            string errorMessage = Localization.Instance.GetLocalizedString("popup_error_kits");
+            ParentView.PopupView.ShowMessage(errorMessage, PopupView.PopupIcon.Failure, StoreListView.ConfirmationPopupDuration);
+            return;
+        }
+
+        inventory.AvailableUpgradeKits--;
+        inventory.UpgradeItem(ItemData);
+        UpdateUpgrades();
     }
 
     /// <summary>

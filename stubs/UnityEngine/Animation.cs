@@ -1,14 +1,14 @@
-// Stand-in for UnityEngine's Animation, AnimationState and AnimationClip (no clips here, so nothing plays).
+// Stand-in for UnityEngine's Animation, AnimationState and AnimationClip (no clip data here: only a default clip given a length plays, for that long).
 using System.Collections.Generic;
 
 namespace UnityEngine
 {
     public class AnimationClip : Object
     {
-        public float length
-        {
-            get { return 0f; }
-        }
+        /// <summary>
+        /// Seconds; with no curves here, a test standing in for the clip's data sets it.
+        /// </summary>
+        public float length { get; set; }
     }
 
     public class AnimationState
@@ -30,6 +30,12 @@ namespace UnityEngine
     public class Animation : Behaviour
     {
         private readonly Dictionary<string, AnimationState> _states = new Dictionary<string, AnimationState>();
+        private float _playEnd = -1f;
+
+        /// <summary>
+        /// The default clip, which Play() plays.
+        /// </summary>
+        public AnimationClip clip { get; set; }
 
         public AnimationState this[string name]
         {
@@ -45,9 +51,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>
+        /// True while the default clip plays (game time).
+        /// </summary>
         public bool isPlaying
         {
-            get { return false; }
+            get { return Time.time < _playEnd; }
         }
 
         public bool IsPlaying(string name)
@@ -56,11 +65,16 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// Unity answers false when the clip is missing, and every clip is missing here.
+        /// Plays the default clip for its length; Unity answers false when the clip is missing.
         /// </summary>
         public bool Play()
         {
-            return false;
+            if (clip == null)
+            {
+                return false;
+            }
+            _playEnd = Time.time + clip.length;
+            return true;
         }
 
         public bool Play(string animation)
@@ -70,6 +84,7 @@ namespace UnityEngine
 
         public void Stop()
         {
+            _playEnd = -1f;
         }
 
         public void Stop(string name)

@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input and its types (no device here: no keys or tilt; touches only from a test's own call).
+// Stand-in for UnityEngine's Input and its types (no device here: no tilt; touches and keys only from a test's own call).
 namespace UnityEngine
 {
     public enum KeyCode
@@ -41,6 +41,8 @@ namespace UnityEngine
     {
         private static readonly Gyroscope Gyro = new Gyroscope();
         private static Touch[] _touches = new Touch[0];
+        private static KeyCode? _pressedKey;
+        private static int _pressedFrame;
 
         public static int touchCount
         {
@@ -77,14 +79,24 @@ namespace UnityEngine
 
         public static bool compensateSensors { get; set; }
 
+        /// <summary>
+        /// A key held down during the next frame only (GetKey and GetKeyDown answer true in it):
+        /// none, unless a test's own call presses one.
+        /// </summary>
+        public static void PressKeyForTest(KeyCode key)
+        {
+            _pressedKey = key;
+            _pressedFrame = EngineLoop.FrameCount + 1;
+        }
+
         public static bool GetKey(KeyCode key)
         {
-            return false;
+            return _pressedKey == key && _pressedFrame == EngineLoop.FrameCount;
         }
 
         public static bool GetKeyDown(KeyCode key)
         {
-            return false;
+            return GetKey(key);
         }
 
         public static bool GetMouseButtonDown(int button)

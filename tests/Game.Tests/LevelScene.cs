@@ -28,6 +28,8 @@ using Object = UnityEngine.Object;
 /// </summary>
 public sealed class LevelScene
 {
+    private static LevelScene _expected;
+
     private string _sceneName;
 
     /// <summary>The scene's root, named after the scene; it holds the LevelManager.</summary>
@@ -61,13 +63,18 @@ public sealed class LevelScene
     }
 
     /// <summary>
-    /// Builds the scene's objects the next time the game loads the named scene.
+    /// Builds the scene's objects the next time the game loads the named scene. One scene is
+    /// expected at a time: this replaces an earlier expectation that no load met (a failed test's).
     /// </summary>
     public static LevelScene Expect(string sceneName)
     {
-        LevelScene scene = new LevelScene { _sceneName = sceneName };
-        Application.LevelLoadRequested += scene.OnLevelLoadRequested;
-        return scene;
+        if (_expected != null)
+        {
+            Application.LevelLoadRequested -= _expected.OnLevelLoadRequested;
+        }
+        _expected = new LevelScene { _sceneName = sceneName };
+        Application.LevelLoadRequested += _expected.OnLevelLoadRequested;
+        return _expected;
     }
 
     /// <summary>
@@ -87,8 +94,8 @@ public sealed class LevelScene
     public void TapLoadingScreen()
     {
         LoadingScreen().OnClick();
-        EngineLoop.RunFrame();
         Assert.Equal(LevelManager.State.Playing, LevelManager.LevelState);
+        EngineLoop.RunFrame();
     }
 
     /// <summary>
@@ -144,6 +151,7 @@ public sealed class LevelScene
             return;
         }
         Application.LevelLoadRequested -= OnLevelLoadRequested;
+        _expected = null;
         Build();
     }
 

@@ -1,79 +1,433 @@
 using System;
+using System.Collections;
+using System.IO;
 using System.Linq;
+using System.Text.Json.Nodes;
 using FennoRo.GamePlay;
+using RalviTra.Library.Audio;
+using RalviTra.Library.IO;
 using UnityEngine;
 using Xunit;
-using Xunit.Abstractions;
+using Object = UnityEngine.Object;
 
+/// <summary>
+/// The menu's own jobs (J2-J4, J13, J22, J23, J36, J37) on the booted game, through the views of
+/// the MenuUI prefab: missions, the statistics panel, settings, the prompts of the logo's way to the
+/// menu, quitting and saving on going to the background.
+/// </summary>
 [Collection("Game")]
 public class MenuTests
 {
     private readonly GameFixture _fixture;
-    private readonly ITestOutputHelper _out;
+    private readonly UIManager _menu;
 
-    public MenuTests(GameFixture fixture, ITestOutputHelper output)
+    public MenuTests(GameFixture fixture)
     {
         _fixture = fixture;
-        _out = output;
         fixture.Boot();
+        GameFixture.RunUntil(() => MenuUI() != null && MenuUI().IsUIViewVisible("StartMenu"));
+        _menu = MenuUI();
     }
 
     [Fact]
-    public void Probe()
+    public void TheMissionsViewShowsTheActiveMissionsAndTheLevelEndPopupClaimsACompletedOne()
     {
-        GameFixture.RunUntil(() => MenuUI() != null && MenuUI().IsUIViewVisible("StartMenu"));
-        EngineLoop.RunFrames(5);
-        var menu = MenuUI();
-        foreach (var name in new[] { "Logo", "StartMenu", "Statistics", "Missions", "DailyBonus", "Rate", "VersionUpdate", "ConnectFacebookRequest", "Settings" })
-        {
-            _out.WriteLine(name + " " + menu.IsUIViewVisible(name));
-        }
-        var stats = menu.GetUIView("Statistics").GetComponent<StatisticsView>();
-        _out.WriteLine("coins " + stats.CoinsLabel.text + " rew " + stats.RewindsLabel.text + " gold " + stats.GoldRewindsLabel.text + " ach " + stats.AchievementsLabel.text + " kits " + stats.UpgradeKitsLabel.text);
-        var missions = menu.GetUIView("Missions").GetComponent<MissionsView>();
-        foreach (var card in new[] { missions.MissionCard1, missions.MissionCard2, missions.MissionCard3 })
-        {
-            _out.WriteLine(card.NameLabel.text + " | " + card.DescriptionLabel.text + " | " + card.Icon.spriteName + " | " + (card.Mission == null ? "null" : card.Mission.MissionData.MissionId.ToString()));
-        }
-        _out.WriteLine("session " + GameManager.Instance.Settings.SessionCount);
-    }
-
-    [Fact]
-    public void Probe2()
-    {
-        GameFixture.RunUntil(() => MenuUI() != null && MenuUI().IsUIViewVisible("StartMenu"));
-        var gm = GameManager.Instance;
+        var game = GameManager.Instance;
+        var inventory = game.Inventory;
+        // No stars yet, so the mission's star does not rank up (the rank popup would come first).
         RankManager.SetTotalStarsFromSave(0);
-        MissionManager.Instance.InitActiveMissions(new System.Collections.ArrayList { new System.Collections.Hashtable { { "mission_id", 2 }, { "amount", 0 } }, new System.Collections.Hashtable { { "mission_id", 5 }, { "amount", 0 } }, new System.Collections.Hashtable { { "mission_id", 3 }, { "amount", 0 } } }, true);
-        Assert.True(gm.TransitionToLevel(1, 1, false));
-        GameFixture.RunUntil(() => MenuUI() == null);
-        gm.TransitionManager.ContinueTransition();
-        GameFixture.RunUntil(() => !gm.TransitionManager.TransitionInProgress);
-        _out.WriteLine("in level");
-        int rewinds = gm.Inventory.AvailableRewinds;
-        gm.Inventory.AvailableCoins += 100;
-        gm.CreateLevelUI();
-        var levelUI = UnityEngine.Object.FindObjectsOfType(typeof(UIManager)).Cast<UIManager>().First(ui => ui.GetUIView("MissionPopup") != null);
+        // As Statistics.json restores them: 40 of 100 coins (5 rewinds), 500 coins, a challenge.
+        MissionManager.Instance.InitActiveMissions(SavedMissions(2, 40, 5, 0, 3, 0), true);
+        int rewinds = inventory.AvailableRewinds;
+
+        UIManager levelUI = GoToALevel();
+        // The coins of the run; the level end shows the completed mission.
+        inventory.AvailableCoins += 60;
         levelUI.ShowUIView("MissionPopup");
-        EngineLoop.RunFrames(3);
-        var popup = levelUI.GetUIView("MissionPopup").GetComponent<MissionPopupView>();
-        _out.WriteLine(popup.DescriptionLabel.text + " | " + popup.RewardLabel.text + " | " + popup.MissionIcon.spriteName + " rewinds +" + (gm.Inventory.AvailableRewinds - rewinds));
+        EngineLoop.RunFrame();
+        var popup = (MissionPopupView)levelUI.GetUIView("MissionPopup");
+
+        Assert.Equal(new[] { "Collect 100 coins.", "5 ", "Star1" }, new[] { popup.DescriptionLabel.text, popup.RewardLabel.text, popup.MissionIcon.spriteName });
+        Assert.Equal(rewinds + 5, inventory.AvailableRewinds);
         popup.Clicked();
-        EngineLoop.RunFrames(30);
-        _out.WriteLine("slot " + levelUI.IsUIViewVisible("SlotMachine") + " popup " + levelUI.IsUIViewVisible("MissionPopup"));
-        gm.TransitionToMenu("StartMenu");
-        GameFixture.RunUntil(() => !gm.TransitionManager.TransitionInProgress && MenuUI() != null && MenuUI().IsUIViewVisible("Missions"));
-        EngineLoop.RunFrames(3);
-        _out.WriteLine("level ui destroyed " + (levelUI == null));
-        var missions = MenuUI().GetUIView("Missions").GetComponent<MissionsView>();
-        foreach (var card in new[] { missions.MissionCard1, missions.MissionCard2, missions.MissionCard3 })
+        GameFixture.RunUntil(() => levelUI.IsUIViewVisible("SlotMachine"));
+        Assert.False(levelUI.IsUIViewVisible("MissionPopup"));
+
+        UIManager menu = BackToTheMenu();
+        var view = (MissionsView)menu.GetUIView("Missions");
+        EngineLoop.RunFrame();
+
+        // Mission 2 gave way to the next one not in play (4); mission 5 counted the run's coins.
+        Assert.Equal(new[] { "Coin rush|Collect 40 coins in a single level.|Star2", "Coin collector|Collect 500 coins.|Star2", "Challenger|Send 1 challenge(s) to your Facebook friends.|Star1" },
+            new[] { view.MissionCard1, view.MissionCard2, view.MissionCard3 }.Select(c => c.NameLabel.text + "|" + c.DescriptionLabel.text + "|" + c.Icon.spriteName));
+        Assert.Equal(new[] { 4, 0, 5, 60, 3, 0 }, ((ArrayList)SavedJson("Statistics.json")["active_missions"]).Cast<Hashtable>().SelectMany(m => new[] { Number(m["mission_id"]), Number(m["amount"]) }));
+    }
+
+    [Fact]
+    public void TheStatisticsPanelShowsTheInventoryAndFollowsEachChange()
+    {
+        var panel = (StatisticsView)_menu.GetUIView("Statistics");
+        var inventory = GameManager.Instance.Inventory;
+        inventory.UnEquipItem(11);
+        int gold = int.Parse(panel.GoldRewindsLabel.text);
+        int storedGold = Number(SavedJson("Inventory.json")["available_permanent_rewinds"]);
+
+        inventory.AvailableCoins = 12345;
+        inventory.AvailableRewinds = 42;
+        inventory.AvailableUpgradeKits = 7;
+        inventory.AvailableFluxRockets = 1500;
+        // Two gold rewinds bought: item 9 gives one each.
+        inventory.AddItem(9);
+        inventory.AddItem(9);
+        // What the Java side answers to the achievements request: one of three unlocked.
+        GameObject.Find("GameManagerAgent").SendMessage("AchievementsResult",
+            "id:CgkI8bnh8uQGEAIQAA;state:0;name:Chapter 1;description:Finish chapter 1|id:CgkI8bnh8uQGEAIQAQ;state:1;name:Chapter 2;description:Finish chapter 2|id:CgkI8bnh8uQGEAIQAg;state:2;name:Challenger;description:Challenge a friend");
+
+        Assert.Equal(new[] { "12,345", "42", "7", "1,500", (gold + 2).ToString(), "1/3" },
+            new[] { panel.CoinsLabel.text, panel.RewindsLabel.text, panel.UpgradeKitsLabel.text, panel.FluxRocketsLabel.text, panel.GoldRewindsLabel.text, panel.AchievementsLabel.text });
+        Assert.Equal(storedGold + 2, Number(SavedJson("Inventory.json")["available_permanent_rewinds"]));
+
+        // Unlimited rewinds show as the infinity icon instead of the count; no rockets hide theirs.
+        inventory.EquipItem(11, true);
+        inventory.AvailableFluxRockets = 0;
+        Assert.True(panel.InfiniteRewindsIcon.gameObject.activeSelf);
+        Assert.False(panel.RewindsLabel.gameObject.activeSelf);
+        Assert.False(panel.FluxRocketsLabel.gameObject.activeSelf || panel.FluxRocketsIcon.gameObject.activeSelf);
+        inventory.UnEquipItem(11);
+        Assert.True(panel.RewindsLabel.gameObject.activeSelf);
+
+        // The panel built anew after a level shows the same (and what the missions paid on the way).
+        GoToALevel();
+        panel = (StatisticsView)BackToTheMenu().GetUIView("Statistics");
+        Assert.Equal(new[] { string.Format("{0:n0}", inventory.AvailableCoins), inventory.AvailableRewinds.ToString(), "7", (gold + 2).ToString(), "1/3" },
+            new[] { panel.CoinsLabel.text, panel.RewindsLabel.text, panel.UpgradeKitsLabel.text, panel.GoldRewindsLabel.text, panel.AchievementsLabel.text });
+    }
+
+    [Fact]
+    public void SettingsFromTheMenuShowTheInputChosenKeepEachChangeAndOpenTheLinks()
+    {
+        var settings = GameManager.Instance.Settings;
+        settings.InputType = Settings.InputControllers.WheelController;
+        ((StartMenuView)_menu.GetUIView("StartMenu")).SettingsPressed();
+        var view = (SettingsView)_menu.GetUIView("Settings");
+        GameFixture.RunUntil(() => view.MainPanel.gameObject.activeSelf);
+        try
         {
-            _out.WriteLine(card.NameLabel.text + " | " + card.DescriptionLabel.text + " | " + card.Icon.spriteName + " | " + (card.Mission == null ? "null" : card.Mission.MissionData.MissionId.ToString()));
+            Assert.True(view.WheelSettings.activeSelf);
+            Assert.False(view.GyroSettings.activeSelf);
+            view.OnGyroButtonClicked();
+            view.OnAccelerometerSensitivityChange(0.75f);
+            // The hand switch slid to the right, then tapped.
+            view.HandModeSlider.sliderValue = 1;
+            view.HandModeUpdated();
+            view.HandModePressed();
+            view.OnMusicVolumeChange(0.3f);
+            view.OnSoundVolumeChange(0.2f);
+            string log = Log(() =>
+            {
+                view.OnPrivacyPressed();
+                view.OnTermsPressed();
+                view.OnFeedbacktPressed();
+            });
+
+            // The gyro panel replaces the wheel's; the chosen input's button is the opaque one.
+            Assert.True(view.GyroSettings.activeSelf);
+            Assert.False(view.WheelSettings.activeSelf);
+            Assert.Equal(new[] { 1f, 0.5f }, new[] { ButtonAlpha(view.GyroControlsButton), ButtonAlpha(view.TouchControlsButton) });
+            Assert.Equal(new[] { 0.3f, 0.2f }, new[] { AudioManager.Instance.MusicVolume, AudioManager.Instance.SoundFxVolume });
+            JsonNode prefs = SavedPrefs();
+            Assert.Equal(new[] { 1, 0 }, new[] { prefs["Ints"]["InputController"].GetValue<int>(), prefs["Ints"]["HandMode"].GetValue<int>() });
+            Assert.Equal(new[] { 0.75f, 0.3f, 0.2f }, new[] { "AccelerometerSensitivity", "MusicVolume", "SoundVolume" }.Select(key => prefs["Floats"][key].GetValue<float>()));
+            foreach (string page in new[] { "privacy", "terms", "ysgfeedback" })
+            {
+                Assert.Contains("OpenURL: http://www.studio.example/storage/" + page + ".html", log);
+            }
         }
+        finally
+        {
+            settings.HandMode = Settings.HandType.RightHand;
+            settings.MusicVolume = 1f;
+            settings.SoundVolume = 1f;
+            view.OnBackButtonClicked();
+            GameFixture.RunUntil(() => !_menu.IsUIViewVisible("Settings") && new[] { "StartMenu", "Statistics", "Missions" }.All(_menu.IsUIViewVisible));
+        }
+    }
+
+    [Fact]
+    public void AnOutdatedVersionOpensTheUpdatePromptWhoseButtonOpensTheStorePage()
+    {
+        _fixture.Server.VersionAnswer = 1;
+        try
+        {
+            StartASession(GameManager.Instance.Settings.SessionCount);
+
+            Assert.True(_menu.IsUIViewVisible("VersionUpdate"));
+            Assert.True(_menu.IsUIViewVisible("StartMenu"));
+            Assert.True(Logo.IsBlockingMenu);
+            string log = Log(((VersionUpdateView)_menu.GetUIView("VersionUpdate")).UpdateClicked);
+            Assert.Contains("OpenURL: market://details?id=com.example.app", log);
+        }
+        finally
+        {
+            _fixture.Server.VersionAnswer = 2;
+            CloseTheUpdatePrompt();
+        }
+    }
+
+    [Fact]
+    public void TheFifthSessionAsksForARatingAndClosingItLetsTheDailyBonusOpen()
+    {
+        int session = GameManager.Instance.Settings.SessionCount;
+        PlayerPrefs.SetString("LastDailyRewardClaim", "NO DATE");
+        try
+        {
+            StartASession(5);
+
+            Assert.True(_menu.IsUIViewVisible("Rate"));
+            Assert.False(_menu.IsUIViewVisible("DailyBonus"));
+            var rate = (RateView)_menu.GetUIView("Rate");
+            string log = Log(rate.RateClicked);
+            EngineLoop.RunFrame();
+
+            Assert.Contains("OpenURL: market://details?id=com.RalviTra.FennoRo&reviewId=0", log);
+            Assert.False(_menu.IsUIViewVisible("Rate"));
+            Assert.False(Logo.IsBlockingMenu);
+            Assert.True(_menu.IsUIViewVisible("DailyBonus"));
+        }
+        finally
+        {
+            GameManager.Instance.Settings.SessionCount = session;
+            _menu.HideUIView("DailyBonus");
+        }
+    }
+
+    [Fact]
+    public void TheThirdSessionAsksToConnectFacebookAndItsButtonOpensTheFacebookOptions()
+    {
+        var settings = GameManager.Instance.Settings;
+        int session = settings.SessionCount;
+        settings.FacebookConnected = false;
+        ClaimTodaysBonus();
+        try
+        {
+            StartASession(3);
+
+            Assert.True(_menu.IsUIViewVisible("ConnectFacebookRequest"));
+            ((ConnectFacebookRequestView)_menu.GetUIView("ConnectFacebookRequest")).FacebookClicked();
+            GameFixture.RunUntil(() => _menu.IsUIViewVisible("FacebookOptions"));
+            EngineLoop.RunFrame();
+
+            Assert.Equal(new[] { "FacebookOptions" }, new[] { "FacebookOptions", "ConnectFacebookRequest", "StartMenu", "Statistics", "Missions" }.Where(_menu.IsUIViewVisible));
+            Assert.False(Logo.IsBlockingMenu);
+        }
+        finally
+        {
+            settings.SessionCount = session;
+            ((FacebookOptionsView)_menu.GetUIView("FacebookOptions")).OnBackButtonClicked();
+            GameFixture.RunUntil(() => _menu.IsUIViewVisible("StartMenu"));
+        }
+    }
+
+    [Fact]
+    public void OnlyOnePromptOpensAndNoneWhenFacebookIsConnectedOrTheVersionCheckFails()
+    {
+        var settings = GameManager.Instance.Settings;
+        int session = settings.SessionCount;
+        ClaimTodaysBonus();
+        string[] prompts = { "VersionUpdate", "ConnectFacebookRequest", "Rate" };
+        try
+        {
+            // An update due on the third session: the update prompt alone.
+            settings.FacebookConnected = false;
+            _fixture.Server.VersionAnswer = 1;
+            StartASession(3);
+            Assert.Equal(new[] { "VersionUpdate" }, prompts.Where(_menu.IsUIViewVisible));
+            _fixture.Server.VersionAnswer = 2;
+            CloseTheUpdatePrompt();
+
+            // Already connected on the third session: nothing to ask.
+            settings.FacebookConnected = true;
+            StartASession(3);
+            Assert.DoesNotContain(prompts, _menu.IsUIViewVisible);
+            Assert.False(Logo.IsBlockingMenu);
+
+            // No answer the game knows: the menu opens all the same.
+            _fixture.Server.VersionAnswer = 9;
+            StartASession(4);
+            Assert.DoesNotContain(prompts, _menu.IsUIViewVisible);
+            Assert.True(new[] { "StartMenu", "Statistics", "Missions" }.All(_menu.IsUIViewVisible));
+        }
+        finally
+        {
+            _fixture.Server.VersionAnswer = 2;
+            settings.FacebookConnected = false;
+            settings.SessionCount = session;
+        }
+    }
+
+    [Fact]
+    public void TheBackKeyOnTheStartMenuAsksToQuitAndYesQuits()
+    {
+        var quit = (QuitView)_menu.GetUIView("Quit");
+        Input.PressKeyForTest(KeyCode.Escape);
+        EngineLoop.RunFrame();
+        Assert.True(_menu.IsUIViewVisible("Quit"));
+
+        quit.NoClicked();
+        EngineLoop.RunFrame();
+        Assert.False(_menu.IsUIViewVisible("Quit"));
+        Assert.True(_menu.IsUIViewVisible("StartMenu"));
+
+        Input.PressKeyForTest(KeyCode.Escape);
+        EngineLoop.RunFrame();
+        string log = Log(() =>
+        {
+            quit.YesClicked();
+            ((StartMenuView)_menu.GetUIView("StartMenu")).OnTwitterButtonClicked();
+        });
+
+        Assert.Contains("Application.Quit", log);
+        Assert.Contains("OpenURL: http://www.twitter.com/fennorogame", log);
+        _menu.HideUIView("Quit");
+    }
+
+    [Fact]
+    public void GoingToTheBackgroundSavesTheInventoryAndTheStatisticsAndComingBackDoesNot()
+    {
+        var agent = GameObject.Find("GameManagerAgent");
+        var inventory = GameManager.Instance.Inventory;
+        inventory.AvailableCoins = 777;
+        File.Delete(SavePath("Inventory.json"));
+        File.Delete(SavePath("Statistics.json"));
+
+        agent.SendMessage("BackgroundSwitch", "front");
+        agent.SendMessage("BackgroundSwitch", "pause");
+        Assert.False(File.Exists(SavePath("Inventory.json")) || File.Exists(SavePath("Statistics.json")));
+
+        agent.SendMessage("BackgroundSwitch", "back");
+
+        Assert.Equal(777, Number(SavedJson("Inventory.json")["available_stars"]));
+        Assert.Equal(MissionManager.Instance.ActiveMissions.Select(m => m.MissionData.MissionId),
+            ((ArrayList)SavedJson("Statistics.json")["active_missions"]).Cast<Hashtable>().Select(m => Number(m["mission_id"])));
+    }
+
+    private LogoView Logo
+    {
+        get { return (LogoView)_menu.GetUIView("Logo"); }
+    }
+
+    /// <summary>
+    /// The logo's way to the menu as at the start of a session: the logo alone, then the version
+    /// check (answered by the server stand-in) and the logo's delay, whichever ends last.
+    /// </summary>
+    private void StartASession(int session)
+    {
+        GameManager.Instance.Settings.SessionCount = session;
+        _menu.HideAllUIViews(false);
+        EngineLoop.RunFrame();
+        _menu.ShowUIView("Logo");
+        GameFixture.RunUntil(() => !_menu.IsUIViewVisible("Logo") && _menu.IsUIViewVisible("StartMenu"));
+        EngineLoop.RunFrame();
+    }
+
+    /// <summary>
+    /// The update prompt has no way to close and keeps the menu blocked: the test closes it.
+    /// </summary>
+    private void CloseTheUpdatePrompt()
+    {
+        _menu.HideUIView("VersionUpdate");
+        Logo.IsBlockingMenu = false;
+        GameFixture.RunUntil(() => _menu.IsUIViewVisible("StartMenu"));
+    }
+
+    private static void ClaimTodaysBonus()
+    {
+        PlayerPrefs.SetString("LastDailyRewardClaim", DateTime.Now.ToShortDateString());
+    }
+
+    /// <summary>
+    /// What a story level does with the menu: the transition unloads it and loads the scene, which
+    /// is not shipped; standing in for the scene's level manager, the test goes on once it is
+    /// ready (the transition continues and the level UI is made).
+    /// </summary>
+    private static UIManager GoToALevel()
+    {
+        var game = GameManager.Instance;
+        Assert.True(game.TransitionToLevel(1, 1, false));
+        GameFixture.RunUntil(() => MenuUI() == null);
+        game.TransitionManager.ContinueTransition();
+        game.CreateLevelUI();
+        GameFixture.RunUntil(() => !game.TransitionManager.TransitionInProgress);
+        return Object.FindObjectsOfType(typeof(UIManager)).Cast<UIManager>().Single(ui => ui.GetUIView("MissionPopup") != null);
+    }
+
+    /// <summary>
+    /// The level end's way back: the menu is built anew and opens on the start menu.
+    /// </summary>
+    private static UIManager BackToTheMenu()
+    {
+        var game = GameManager.Instance;
+        game.TransitionToMenu("StartMenu");
+        GameFixture.RunUntil(() => !game.TransitionManager.TransitionInProgress && MenuUI() != null && MenuUI().IsUIViewVisible("Missions"));
+        return MenuUI();
     }
 
     private static UIManager MenuUI()
     {
-        return UnityEngine.Object.FindObjectsOfType(typeof(UIManager)).Cast<UIManager>().FirstOrDefault(ui => ui.GetUIView("Missions") != null);
+        return Object.FindObjectsOfType(typeof(UIManager)).Cast<UIManager>().FirstOrDefault(ui => ui.GetUIView("Missions") != null);
+    }
+
+    private static float ButtonAlpha(UIButton button)
+    {
+        return button.GetComponentInChildren<UIWidget>().color.a;
+    }
+
+    /// <summary>
+    /// The console while the action runs: the engine stand-in logs OpenURL and Quit there.
+    /// </summary>
+    private static string Log(Action action)
+    {
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(log));
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return log.ToString();
+    }
+
+    private static ArrayList SavedMissions(params int[] idsAndAmounts)
+    {
+        var missions = new ArrayList();
+        for (int i = 0; i < idsAndAmounts.Length; i += 2)
+        {
+            missions.Add(new Hashtable { { "mission_id", idsAndAmounts[i] }, { "amount", idsAndAmounts[i + 1] } });
+        }
+        return missions;
+    }
+
+    private JsonNode SavedPrefs()
+    {
+        return JsonNode.Parse(File.ReadAllText(Path.Combine(_fixture.DataPath, "PlayerPrefs.json")));
+    }
+
+    private string SavePath(string fileName)
+    {
+        return Path.Combine(_fixture.DataPath, "SaveData", fileName);
+    }
+
+    private Hashtable SavedJson(string fileName)
+    {
+        return (Hashtable)MiniJSON.JsonDecode(File.ReadAllText(SavePath(fileName)));
+    }
+
+    private static int Number(object value)
+    {
+        return (int)(double)value;
     }
 }

@@ -401,4 +401,39 @@ public class StoreTests
     {
         return Convert.ToInt32(value);
     }
+
+    [Fact]
+    public void AnOwnedBindingIsUpgradedForOneKitAndRefusedWithoutKits()
+    {
+        var bindings = ItemManager.Instance.GetItem(20);
+        Inventory.RemoveItem(bindings);
+        Inventory.AddItem(bindings);
+        Inventory.AvailableUpgradeKits = 1;
+        OpenStore();
+        try
+        {
+            ShowCategory(_store.UpgradesPressed);
+            var card = Card(20);
+            Assert.Equal(new[] { true, true, true }, card.UpgradeStars.Select(s => s.gameObject.activeSelf));
+            Tap(card, card.OnUpgradeButtonClicked);
+
+            Assert.Equal(0, Inventory.AvailableUpgradeKits);
+            Assert.Equal("0", View<StatisticsView>("Statistics").UpgradeKitsLabel.text);
+            var saved = SavedInventory();
+            Assert.Equal(0, Number(saved["available_upgrade_kits"]));
+            Assert.Equal(1, Number(((ArrayList)saved["available_items"]).Cast<Hashtable>().Single(i => Number(i["item_id"]) == 20)["upgrades"]));
+            Assert.Equal(new[] { true, false, false }, card.UpgradeStars.Select(s => s.transform.Find("Enabled").gameObject.activeSelf));
+
+            // No kit left: the failure popup, and the binding keeps its one upgrade.
+            Tap(card, card.OnUpgradeButtonClicked);
+
+            AssertPopup("Not enough upgrade kits!", _popup.FailureSprite);
+            Assert.Equal(1, Inventory.GetUpgradeItem(bindings).Upgrades);
+            Assert.Equal(0, Inventory.AvailableUpgradeKits);
+        }
+        finally
+        {
+            LeaveStore();
+        }
+    }
 }

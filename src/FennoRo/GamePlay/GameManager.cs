@@ -1161,7 +1161,7 @@ namespace FennoRo.GamePlay
                     break;
 
                 case ChallengeType.SuperTimeAttack:
-                    if (CurrentLevel < LevelsPerChapter[CurrentChapter]) //not the last level
+                    if (CurrentLevel < LevelsPerChapter[CurrentChapter - 1]) //not the last level
                     {
                         valueString = TimeChallenge.BuildValueString(CurrentLevelName, ExtraChallengeValue);
                     }
@@ -1561,7 +1561,7 @@ namespace FennoRo.GamePlay
                     ExtraChallengeValue += LevelManager.PlayTime;
                     GhostData.Add(LevelManager.GetGhostData());
 
-                    if (CurrentLevel < LevelsPerChapter[CurrentChapter])
+                    if (CurrentLevel < LevelsPerChapter[CurrentChapter - 1])
                     {
                         LoadNextLevel();
                     }
@@ -1598,7 +1598,7 @@ namespace FennoRo.GamePlay
 
                     GhostData.Add(LevelManager.GetGhostData());
 
-                    if (CurrentLevel < LevelsPerChapter[Instance.CurrentChapter])
+                    if (CurrentLevel < LevelsPerChapter[Instance.CurrentChapter - 1])
                     {
                         LoadNextLevel();
                     }

@@ -372,7 +372,9 @@ namespace FennoRo.GamePlay
 
         public int GoldRewinds
         {
-            get { return 0; }
+            // Mended: answered 0 while the setter kept _goldRewinds, so a second gold rewind was
+            // lost, the save wrote 0 and the statistics panel showed two different totals.
+            get { return _goldRewinds; }
             set
             {
                 if (_goldRewinds == value) return;

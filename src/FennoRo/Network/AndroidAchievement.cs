@@ -56,7 +56,7 @@ namespace FennoRo.Network
                     AchievementId = "grp.YSG_ChallengeAFriend";
                     break;
                 case "CgkI8bnh8uQGEAIQAw":
-                    AchievementId = "grp.YSG_ChallengeAccpet";
+                    AchievementId = "grp.YSG_ChallengeAccept";
                     break;
                 case "CgkI8bnh8uQGEAIQBA":
                     AchievementId = "grp.YSG_ChallengeWin";
