@@ -34,8 +34,8 @@ namespace UnityEngine
 
         /// <summary>
         /// One frame: time step, pending Starts, messages posted from native code, FixedUpdate, its coroutines, Update, the coroutines
-        /// waiting on null, seconds, other coroutines or downloads, LateUpdate, the end-of-frame
-        /// coroutines, then the deferred destroys.
+        /// waiting on null, seconds, other coroutines or downloads, LateUpdate, the deferred destroys,
+        /// then the end-of-frame coroutines.
         /// </summary>
         public static void RunFrame()
         {
@@ -65,8 +65,17 @@ namespace UnityEngine
             SendToStarted("Update");
             ResumeCoroutines(CoroutinePhase.Update);
             SendToStarted("LateUpdate");
+            DestroyPending();
             ResumeCoroutines(CoroutinePhase.EndOfFrame);
+            DestroyPending();
+        }
 
+        /// <summary>
+        /// As in Unity, objects destroyed during the frame die after the updates and before the
+        /// end of the frame.
+        /// </summary>
+        private static void DestroyPending()
+        {
             while (_pendingDestroys.Count > 0)
             {
                 Object obj = _pendingDestroys[0];
