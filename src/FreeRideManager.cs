@@ -350,9 +350,9 @@ public class FreeRideManager : LevelManager
         try
         {
             TravelledDistance = snapshot.ExtraLerpingValues[snapshot.ExtraLerpingValues.Count - 1].x;
-            // Resets the previous position so the next distance delta starts from the restored
-            // state.
-            _previousYetiPosition = Vector3.zero;
+            // Resets the previous position so the next distance delta starts from where the yeti
+            // is now, not from the world origin.
+            _previousYetiPosition = YetiPlayer.Transform.position;
         }
         catch (System.Exception)
         {

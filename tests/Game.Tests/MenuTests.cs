@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Text.Json.Nodes;
 using FennoRo.GamePlay;
+using FennoRo.Network;
 using RalviTra.Library.Audio;
 using RalviTra.Library.IO;
 using UnityEngine;
@@ -79,7 +80,8 @@ public class MenuTests
         // Two gold rewinds bought: item 9 gives one each.
         inventory.AddItem(9);
         inventory.AddItem(9);
-        // What the Java side answers to the achievements request: one of three unlocked.
+        // The game asks Java for the achievements (as at the start); the answer: one of three unlocked.
+        NetworkManager.Instance.AchievementManager.Initialize();
         GameObject.Find("GameManagerAgent").SendMessage("AchievementsResult",
             "id:CgkI8bnh8uQGEAIQAA;state:0;name:Chapter 1;description:Finish chapter 1|id:CgkI8bnh8uQGEAIQAQ;state:1;name:Chapter 2;description:Finish chapter 2|id:CgkI8bnh8uQGEAIQAg;state:2;name:Challenger;description:Challenge a friend");
 
@@ -385,7 +387,7 @@ public class MenuTests
     /// <summary>
     /// The console while the action runs: the engine stand-in logs OpenURL and Quit there.
     /// </summary>
-    private static string Log(Action action)
+    private static string Log(System.Action action)
     {
         TextWriter console = Console.Out;
         var log = new StringWriter();

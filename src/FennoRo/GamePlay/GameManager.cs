@@ -1161,7 +1161,7 @@ namespace FennoRo.GamePlay
                     break;
 
                 case ChallengeType.SuperTimeAttack:
-                    if (CurrentLevel < LevelsPerChapter[CurrentChapter - 1]) //not the last level
+                    if (CurrentLevel >= LevelsPerChapter[CurrentChapter - 1]) //the last level: the chapter's total time
                     {
                         valueString = TimeChallenge.BuildValueString(CurrentLevelName, ExtraChallengeValue);
                     }
@@ -1529,9 +1529,18 @@ namespace FennoRo.GamePlay
             // When both challenges are set, the outgoing one takes priority.
             if (OutgoingChallenge != null)
             {
+                UpdateOutgoingChallenge();
+
+                // A super time challenge goes on with the chapter's next level and is sent after
+                // the last one, with the time and ghosts of them all.
+                if (OutgoingChallenge.ChallengeType == ChallengeType.SuperTimeAttack && CurrentLevel < LevelsPerChapter[CurrentChapter - 1])
+                {
+                    return;
+                }
+
                 #region Save the ghost before we go
 
-                // The ghost list is built before UpdateOutgoingChallenge runs.
+                // The ghost list is built after UpdateOutgoingChallenge has added this level's ghost.
                 var ghosts = new List<Hashtable>();
 
                 if (OutgoingChallenge.ChallengeType == ChallengeType.SuperTimeAttack)
@@ -1544,8 +1553,6 @@ namespace FennoRo.GamePlay
                 }
 
                 #endregion
-
-                UpdateOutgoingChallenge();
 
                 LevelEndView levelEndView = _levelUI.GetUIView("LevelEnd").GetComponent<LevelEndView>();
                 // Marks the button as sending until OutgoingChallengeCreated reports back.

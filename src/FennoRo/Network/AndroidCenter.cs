@@ -16,6 +16,12 @@ namespace FennoRo.Network
 
     private static readonly List<Leaderboard> Leaderboards = new List<Leaderboard>();
 
+    /// <summary>
+    /// The one handler that passes Java's achievement results to the latest GetAllAchievements
+    /// callback.
+    /// </summary>
+    private static NativeListener.AchievementResultDelegate _achievementResultHandler;
+
     private AndroidJavaObject _java;
 
     public AndroidCenter()
@@ -74,9 +80,11 @@ namespace FennoRo.Network
         return;
       }
 
-      // Each call adds another handler and none is removed, so later results also reach every
-      // earlier callback.
-      NativeListener.AchievementResultEvent += (e) => AchievementResult(e, callback);
+      // Each call replaces the handler, so a result reaches only the latest callback instead of
+      // every callback ever given.
+      NativeListener.AchievementResultEvent -= _achievementResultHandler;
+      _achievementResultHandler = (e) => AchievementResult(e, callback);
+      NativeListener.AchievementResultEvent += _achievementResultHandler;
 
       _java.Call("GetAchievements");
     }
