@@ -28,8 +28,6 @@ public class StatisticsView : NGUIView
         inventory.UpgradeKitsUpdatedEvent += this.UpgradeKyesUpdated;
 
         NetworkManager.Instance.AchievementManager.AchievementUpdatedEvent += this.AchievementsUpdated;
-        // Mended: the list arrives (and, on Android, comes back after each unlock) by this event
-        // alone, so without it the count stayed at what Awake read, "0/0" before the first load.
         NetworkManager.Instance.AchievementManager.AchievementsLoadedEvent += this.AchievementsLoaded;
 
         // The coin count uses the "n0" format: whole number with group separators, so 12345 shows

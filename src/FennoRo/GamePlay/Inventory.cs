@@ -372,8 +372,6 @@ namespace FennoRo.GamePlay
 
         public int GoldRewinds
         {
-            // Mended: answered 0 while the setter kept _goldRewinds, so a second gold rewind was
-            // lost, the save wrote 0 and the statistics panel showed two different totals.
             get { return _goldRewinds; }
             set
             {
