@@ -117,8 +117,7 @@ public class GameStoreView : NGUIView
 
         GameManager.Instance.LevelManager.YetiPlayer.YetiInput.RewindInput.Enabled = true;
 
-        // Ends under "Store", while Show started it as "InGame_Store".
-        Analytics.EndTimedEvent("Store", new Dictionary<string, object>
+        Analytics.EndTimedEvent("InGame_Store", new Dictionary<string, object>
         {
             { "made_purchase",GameManager.Instance.HasBoughtItem},
             { "made_iap",GameManager.Instance.HasBoughtIAP}

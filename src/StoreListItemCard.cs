@@ -230,7 +230,7 @@ public class StoreListItemCard : MonoBehaviour
         ParentView.OnCardClicked(this);
     }
 
-    public void Expand()
+    private void Expand()
     {
         if (_expandState == ExpandState.Expanded || _expandState == ExpandState.Expanding)
         {

@@ -23,15 +23,6 @@ public class TrickInfoView : NGUIView
     {
         base.Awake();
 
-        if (TricksLabel == null)
-        {
-            Debug.LogError("Error in TrickInfoView: TricksLabel not set in the inspector.", gameObject);
-        }
-        if (PointsLabel == null)
-        {
-            Debug.LogError("Error in TrickInfoView: PointsLabel not set in the inspector.", gameObject);
-        }
-
         // The level UI is made once the level is ready, so the player is there already; a level
         // loaded later under the same UI (a free ride restart) comes through LevelLoadedEvent.
         GameManager.Instance.LevelLoadedEvent += LevelLoadedEvent;

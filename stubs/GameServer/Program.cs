@@ -11,8 +11,7 @@ namespace StudioServer
 
         public static void Main(string[] args)
         {
-            string portText = args.Length > 0 ? args[0] : Environment.GetEnvironmentVariable("GAME_SERVER_PORT");
-            int port = string.IsNullOrEmpty(portText) ? DefaultPort : int.Parse(portText, CultureInfo.InvariantCulture);
+            int port = args.Length > 0 ? int.Parse(args[0], CultureInfo.InvariantCulture) : DefaultPort;
 
             GameServer server = new GameServer(port);
             server.Start();

@@ -10,7 +10,7 @@ namespace UnityEngine
     {
         private readonly string _className;
 
-        public AndroidJavaObject(string className, params object[] args)
+        public AndroidJavaObject(string className)
         {
             _className = className;
         }
@@ -36,17 +36,13 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// A static field holding an object answers with an object standing for that Java helper,
-        /// named after the field (e.g. "NotificationHelper"); other fields read as the type's default.
+        /// The scripts read only static fields holding a Java helper: the answer is an object
+        /// standing for it, named after the field (e.g. "NotificationHelper").
         /// </summary>
         public FieldType GetStatic<FieldType>(string fieldName)
         {
             Debug.Log("JNI: " + _className + "." + fieldName);
-            if (typeof(FieldType) == typeof(AndroidJavaObject))
-            {
-                return (FieldType)(object)new AndroidJavaObject(fieldName);
-            }
-            return default(FieldType);
+            return (FieldType)(object)new AndroidJavaObject(fieldName);
         }
 
         private void Log(string methodName, object[] args)

@@ -3,7 +3,7 @@ namespace UnityEngine
 {
     public class Camera : Behaviour
     {
-        public bool orthographic { get; set; }
+        public bool orthographic { get; }
 
         public bool isOrthoGraphic
         {
@@ -24,7 +24,7 @@ namespace UnityEngine
 
         public Ray ScreenPointToRay(Vector3 position)
         {
-            return new Ray(position, Vector3.forward);
+            return new Ray();
         }
     }
 }

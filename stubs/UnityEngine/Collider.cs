@@ -16,7 +16,7 @@ namespace UnityEngine
 
     public class SphereCollider : Collider
     {
-        public float radius { get; set; } = 0.5f;
+        public float radius { get; } = 0.5f;
     }
 
     public class PhysicMaterial : Object

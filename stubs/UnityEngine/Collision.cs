@@ -3,16 +3,16 @@ namespace UnityEngine
 {
     public struct ContactPoint
     {
-        public Vector3 normal { get; set; }
+        public Vector3 normal { get; }
     }
 
     public class Collision
     {
-        public Collider collider { get; set; }
+        public Collider collider { get; }
 
-        public ContactPoint[] contacts { get; set; }
+        public ContactPoint[] contacts { get; }
 
-        public Vector3 relativeVelocity { get; set; }
+        public Vector3 relativeVelocity { get; }
 
         public GameObject gameObject
         {

@@ -68,11 +68,6 @@ namespace UnityEngine
             get { return GetComponent<Collider>(); }
         }
 
-        public Collider2D collider2D
-        {
-            get { return GetComponent<Collider2D>(); }
-        }
-
         public Animation animation
         {
             get { return GetComponent<Animation>(); }
@@ -81,11 +76,6 @@ namespace UnityEngine
         public Renderer renderer
         {
             get { return GetComponent<Renderer>(); }
-        }
-
-        public Camera camera
-        {
-            get { return GetComponent<Camera>(); }
         }
 
         public void SetActive(bool value)
@@ -262,11 +252,6 @@ namespace UnityEngine
             return EngineLoop.SceneObjects.Find(o => o.name == name && o.activeInHierarchy);
         }
 
-        public void SendMessage(string methodName)
-        {
-            SendMessage(methodName, null);
-        }
-
         /// <summary>
         /// Calls the method of that name (with the value if it takes one) on every component.
         /// </summary>
@@ -333,7 +318,6 @@ namespace UnityEngine
                 {
                     component._destroyed = true;
                 }
-                gameObject._transform._destroyed = true;
                 gameObject._destroyed = true;
                 EngineLoop.SceneObjects.Remove(gameObject);
             }

@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public enum HideFlags
     {
-        None = 0,
         HideAndDontSave = 13
     }
 }

@@ -31,9 +31,7 @@ namespace UnityEngine
 
         public Color GetColor(string propertyName)
         {
-            Color color;
-            _colors.TryGetValue(propertyName, out color);
-            return color;
+            return _colors.GetValueOrDefault(propertyName);
         }
 
         public void SetColor(string propertyName, Color color)
@@ -43,9 +41,7 @@ namespace UnityEngine
 
         public Texture GetTexture(string propertyName)
         {
-            Texture texture;
-            _textures.TryGetValue(propertyName, out texture);
-            return texture;
+            return _textures.GetValueOrDefault(propertyName);
         }
 
         public void SetTexture(string propertyName, Texture texture)

@@ -150,9 +150,10 @@ namespace UnityEngine
 
         /// <summary>
         /// Clones a GameObject (or the GameObject of a component, returning the clone's matching
-        /// component) with its components and children into the scene. Fields are copied shallowly;
-        /// references to objects inside the cloned hierarchy (also inside arrays, lists and
-        /// [Serializable] classes) point to the clones. Awake and OnEnable run afterwards.
+        /// component; the scripts instantiate nothing else) with its components and children into
+        /// the scene. Fields are copied shallowly; references to objects inside the cloned hierarchy
+        /// (also inside arrays, lists and [Serializable] classes) point to the clones. Awake and
+        /// OnEnable run afterwards.
         /// </summary>
         private static Object Clone(Object original, bool place, Vector3 position, Quaternion rotation)
         {
@@ -162,11 +163,7 @@ namespace UnityEngine
                 return null;
             }
             Component originalComponent = original as Component;
-            GameObject source = originalComponent != null ? originalComponent.gameObject : original as GameObject;
-            if (source == null)
-            {
-                return (Object)original.MemberwiseClone();
-            }
+            GameObject source = originalComponent != null ? originalComponent.gameObject : (GameObject)original;
 
             Dictionary<Object, Object> clones = new Dictionary<Object, Object>();
             GameObject clone = source.CloneHierarchy(null, clones);

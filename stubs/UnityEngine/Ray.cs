@@ -1,17 +1,8 @@
-// Stand-in for UnityEngine's Ray and RaycastHit (engine not available here).
+// Stand-in for UnityEngine's Ray and RaycastHit (no physics engine here: nothing reads a ray, and no cast hits).
 namespace UnityEngine
 {
     public struct Ray
     {
-        public Ray(Vector3 origin, Vector3 direction)
-        {
-            this.origin = origin;
-            this.direction = direction.normalized;
-        }
-
-        public Vector3 origin { get; }
-
-        public Vector3 direction { get; }
     }
 
     public struct RaycastHit

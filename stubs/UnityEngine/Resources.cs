@@ -49,16 +49,11 @@ namespace UnityEngine
         }
 
         /// <summary>
-        /// The asset if it is of that type; for a component type, that component of a prefab's root.
+        /// The asset if it is of that type.
         /// </summary>
         public static Object Load(string path, Type systemTypeInstance)
         {
             Object asset = Load(path);
-            GameObject gameObject = asset as GameObject;
-            if (gameObject != null && typeof(Component).IsAssignableFrom(systemTypeInstance))
-            {
-                return gameObject.GetComponent(systemTypeInstance);
-            }
             return systemTypeInstance.IsInstanceOfType(asset) ? asset : null;
         }
 

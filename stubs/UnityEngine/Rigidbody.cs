@@ -16,7 +16,7 @@ namespace UnityEngine
 
         public float angularDrag { get; set; } = 0.05f;
 
-        public float mass { get; set; } = 1f;
+        public float mass { get; } = 1f;
 
         public bool isKinematic { get; set; }
 

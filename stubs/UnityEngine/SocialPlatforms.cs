@@ -26,14 +26,14 @@ namespace UnityEngine.SocialPlatforms
 
     public interface IAchievement
     {
-        string id { get; set; }
+        string id { get; }
 
-        double percentCompleted { get; set; }
+        double percentCompleted { get; }
     }
 
     public interface IAchievementDescription
     {
-        string id { get; set; }
+        string id { get; }
 
         string title { get; }
 
@@ -52,7 +52,7 @@ namespace UnityEngine.SocialPlatforms
     {
         string userID { get; }
 
-        long value { get; set; }
+        long value { get; }
 
         DateTime date { get; }
 

@@ -9,6 +9,11 @@ namespace UnityEngine
 
         public static float deltaTime { get; private set; }
 
+        /// <summary>
+        /// The frame step whatever the timeScale (what NGUI's tweens and springs advance by).
+        /// </summary>
+        public static float unscaledDeltaTime { get; private set; }
+
         public static float time
         {
             get { return (float)_time; }
@@ -35,6 +40,7 @@ namespace UnityEngine
 
         internal static void Advance(float step)
         {
+            unscaledDeltaTime = step;
             deltaTime = step * _timeScale;
             _time += deltaTime;
             _realtime += step;

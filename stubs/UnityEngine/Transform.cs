@@ -72,11 +72,6 @@ namespace UnityEngine
             get { return rotation * Vector3.up; }
         }
 
-        public Vector3 forward
-        {
-            get { return rotation * Vector3.forward; }
-        }
-
         public Matrix4x4 localToWorldMatrix
         {
             get

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's Vector2 (engine not available here).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -80,11 +79,6 @@ namespace UnityEngine
         public static implicit operator Vector3(Vector2 v)
         {
             return new Vector3(v.x, v.y, 0f);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1})", x, y);
         }
     }
 }

@@ -1,6 +1,5 @@
 // Stand-in for UnityEngine's Vector3 (engine not available here).
 using System;
-using System.Globalization;
 
 namespace UnityEngine
 {
@@ -160,11 +159,6 @@ namespace UnityEngine
         public static Vector3 operator /(Vector3 a, float d)
         {
             return new Vector3(a.x / d, a.y / d, a.z / d);
-        }
-
-        public override string ToString()
-        {
-            return string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
         }
     }
 }

@@ -12,16 +12,11 @@ namespace UnityEngine
     {
         private readonly MultipartFormDataContent _content = new MultipartFormDataContent();
 
-        public void AddField(string fieldName, string value)
-        {
-            _content.Add(new StringContent(value), fieldName);
-        }
-
-        public void AddBinaryData(string fieldName, byte[] contents, string fileName = null, string mimeType = null)
+        public void AddBinaryData(string fieldName, byte[] contents, string fileName, string mimeType)
         {
             ByteArrayContent part = new ByteArrayContent(contents);
-            part.Headers.ContentType = new MediaTypeHeaderValue(mimeType ?? "application/octet-stream");
-            _content.Add(part, fieldName, fileName ?? fieldName + ".dat");
+            part.Headers.ContentType = new MediaTypeHeaderValue(mimeType);
+            _content.Add(part, fieldName, fileName);
         }
 
         internal HttpContent Content

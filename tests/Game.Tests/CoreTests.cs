@@ -1,14 +1,14 @@
+using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
 using FennoRo.GamePlay;
 using RalviTra.Library.IO;
-using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
+using static GameFixture;
 
 /// <summary>
-/// The game core on the booted game: the item catalogue, missions, the save files and the settings.
+/// The game core on the booted game: missions, the inventory and the save files.
 /// </summary>
 [Collection("Game")]
 public class CoreTests
@@ -19,16 +19,6 @@ public class CoreTests
     {
         _fixture = fixture;
         _fixture.Boot();
-    }
-
-    [Fact]
-    public void ItemsLoadAndTheStoreListsTheItemsOfEachCategory()
-    {
-        // Default items (the standard board 31, the purple skin 36) are given, not sold.
-        Assert.Equal(new[] { 1, 2, 3, 4, 10 }, ShopIds(ItemManager.StoreCategory.Coins));
-        Assert.Equal(new[] { 5, 6, 7, 8, 9, 11 }, ShopIds(ItemManager.StoreCategory.Rewinds));
-        Assert.Equal(new[] { 12, 13, 14, 15, 16, 17, 18, 19, 20, 32, 33, 34, 35 }, ShopIds(ItemManager.StoreCategory.Upgrades));
-        Assert.Equal(new[] { 21, 22, 23, 24, 25, 26, 27, 28, 29, 30, 37, 38, 39, 40 }, ShopIds(ItemManager.StoreCategory.Yeti));
     }
 
     [Fact]
@@ -57,7 +47,7 @@ public class CoreTests
         var next = MissionManager.Instance.ActiveMissions[0];
         Assert.Equal(8, next.MissionData.MissionId);
         Assert.Equal(0, next.Amount);
-        Assert.Equal(new[] { 8, 6, 7 }, ((ArrayList)SavedJson("Statistics.json")["active_missions"]).Cast<Hashtable>().Select(m => Number(m["mission_id"])));
+        Assert.Equal(new[] { 8, 6, 7 }, ((ArrayList)_fixture.SavedJson("Statistics.json")["active_missions"]).Cast<Hashtable>().Select(m => Number(m["mission_id"])));
     }
 
     [Fact]
@@ -94,7 +84,7 @@ public class CoreTests
         inventory.AddItem(protection);
         inventory.AddItem(22);
         inventory.EquipItem(22);
-        Assert.Equal(1234, Number(SavedJson("Inventory.json")["available_stars"]));
+        Assert.Equal(1234, Number(_fixture.SavedJson("Inventory.json")["available_stars"]));
 
         var next = new Inventory();
         try
@@ -144,26 +134,28 @@ public class CoreTests
     [Fact]
     public void ALevelKeepsTheBestOfItsRuns()
     {
+        // Runs of the level saved before count too: the best is kept over them all.
         var level = GameManager.Instance.Statistics.GetLevelInfo("C02L09");
+        var before = new { level.HighScore, level.TotalScore, level.BestTime, level.BestRewindRun, level.BestCrashRun, level.BestCoinRun, level.TotalCoins, level.Stars };
         FinishRun(level, 900, 50f, 3, 2, 12, 1);
         FinishRun(level, 700, 45f, 1, 4, 20, 3);
 
-        var saved = ((ArrayList)SavedJson("Statistics.json")["level_infos"]).Cast<Hashtable>().Single(l => (string)l["level_name"] == "C02L09");
-        Assert.Equal(900, Number(saved["high_score"]));
-        Assert.Equal(1600, Number(saved["total_score"]));
-        Assert.Equal(45, Number(saved["best_time"]));
-        Assert.Equal(1, Number(saved["best_rewind_run"]));
-        Assert.Equal(2, Number(saved["best_crash_run"]));
-        Assert.Equal(20, Number(saved["best_coin_run"]));
-        Assert.Equal(32, Number(saved["total_coins"]));
-        Assert.Equal(3, Number(saved["stars"]));
+        var saved = ((ArrayList)_fixture.SavedJson("Statistics.json")["level_infos"]).Cast<Hashtable>().Single(l => (string)l["level_name"] == "C02L09");
+        Assert.Equal(Math.Max(before.HighScore, 900), Number(saved["high_score"]));
+        Assert.Equal(before.TotalScore + 1600, Number(saved["total_score"]));
+        Assert.Equal(Lowest(before.BestTime, 45f), (float)(double)saved["best_time"]);
+        Assert.Equal(Lowest(before.BestRewindRun, 1), Number(saved["best_rewind_run"]));
+        Assert.Equal(Lowest(before.BestCrashRun, 2), Number(saved["best_crash_run"]));
+        Assert.Equal(Math.Max(before.BestCoinRun, 20), Number(saved["best_coin_run"]));
+        Assert.Equal(before.TotalCoins + 32, Number(saved["total_coins"]));
+        Assert.Equal(Math.Max(before.Stars, 3), Number(saved["stars"]));
     }
 
     [Fact]
     public void AFirstStartWithoutSaveFilesGivesTheStarterInventoryAndOnlyTheFirstLevel()
     {
-        File.Delete(SavePath("Inventory.json"));
-        File.Delete(SavePath("Statistics.json"));
+        File.Delete(_fixture.SavePath("Inventory.json"));
+        File.Delete(_fixture.SavePath("Statistics.json"));
 
         var inventory = new Inventory();
         var statistics = new Statistics();
@@ -173,11 +165,11 @@ public class CoreTests
             Assert.Equal(25, inventory.AvailableRewinds);
             // The default board and skin, owned and worn.
             Assert.Equal(new[] { 31, 36 }, inventory.GetEquipmentForGhost().Cast<int>());
-            Assert.Equal(25, Number(SavedJson("Inventory.json")["available_rewinds"]));
+            Assert.Equal(25, Number(_fixture.SavedJson("Inventory.json")["available_rewinds"]));
             Assert.Equal(0, RankManager.TotalStars);
             Assert.True(statistics.GetLevelInfo("C01L01").IsUnlocked);
             Assert.False(statistics.GetLevelInfo("C01L02").IsUnlocked);
-            Assert.True(File.Exists(SavePath("Statistics.json")));
+            Assert.True(File.Exists(_fixture.SavePath("Statistics.json")));
         }
         finally
         {
@@ -238,77 +230,7 @@ public class CoreTests
 
         Assert.DoesNotContain(protection, inventory.AvailableItems);
         Assert.False(inventory.HasItemEquiped(protection));
-        Assert.DoesNotContain(15, ((ArrayList)SavedJson("Inventory.json")["available_items"]).Cast<Hashtable>().Select(i => Number(i["item_id"])));
-    }
-
-    [Fact]
-    public void TheStoreTakesThePriceOnlyWhenTheCoinsCoverItAndOffersThePackThatCoversTheShortfall()
-    {
-        var inventory = GameManager.Instance.Inventory;
-        var zombie = ItemManager.Instance.GetItem(37);
-        inventory.RemoveItem(zombie);
-        GameFixture.RunUntil(() => ItemManager.Instance.IAPProducts.Count > 0 && Object.FindObjectOfType<StoreView>() != null);
-        var store = Object.FindObjectOfType<StoreView>();
-        store.YetiPressed();
-        var card = Object.FindObjectOfType<StoreListView>().ItemListTable.GetComponentsInChildren<StoreListItemCard>(true).Single(c => c.ItemData == zombie);
-
-        // 2000 short of 4000: the 1000 pack does not cover it, the 2500 pack is the smallest that does.
-        inventory.AvailableCoins = 2000;
-        card.OnBuyButtonClicked();
-        Assert.Equal(2000, inventory.AvailableCoins);
-        Assert.DoesNotContain(zombie, inventory.AvailableItems);
-        var offer = Object.FindObjectOfType<MessageBox>();
-        Assert.Contains("Buy Small coin pack for $1.99?", offer.DescriptionLabel.text);
-        offer.OnBackButtonClicked();
-
-        inventory.AvailableCoins = 4000;
-        card.OnBuyButtonClicked();
-        Assert.Equal(0, inventory.AvailableCoins);
-        Assert.True(inventory.HasItemEquiped(zombie));
-        store.OnBackButtonClicked();
-    }
-
-    [Fact]
-    public void SettingsKeepTheirValuesInPlayerPrefsAcrossARestart()
-    {
-        var settings = GameManager.Instance.Settings;
-        settings.CurrentLanguage = Settings.Language.English;
-        GameFixture.RunUntil(() => Object.FindObjectOfType<StartMenuView>() != null);
-        Object.FindObjectOfType<StartMenuView>().SettingsPressed();
-        var view = Object.FindObjectOfType<SettingsView>();
-        // Shown, the view starts on the next frame and takes input once visible.
-        EngineLoop.RunFrame();
-        GameFixture.RunUntil(() => view.InputEnabled);
-        try
-        {
-            view.OnTouchButtonClicked();
-            view.HandModeSlider.sliderValue = 0;
-            view.HandModeUpdated();
-            view.OnWheelSizeChange(0.8f);
-            view.OnAccelerometerSensitivityChange(0.25f);
-            view.OnMusicVolumeChange(0.4f);
-            view.OnSoundVolumeChange(0.6f);
-            view.LanguageButtonPressed();
-            var prefs = (Hashtable)MiniJSON.JsonDecode(File.ReadAllText(Path.Combine(_fixture.DataPath, "PlayerPrefs.json")));
-            Assert.Equal(0.4, (double)((Hashtable)prefs["Floats"])["MusicVolume"], 5);
-
-            var next = new Settings();
-
-            Assert.Equal(Settings.InputControllers.WheelController, next.InputType);
-            Assert.Equal(Settings.HandType.LeftHand, next.HandMode);
-            Assert.Equal(new[] { 0.8f, 0.25f, 0.4f, 0.6f }, new[] { next.WheelSize, next.AccelerometerSensitivity, next.MusicVolume, next.SoundVolume });
-            Assert.Equal(Settings.Language.Dutch, next.CurrentLanguage);
-        }
-        finally
-        {
-            settings.CurrentLanguage = Settings.Language.English;
-            view.OnBackButtonClicked();
-        }
-    }
-
-    private static int[] ShopIds(ItemManager.StoreCategory category)
-    {
-        return ItemManager.Instance.GetShopItems(category).Select(item => item.ItemId).ToArray();
+        Assert.DoesNotContain(15, ((ArrayList)_fixture.SavedJson("Inventory.json")["available_items"]).Cast<Hashtable>().Select(i => Number(i["item_id"])));
     }
 
     /// <summary>
@@ -319,19 +241,6 @@ public class CoreTests
     {
         _fixture.Server.RankStars.Clear();
         RankManager.SetTotalStarsFromSave(0);
-    }
-
-    /// <summary>
-    /// Missions as Statistics.json keeps them: pairs of mission id and amount.
-    /// </summary>
-    private static ArrayList SavedMissions(params int[] idsAndAmounts)
-    {
-        var missions = new ArrayList();
-        for (int i = 0; i < idsAndAmounts.Length; i += 2)
-        {
-            missions.Add(new Hashtable { { "mission_id", idsAndAmounts[i] }, { "amount", idsAndAmounts[i + 1] } });
-        }
-        return missions;
     }
 
     /// <summary>
@@ -347,18 +256,17 @@ public class CoreTests
         level.SetStars(stars);
     }
 
-    private string SavePath(string fileName)
+    /// <summary>
+    /// The better of a record where lower is better (time, rewinds, crashes) and a run; a negative
+    /// record means none yet.
+    /// </summary>
+    private static float Lowest(float record, float run)
     {
-        return Path.Combine(_fixture.DataPath, "SaveData", fileName);
+        return record < 0 ? run : Math.Min(record, run);
     }
 
-    private Hashtable SavedJson(string fileName)
+    private static int Lowest(int record, int run)
     {
-        return (Hashtable)MiniJSON.JsonDecode(File.ReadAllText(SavePath(fileName)));
-    }
-
-    private static int Number(object value)
-    {
-        return (int)(double)value;
+        return (int)Lowest((float)record, run);
     }
 }

@@ -1,11 +1,11 @@
 using System;
 using System.Linq;
-using System.Reflection;
 using FennoRo.GamePlay;
 using FennoRo.Network;
 using StudioServer;
 using UnityEngine;
 using Xunit;
+using static GameFixture;
 
 /// <summary>
 /// Issue 8, second part: free ride, cutscenes, achievements through Play Games (the Android centre
@@ -135,7 +135,7 @@ public class FreeRideCutsceneTests : IDisposable
     {
         UIManager menu = LevelScene.MenuUI();
         GameManager.Instance.Statistics.GetLevelInfo("C02L01").Unlock();
-        ExpectCutscene("C02Cutscene", 60f);
+        LevelScene.ExpectCutscene("C02Cutscene", 60f);
         menu.GetUIView("StartMenu").GetComponent<StartMenuView>().OnStoryButtonClicked();
         EngineLoop.RunFrames(5);
         LevelButton button = menu.GetUIView("LevelLoad").GetComponentsInChildren<LevelButton>(true).Single(b => b.ChapterIndex == 2 && b.LevelIndex == 1);
@@ -313,8 +313,7 @@ public class FreeRideCutsceneTests : IDisposable
         cameraObject.AddComponent<PostRewindEffect>();
         GameCamera gameCamera = cameraObject.AddComponent<GameCamera>();
 
-        MethodInfo buildYeti = typeof(LevelScene).GetMethod("BuildYeti", BindingFlags.NonPublic | BindingFlags.Static);
-        YetiPlayer yeti = (YetiPlayer)buildYeti.Invoke(null, new object[] { Child(root, "YetiPlayer") });
+        YetiPlayer yeti = LevelScene.BuildYeti(Child(root, "YetiPlayer"));
         yeti.LeftJoints.LowerArm.gameObject.AddComponent<BoxCollider>();
 
         GameObject start = Child(root, "FRStart");
@@ -341,34 +340,6 @@ public class FreeRideCutsceneTests : IDisposable
     private static FreeRideTrigger[] Pieces(FreeRideManager freeRide)
     {
         return freeRide.GetComponentsInChildren<FreeRideTrigger>();
-    }
-
-    /// <summary>
-    /// The cutscene scene, built when the game loads it: the object with the CutsceneManager and
-    /// the cutscene's animation, whose clip lasts the given seconds. The cutscene's own audio set
-    /// is not shipped; the game set holds the cutscene music.
-    /// </summary>
-    private static void ExpectCutscene(string sceneName, float seconds)
-    {
-        Action<string> build = null;
-        build = name =>
-        {
-            if (name != sceneName)
-            {
-                return;
-            }
-            Application.LevelLoadRequested -= build;
-            GameObject root = new GameObject(sceneName);
-            root.SetActive(false);
-            Animation animation = root.AddComponent<Animation>();
-            animation.clip = new AnimationClip { name = sceneName, length = seconds };
-            Child(root, "Overlay").AddComponent<CutsceneAnimationEvents>();
-            CutsceneManager cutscene = root.AddComponent<CutsceneManager>();
-            cutscene.Animation = animation;
-            cutscene.AudioData = Resources.Load<TextAsset>("Audio/Game");
-            root.SetActive(true);
-        };
-        Application.LevelLoadRequested += build;
     }
 
     /// <summary>
@@ -426,12 +397,5 @@ public class FreeRideCutsceneTests : IDisposable
         NetworkManager.Instance.ChallengeManager.LoadAllChallenges();
         GameFixture.RunUntil(() => NetworkManager.Instance.ChallengeManager.Challenges.Any(c => c.ChallengeId == stored.ChallengeId));
         return stored;
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        GameObject child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child;
     }
 }

@@ -1,8 +1,11 @@
 using System;
+using System.Collections;
 using System.Diagnostics;
 using System.IO;
+using System.Text.Json.Nodes;
 using System.Threading;
 using FennoRo.GamePlay;
+using RalviTra.Library.IO;
 using StudioServer;
 using UnityEngine;
 using Xunit;
@@ -57,6 +60,75 @@ public sealed class GameFixture : IDisposable
             EngineLoop.RunFrame();
             Thread.Sleep(1);
         }
+    }
+
+    public string SavePath(string fileName)
+    {
+        return Path.Combine(DataPath, "SaveData", fileName);
+    }
+
+    /// <summary>
+    /// A save file (Inventory.json, Statistics.json) as the game last wrote it.
+    /// </summary>
+    public Hashtable SavedJson(string fileName)
+    {
+        return (Hashtable)MiniJSON.JsonDecode(File.ReadAllText(SavePath(fileName)));
+    }
+
+    /// <summary>
+    /// The PlayerPrefs as the engine stand-in keeps them: "Ints", "Floats" and "Strings" by key.
+    /// </summary>
+    public JsonNode SavedPrefs()
+    {
+        return JsonNode.Parse(File.ReadAllText(Path.Combine(DataPath, "PlayerPrefs.json")));
+    }
+
+    /// <summary>
+    /// A whole number read by MiniJSON, which reads every number as a double.
+    /// </summary>
+    public static int Number(object value)
+    {
+        return Convert.ToInt32(value);
+    }
+
+    /// <summary>
+    /// Active missions as Statistics.json keeps them: pairs of mission id and amount.
+    /// </summary>
+    public static ArrayList SavedMissions(params int[] idsAndAmounts)
+    {
+        var missions = new ArrayList();
+        for (int i = 0; i < idsAndAmounts.Length; i += 2)
+        {
+            missions.Add(new Hashtable { { "mission_id", idsAndAmounts[i] }, { "amount", idsAndAmounts[i + 1] } });
+        }
+        return missions;
+    }
+
+    /// <summary>
+    /// The console while the action runs: the engine stand-in logs OpenURL, Quit and the game's
+    /// Debug.Log there.
+    /// </summary>
+    public static string Log(Action action)
+    {
+        TextWriter console = Console.Out;
+        var log = new StringWriter();
+        Console.SetOut(TextWriter.Synchronized(log));
+        try
+        {
+            action();
+        }
+        finally
+        {
+            Console.SetOut(console);
+        }
+        return log.ToString();
+    }
+
+    public static GameObject Child(GameObject parent, string name)
+    {
+        var child = new GameObject(name);
+        child.transform.parent = parent.transform;
+        return child;
     }
 
     public void Dispose()

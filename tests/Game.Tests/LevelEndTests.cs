@@ -1,13 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using FennoRo.GamePlay;
 using FennoRo.Network;
-using RalviTra.Library.IO;
 using UnityEngine;
 using Xunit;
+using static GameFixture;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -46,12 +45,10 @@ public class LevelEndTests : IDisposable
     {
         // The Play Games list as Java sends it: the achievements this run earns, and one it does not.
         SendAchievements(RewindNo, CoinsAll, Score1);
-        MissionManager.Instance.InitActiveMissions(Missions(2, 0, 3, 0, 5, 0), true);
+        MissionManager.Instance.InitActiveMissions(SavedMissions(2, 0, 3, 0, 5, 0), true);
         var inventory = GameManager.Instance.Inventory;
         int coins = inventory.AvailableCoins;
-        List<Coin> levelCoins;
-        LevelScene scene = PlayWithCoins(1, 2, 3, out levelCoins);
-        TakeCoins(scene, levelCoins);
+        LevelScene scene = PlayAndTakeCoins(3);
         Backflips(scene, 1);
         ReachEnd(scene);
 
@@ -134,12 +131,10 @@ public class LevelEndTests : IDisposable
     {
         // One star short of rank 1; mission 1 asks 20 coins in one level for 100 coins and a star.
         RankManager.SetTotalStarsFromSave(2);
-        MissionManager.Instance.InitActiveMissions(Missions(1, 0, 3, 0, 6, 0), true);
+        MissionManager.Instance.InitActiveMissions(SavedMissions(1, 0, 3, 0, 6, 0), true);
         var inventory = GameManager.Instance.Inventory;
         int coins = inventory.AvailableCoins;
-        List<Coin> levelCoins;
-        LevelScene scene = PlayWithCoins(1, 2, 10, out levelCoins);
-        TakeCoins(scene, levelCoins);
+        LevelScene scene = PlayAndTakeCoins(10);
         Backflips(scene, 0);
         ReachEnd(scene);
 
@@ -153,7 +148,7 @@ public class LevelEndTests : IDisposable
         Assert.Equal(1, RankManager.CurrentRank);
         // The coins of the level, the mission's 100 and rank 1's 500.
         Assert.Equal(coins + 20 + 100 + 500, inventory.AvailableCoins);
-        Assert.Equal(3, Number(SavedStatistics()["total_stars"]));
+        Assert.Equal(3, Number(_fixture.SavedJson("Statistics.json")["total_stars"]));
 
         popup.Clicked();
         RankPopupView rankPopup = Shown(ui, "RankPopup").GetComponent<RankPopupView>();
@@ -194,7 +189,7 @@ public class LevelEndTests : IDisposable
         UIManager ui = LevelScene.LevelUI();
         Shown(ui, "SlotMachine").GetComponent<SlotMachineView>().OnContinuePressed();
         LevelEndView levelEnd = Shown(ui, "LevelEnd").GetComponent<LevelEndView>();
-        ExpectCutscene("C02Cutscene");
+        LevelScene.ExpectCutscene("C02Cutscene", 1f);
         LevelScene next = LevelScene.Expect("C02L01");
 
         levelEnd.OnNextButtonClicked();
@@ -208,9 +203,7 @@ public class LevelEndTests : IDisposable
     [Fact]
     public void ALevelFinishedWithinASecondCountsItsCoinsAndTimeIntoTheirOwnLabelsAndStopsTheTick()
     {
-        List<Coin> levelCoins;
-        LevelScene scene = PlayWithCoins(1, 2, 3, out levelCoins);
-        TakeCoins(scene, levelCoins);
+        LevelScene scene = PlayAndTakeCoins(3);
         ReachEnd(scene);
         Assert.True(scene.LevelManager.PlayTime < 1f);
         UIManager ui = LevelScene.LevelUI();
@@ -247,32 +240,6 @@ public class LevelEndTests : IDisposable
         return Object.FindObjectsOfType(typeof(AudioSource)).Count(source => source.name == "2D Sound Effect (levelend_scoretick)");
     }
 
-    /// <summary>
-    /// The chapter's cutscene scene, built when the game loads it: the CutsceneManager with its
-    /// animation, one second long. Its own audio set is not shipped; the game set holds its music.
-    /// </summary>
-    private static void ExpectCutscene(string sceneName)
-    {
-        Action<string> build = null;
-        build = name =>
-        {
-            if (name != sceneName)
-            {
-                return;
-            }
-            Application.LevelLoadRequested -= build;
-            GameObject root = new GameObject(sceneName);
-            root.SetActive(false);
-            Animation animation = root.AddComponent<Animation>();
-            animation.clip = new AnimationClip { length = 1f };
-            CutsceneManager cutscene = root.AddComponent<CutsceneManager>();
-            cutscene.Animation = animation;
-            cutscene.AudioData = Resources.Load<TextAsset>("Audio/Game");
-            root.SetActive(true);
-        };
-        Application.LevelLoadRequested += build;
-    }
-
     private static void SendAchievements(params string[] playIds)
     {
         string list = string.Join("|", playIds.Select(id => "state:1;id:" + id + ";name:" + id + ";description:" + id));
@@ -280,17 +247,17 @@ public class LevelEndTests : IDisposable
     }
 
     /// <summary>
-    /// Plays the level with coins in its scene: each a star object holding the Coin with its 2D
+    /// Plays level C01L02 with coins in its scene, each a star object holding the Coin with its 2D
     /// trigger, pick-up particles and model, made when the game loads the scene, before its
-    /// LevelManager looks for them.
+    /// LevelManager looks for them; then the yeti meets each coin's trigger with its own (on its
+    /// body), as the physics reports it.
     /// </summary>
-    private LevelScene PlayWithCoins(int chapter, int levelIndex, int count, out List<Coin> coins)
+    private LevelScene PlayAndTakeCoins(int count)
     {
-        var made = new List<Coin>();
-        string sceneName = string.Format("C{0:D2}L{1:D2}", chapter, levelIndex);
+        var coins = new List<Coin>();
         Action<string> build = name =>
         {
-            if (name != sceneName)
+            if (name != "C01L02")
             {
                 return;
             }
@@ -303,37 +270,27 @@ public class LevelEndTests : IDisposable
                 Coin coin = pickup.AddComponent<Coin>();
                 coin.PickupParticles = Child(pickup, "Particles").AddComponent<ParticleSystem>();
                 Child(pickup, "Model").AddComponent<SkinnedMeshRenderer>();
-                made.Add(coin);
+                coins.Add(coin);
             }
         };
         Application.LevelLoadRequested += build;
         LevelScene scene;
         try
         {
-            scene = LevelScene.Play(_fixture, chapter, levelIndex);
+            scene = LevelScene.Play(_fixture, 1, 2);
         }
         finally
         {
             Application.LevelLoadRequested -= build;
         }
-        foreach (Coin coin in made)
-        {
-            coin.transform.parent.parent = scene.Root.transform;
-        }
-        coins = made;
-        return scene;
-    }
 
-    /// <summary>
-    /// The yeti meets each coin's 2D trigger with its own (on its body), as the physics reports it.
-    /// </summary>
-    private static void TakeCoins(LevelScene scene, List<Coin> coins)
-    {
         Collider2D yeti = scene.YetiPlayer.MainRigidbody.gameObject.AddComponent<CircleCollider2D>();
         foreach (Coin coin in coins)
         {
+            coin.transform.parent.parent = scene.Root.transform;
             coin.OnTriggerEnter2D(yeti);
         }
+        return scene;
     }
 
     /// <summary>
@@ -369,35 +326,8 @@ public class LevelEndTests : IDisposable
         return string.Format("{0:00}:{1:00}:{2:00}", (int)seconds / 60, (int)seconds % 60, (int)(seconds % 1 * 100));
     }
 
-    private static ArrayList Missions(params int[] idsAndAmounts)
-    {
-        var missions = new ArrayList();
-        for (int i = 0; i < idsAndAmounts.Length; i += 2)
-        {
-            missions.Add(new Hashtable { { "mission_id", idsAndAmounts[i] }, { "amount", idsAndAmounts[i + 1] } });
-        }
-        return missions;
-    }
-
-    private Hashtable SavedStatistics()
-    {
-        return (Hashtable)MiniJSON.JsonDecode(File.ReadAllText(Path.Combine(_fixture.DataPath, "SaveData", "Statistics.json")));
-    }
-
     private Hashtable SavedLevel(string levelName)
     {
-        return ((ArrayList)SavedStatistics()["level_infos"]).Cast<Hashtable>().Single(l => (string)l["level_name"] == levelName);
-    }
-
-    private static int Number(object value)
-    {
-        return (int)(double)value;
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        GameObject child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child;
+        return ((ArrayList)_fixture.SavedJson("Statistics.json")["level_infos"]).Cast<Hashtable>().Single(l => (string)l["level_name"] == levelName);
     }
 }

@@ -1,7 +1,9 @@
+using System;
 using System.Collections.Generic;
 using FennoRo.GamePlay;
 using UnityEngine;
 using Xunit;
+using static GameFixture;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -24,7 +26,8 @@ using Object = UnityEngine.Object;
 ///   scene.WaitUntilReady();                              // Ready, level UI made, "tap to start" shown
 ///   scene.TapLoadingScreen();                            // LoadingScreenDismisser.OnClick: Playing
 ///   LevelScene.BackToMenu();                             // at the end: the game back in the menu
-/// LevelUI() and MenuUI() find the level and menu UIManagers.
+/// LevelUI() and MenuUI() find the level and menu UIManagers; ExpectCutscene builds a chapter's
+/// cutscene scene the same way.
 /// </summary>
 public sealed class LevelScene
 {
@@ -138,6 +141,34 @@ public sealed class LevelScene
         return null;
     }
 
+    /// <summary>
+    /// A chapter's cutscene scene, built when the game loads it: the object with the
+    /// CutsceneManager and the cutscene's animation, whose clip lasts the given seconds. The
+    /// cutscene's own audio set is not shipped; the game set holds the cutscene music.
+    /// </summary>
+    public static void ExpectCutscene(string sceneName, float seconds)
+    {
+        Action<string> build = null;
+        build = name =>
+        {
+            if (name != sceneName)
+            {
+                return;
+            }
+            Application.LevelLoadRequested -= build;
+            GameObject root = new GameObject(sceneName);
+            root.SetActive(false);
+            Animation animation = root.AddComponent<Animation>();
+            animation.clip = new AnimationClip { name = sceneName, length = seconds };
+            Child(root, "Overlay").AddComponent<CutsceneAnimationEvents>();
+            CutsceneManager cutscene = root.AddComponent<CutsceneManager>();
+            cutscene.Animation = animation;
+            cutscene.AudioData = Resources.Load<TextAsset>("Audio/Game");
+            root.SetActive(true);
+        };
+        Application.LevelLoadRequested += build;
+    }
+
     /// <summary>The loading screen's tap area, while the loading screen stands.</summary>
     public static LoadingScreenDismisser LoadingScreen()
     {
@@ -191,7 +222,10 @@ public sealed class LevelScene
         return checkpoint;
     }
 
-    private static YetiPlayer BuildYeti(GameObject yeti)
+    /// <summary>
+    /// The yeti a level scene holds, on the given object (the free ride scene holds the same).
+    /// </summary>
+    internal static YetiPlayer BuildYeti(GameObject yeti)
     {
         yeti.tag = "Player";
 
@@ -207,22 +241,8 @@ public sealed class LevelScene
 
         // Limbs: one rigidbody and joint each.
         List<Rigidbody> limbBodies = new List<Rigidbody>();
-        Yeti.ConfigJoints left = new Yeti.ConfigJoints
-        {
-            LowerArm = Limb(yeti, "LeftLowerArm", limbBodies),
-            UpperArm = Limb(yeti, "LeftUpperArm", limbBodies),
-            UpperLeg = Limb(yeti, "LeftUpperLeg", limbBodies),
-            LowerLeg = Limb(yeti, "LeftLowerLeg", limbBodies),
-            Foot = Limb(yeti, "LeftFoot", limbBodies)
-        };
-        Yeti.ConfigJoints right = new Yeti.ConfigJoints
-        {
-            LowerArm = Limb(yeti, "RightLowerArm", limbBodies),
-            UpperArm = Limb(yeti, "RightUpperArm", limbBodies),
-            UpperLeg = Limb(yeti, "RightUpperLeg", limbBodies),
-            LowerLeg = Limb(yeti, "RightLowerLeg", limbBodies),
-            Foot = Limb(yeti, "RightFoot", limbBodies)
-        };
+        Yeti.ConfigJoints left = Limbs(yeti, "Left", limbBodies);
+        Yeti.ConfigJoints right = Limbs(yeti, "Right", limbBodies);
         headCrash.GameObjectsToFreeze = limbBodies;
 
         // The snowboard, with its nose and tail surface triggers and its effects.
@@ -287,6 +307,21 @@ public sealed class LevelScene
         return player;
     }
 
+    /// <summary>
+    /// The arm and leg joints of one side ("Left", "Right").
+    /// </summary>
+    private static Yeti.ConfigJoints Limbs(GameObject yeti, string side, List<Rigidbody> bodies)
+    {
+        return new Yeti.ConfigJoints
+        {
+            LowerArm = Limb(yeti, side + "LowerArm", bodies),
+            UpperArm = Limb(yeti, side + "UpperArm", bodies),
+            UpperLeg = Limb(yeti, side + "UpperLeg", bodies),
+            LowerLeg = Limb(yeti, side + "LowerLeg", bodies),
+            Foot = Limb(yeti, side + "Foot", bodies)
+        };
+    }
+
     private static ConfigurableJoint Limb(GameObject yeti, string name, List<Rigidbody> bodies)
     {
         GameObject limb = Child(yeti, name);
@@ -304,12 +339,5 @@ public sealed class LevelScene
     private static ParticleSystem Particles(GameObject parent, string name)
     {
         return Child(parent, name).AddComponent<ParticleSystem>();
-    }
-
-    private static GameObject Child(GameObject parent, string name)
-    {
-        GameObject child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child;
     }
 }

@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using FennoRo.GamePlay;
 using FennoRo.Network;
 using RalviTra.Library.Social.Facebook;
@@ -34,7 +32,7 @@ public class LevelTests : IDisposable
     [Fact]
     public void TappingAnUnlockedLevelLoadsItsSceneBehindTheLoadingScreenAndItsTapStartsPlay()
     {
-        GameFixture.RunUntil(() => LevelScene.MenuUI() != null);
+        GameFixture.RunUntil(() => LevelScene.MenuUI() != null && LevelScene.MenuUI().IsUIViewVisible("StartMenu"));
         UIManager menu = LevelScene.MenuUI();
         GameManager.Instance.Statistics.GetLevelInfo("C01L02").Unlock();
         menu.GetUIView("StartMenu").GetComponent<StartMenuView>().OnStoryButtonClicked();
@@ -174,7 +172,7 @@ public class LevelTests : IDisposable
         Settle();
         Assert.Equal(RecordData.RecordState.Recording, recorder.State);
         Assert.Equal(new[] { "ActionButtons", "LandingInfo", "Stats", "TrickInfo" }, Visible(ui));
-        Assert.Equal(2, SavedInventory()["available_rewinds"].GetValue<int>());
+        Assert.Equal(2, GameFixture.Number(_fixture.SavedJson("Inventory.json")["available_rewinds"]));
     }
 
     [Fact]
@@ -334,11 +332,6 @@ public class LevelTests : IDisposable
     private static string[] Visible(UIManager ui)
     {
         return ui.GetComponentsInChildren<UIView>(true).Where(v => ui.IsUIViewVisible(v)).Select(v => v.Name).OrderBy(n => n, StringComparer.Ordinal).ToArray();
-    }
-
-    private JsonNode SavedInventory()
-    {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(_fixture.DataPath, "SaveData", "Inventory.json")));
     }
 
     private static LevelButton Button(UIManager menu, int chapter, int level)

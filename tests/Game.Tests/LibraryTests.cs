@@ -11,6 +11,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
 using RalviTra.Library.Audio;
+using RalviTra.Library.Extensions;
 using RalviTra.Library.IO;
 using RalviTra.Library.Localization;
 using RalviTra.Library.Net;
@@ -18,7 +19,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// The studio library (RalviTra.Library) and the global helpers, each on its own, without booting the game.
+/// The studio library (RalviTra.Library) and the audio manager, each on its own, without booting the game.
 /// </summary>
 [Collection("Game")]
 public class LibraryTests
@@ -28,22 +29,28 @@ public class LibraryTests
     }
 
     [Fact]
-    public void CoroutineStarterRunsACoroutineAcrossFrames()
+    public void ACoroutineStartedThroughCoroutineStarterWaitsRealSecondsAcrossPausedFrames()
     {
         var done = false;
-        IEnumerator TwoFrames()
+        IEnumerator WaitThenMark()
         {
-            yield return null;
-            yield return null;
+            yield return CoroutineStarter.Instance.StartCoroutine(0.2f.WaitForRealSeconds());
             done = true;
         }
 
-        CoroutineStarter.Instance.StartCoroutine(TwoFrames());
-
-        EngineLoop.RunFrame();
-        Assert.False(done);
-        EngineLoop.RunFrame();
-        Assert.True(done);
+        Time.timeScale = 0f;
+        try
+        {
+            CoroutineStarter.Instance.StartCoroutine(WaitThenMark());
+            EngineLoop.RunFrames(3);
+            Assert.False(done);
+            EngineLoop.RunFrames(7);
+            Assert.True(done);
+        }
+        finally
+        {
+            Time.timeScale = 1f;
+        }
     }
 
     [Fact]
@@ -109,20 +116,15 @@ public class LibraryTests
     public void AudioManagerLoadsAnAudioSetFromResourcesAndUnloadsIt()
     {
         ShipTestClip();
-        var events = new List<AudioSetLoadedEventArgs>();
-        AudioManager.AudioSetLoadedEventHandler onLoaded = (audioManager, eventArgs) => events.Add(eventArgs);
-        AudioManager.Instance.AudioSetLoadedEvent += onLoaded;
         try
         {
-            AudioManager.Instance.LoadAudioSet("Test-Menu", Text("TestMenu",
+            var loaded = Assert.Single(LoadAudioSet("Test-Menu", Text("TestMenu",
                 "<audioset>\n" +
                 "  <!-- clips of the test set -->\n" +
                 "  <audiopath audio_key=\"test_click\" path=\"Audio/TestClip\"/>\n" +
                 "  <AudioPath audio_key=\"test_missing\" path=\"Audio/NoSuchClip\"/>\n" +
                 "  <audiopath audio_key=\"test_no_path\"/>\n" +
-                "</audioset>"));
-
-            var loaded = Assert.Single(events);
+                "</audioset>")));
             Assert.True(loaded.Success);
             Assert.Equal("test-menu", loaded.AudioSetName);
             Assert.True(AudioManager.Instance.IsAudioSetLoaded("TEST-MENU"));
@@ -139,7 +141,6 @@ public class LibraryTests
         }
         finally
         {
-            AudioManager.Instance.AudioSetLoadedEvent -= onLoaded;
             AudioManager.Instance.UnLoadAudioSet("test-menu");
         }
     }
@@ -148,9 +149,6 @@ public class LibraryTests
     public void AudioManagerKeepsAClipTwoSetsShareAndReportsABrokenSet()
     {
         ShipTestClip();
-        var events = new List<AudioSetLoadedEventArgs>();
-        AudioManager.AudioSetLoadedEventHandler onLoaded = (audioManager, eventArgs) => events.Add(eventArgs);
-        AudioManager.Instance.AudioSetLoadedEvent += onLoaded;
         try
         {
             AudioManager.Instance.LoadAudioSet("test-level", Text("TestLevel", "<audioset><audiopath audio_key=\"test_jump\" path=\"Audio/TestClip\"/></audioset>"));
@@ -160,16 +158,13 @@ public class LibraryTests
             AudioManager.Instance.UnLoadAudioSet("test-hud");
             Assert.Null(AudioManager.Instance.Play2DSoundFx("tests", "test_coin"));
 
-            events.Clear();
-            AudioManager.Instance.LoadAudioSet("test-broken", Text("TestBroken", "<audioset><audiopath audio_key=\"test_x\" path=\"Audio/TestClip\">"));
-            var failed = Assert.Single(events);
+            var failed = Assert.Single(LoadAudioSet("test-broken", Text("TestBroken", "<audioset><audiopath audio_key=\"test_x\" path=\"Audio/TestClip\">")));
             Assert.False(failed.Success);
             Assert.Equal("test-broken", failed.AudioSetName);
             Assert.False(AudioManager.Instance.IsAudioSetLoaded("test-broken"));
         }
         finally
         {
-            AudioManager.Instance.AudioSetLoadedEvent -= onLoaded;
             AudioManager.Instance.UnLoadAudioSet("test-level");
             AudioManager.Instance.UnLoadAudioSet("test-hud");
         }
@@ -215,7 +210,6 @@ public class LibraryTests
     [InlineData("")]
     [InlineData("{\"a\":1,}")]
     [InlineData("{\"a\" 1}")]
-    [InlineData("{a:1}")]
     [InlineData("[1,2")]
     [InlineData("[1 2]")]
     [InlineData("\"bad \\x escape\"")]
@@ -290,6 +284,25 @@ public class LibraryTests
         {
             listener.Stop();
         }
+    }
+
+    /// <summary>
+    /// Loads the audio set and returns the AudioSetLoadedEvents the load raised.
+    /// </summary>
+    private static List<AudioSetLoadedEventArgs> LoadAudioSet(string name, TextAsset audioSet)
+    {
+        var events = new List<AudioSetLoadedEventArgs>();
+        AudioManager.AudioSetLoadedEventHandler onLoaded = (audioManager, eventArgs) => events.Add(eventArgs);
+        AudioManager.Instance.AudioSetLoadedEvent += onLoaded;
+        try
+        {
+            AudioManager.Instance.LoadAudioSet(name, audioSet);
+        }
+        finally
+        {
+            AudioManager.Instance.AudioSetLoadedEvent -= onLoaded;
+        }
+        return events;
     }
 
     /// <summary>

@@ -2,14 +2,12 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Text.Json.Nodes;
 using FennoRo.GamePlay;
 using FennoRo.Network;
 using RalviTra.Library.Audio;
-using RalviTra.Library.IO;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
+using static GameFixture;
 
 /// <summary>
 /// The menu's own jobs (J2-J4, J13, J22, J23, J36, J37) on the booted game, through the views of
@@ -26,8 +24,10 @@ public class MenuTests
     {
         _fixture = fixture;
         fixture.Boot();
-        GameFixture.RunUntil(() => MenuUI() != null && MenuUI().IsUIViewVisible("StartMenu"));
-        _menu = MenuUI();
+        GameFixture.RunUntil(() => LevelScene.MenuUI() != null && LevelScene.MenuUI().IsUIViewVisible("StartMenu"));
+        // The start menu's Show runs on a later frame, and may open the daily bonus of the boot.
+        EngineLoop.RunFrames(2);
+        _menu = LevelScene.MenuUI();
     }
 
     [Fact]
@@ -61,7 +61,7 @@ public class MenuTests
         // Mission 2 gave way to the next one not in play (4); mission 5 counted the run's coins.
         Assert.Equal(new[] { "Coin rush|Collect 40 coins in a single level.|Star2", "Coin collector|Collect 500 coins.|Star2", "Challenger|Send 1 challenge(s) to your Facebook friends.|Star1" },
             new[] { view.MissionCard1, view.MissionCard2, view.MissionCard3 }.Select(c => c.NameLabel.text + "|" + c.DescriptionLabel.text + "|" + c.Icon.spriteName));
-        Assert.Equal(new[] { 4, 0, 5, 60, 3, 0 }, ((ArrayList)SavedJson("Statistics.json")["active_missions"]).Cast<Hashtable>().SelectMany(m => new[] { Number(m["mission_id"]), Number(m["amount"]) }));
+        Assert.Equal(new[] { 4, 0, 5, 60, 3, 0 }, ((ArrayList)_fixture.SavedJson("Statistics.json")["active_missions"]).Cast<Hashtable>().SelectMany(m => new[] { Number(m["mission_id"]), Number(m["amount"]) }));
     }
 
     [Fact]
@@ -71,7 +71,7 @@ public class MenuTests
         var inventory = GameManager.Instance.Inventory;
         inventory.UnEquipItem(11);
         int gold = int.Parse(panel.GoldRewindsLabel.text);
-        int storedGold = Number(SavedJson("Inventory.json")["available_permanent_rewinds"]);
+        int storedGold = Number(_fixture.SavedJson("Inventory.json")["available_permanent_rewinds"]);
 
         inventory.AvailableCoins = 12345;
         inventory.AvailableRewinds = 42;
@@ -87,7 +87,7 @@ public class MenuTests
 
         Assert.Equal(new[] { "12,345", "42", "7", "1,500", (gold + 2).ToString(), "1/3" },
             new[] { panel.CoinsLabel.text, panel.RewindsLabel.text, panel.UpgradeKitsLabel.text, panel.FluxRocketsLabel.text, panel.GoldRewindsLabel.text, panel.AchievementsLabel.text });
-        Assert.Equal(storedGold + 2, Number(SavedJson("Inventory.json")["available_permanent_rewinds"]));
+        Assert.Equal(storedGold + 2, Number(_fixture.SavedJson("Inventory.json")["available_permanent_rewinds"]));
 
         // Unlimited rewinds show as the infinity icon instead of the count; no rockets hide theirs.
         inventory.EquipItem(11, true);
@@ -106,7 +106,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void SettingsFromTheMenuShowTheInputChosenKeepEachChangeAndOpenTheLinks()
+    public void SettingsFromTheMenuShowTheInputChosenKeepEachChangeAcrossARestartAndOpenTheLinks()
     {
         var settings = GameManager.Instance.Settings;
         settings.InputType = Settings.InputControllers.WheelController;
@@ -117,6 +117,7 @@ public class MenuTests
         {
             Assert.True(view.WheelSettings.activeSelf);
             Assert.False(view.GyroSettings.activeSelf);
+            view.OnWheelSizeChange(0.8f);
             view.OnGyroButtonClicked();
             view.OnAccelerometerSensitivityChange(0.75f);
             // The hand switch slid to the right, then tapped.
@@ -137,9 +138,11 @@ public class MenuTests
             Assert.False(view.WheelSettings.activeSelf);
             Assert.Equal(new[] { 1f, 0.5f }, new[] { ButtonAlpha(view.GyroControlsButton), ButtonAlpha(view.TouchControlsButton) });
             Assert.Equal(new[] { 0.3f, 0.2f }, new[] { AudioManager.Instance.MusicVolume, AudioManager.Instance.SoundFxVolume });
-            JsonNode prefs = SavedPrefs();
-            Assert.Equal(new[] { 1, 0 }, new[] { prefs["Ints"]["InputController"].GetValue<int>(), prefs["Ints"]["HandMode"].GetValue<int>() });
-            Assert.Equal(new[] { 0.75f, 0.3f, 0.2f }, new[] { "AccelerometerSensitivity", "MusicVolume", "SoundVolume" }.Select(key => prefs["Floats"][key].GetValue<float>()));
+            // The next start reads every change back from the PlayerPrefs.
+            var next = new Settings();
+            Assert.Equal(Settings.InputControllers.GyroController, next.InputType);
+            Assert.Equal(Settings.HandType.LeftHand, next.HandMode);
+            Assert.Equal(new[] { 0.8f, 0.75f, 0.3f, 0.2f }, new[] { next.WheelSize, next.AccelerometerSensitivity, next.MusicVolume, next.SoundVolume });
             foreach (string page in new[] { "privacy", "terms", "ysgfeedback" })
             {
                 Assert.Contains("OpenURL: http://www.studio.example/storage/" + page + ".html", log);
@@ -299,18 +302,18 @@ public class MenuTests
         var agent = GameObject.Find("GameManagerAgent");
         var inventory = GameManager.Instance.Inventory;
         inventory.AvailableCoins = 777;
-        File.Delete(SavePath("Inventory.json"));
-        File.Delete(SavePath("Statistics.json"));
+        File.Delete(_fixture.SavePath("Inventory.json"));
+        File.Delete(_fixture.SavePath("Statistics.json"));
 
         agent.SendMessage("BackgroundSwitch", "front");
         agent.SendMessage("BackgroundSwitch", "pause");
-        Assert.False(File.Exists(SavePath("Inventory.json")) || File.Exists(SavePath("Statistics.json")));
+        Assert.False(File.Exists(_fixture.SavePath("Inventory.json")) || File.Exists(_fixture.SavePath("Statistics.json")));
 
         agent.SendMessage("BackgroundSwitch", "back");
 
-        Assert.Equal(777, Number(SavedJson("Inventory.json")["available_stars"]));
+        Assert.Equal(777, Number(_fixture.SavedJson("Inventory.json")["available_stars"]));
         Assert.Equal(MissionManager.Instance.ActiveMissions.Select(m => m.MissionData.MissionId),
-            ((ArrayList)SavedJson("Statistics.json")["active_missions"]).Cast<Hashtable>().Select(m => Number(m["mission_id"])));
+            ((ArrayList)_fixture.SavedJson("Statistics.json")["active_missions"]).Cast<Hashtable>().Select(m => Number(m["mission_id"])));
     }
 
     private LogoView Logo
@@ -356,11 +359,11 @@ public class MenuTests
     {
         var game = GameManager.Instance;
         Assert.True(game.TransitionToLevel(1, 1, false));
-        GameFixture.RunUntil(() => MenuUI() == null);
+        GameFixture.RunUntil(() => LevelScene.MenuUI() == null);
         game.TransitionManager.ContinueTransition();
         game.CreateLevelUI();
         GameFixture.RunUntil(() => !game.TransitionManager.TransitionInProgress);
-        return Object.FindObjectsOfType(typeof(UIManager)).Cast<UIManager>().Single(ui => ui.GetUIView("MissionPopup") != null);
+        return LevelScene.LevelUI();
     }
 
     /// <summary>
@@ -370,66 +373,12 @@ public class MenuTests
     {
         var game = GameManager.Instance;
         game.TransitionToMenu("StartMenu");
-        GameFixture.RunUntil(() => !game.TransitionManager.TransitionInProgress && MenuUI() != null && MenuUI().IsUIViewVisible("Missions"));
-        return MenuUI();
-    }
-
-    private static UIManager MenuUI()
-    {
-        return Object.FindObjectsOfType(typeof(UIManager)).Cast<UIManager>().FirstOrDefault(ui => ui.GetUIView("Missions") != null);
+        GameFixture.RunUntil(() => !game.TransitionManager.TransitionInProgress && LevelScene.MenuUI() != null && LevelScene.MenuUI().IsUIViewVisible("Missions"));
+        return LevelScene.MenuUI();
     }
 
     private static float ButtonAlpha(UIButton button)
     {
         return button.GetComponentInChildren<UIWidget>().color.a;
-    }
-
-    /// <summary>
-    /// The console while the action runs: the engine stand-in logs OpenURL and Quit there.
-    /// </summary>
-    private static string Log(System.Action action)
-    {
-        TextWriter console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(log));
-        try
-        {
-            action();
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
-        return log.ToString();
-    }
-
-    private static ArrayList SavedMissions(params int[] idsAndAmounts)
-    {
-        var missions = new ArrayList();
-        for (int i = 0; i < idsAndAmounts.Length; i += 2)
-        {
-            missions.Add(new Hashtable { { "mission_id", idsAndAmounts[i] }, { "amount", idsAndAmounts[i + 1] } });
-        }
-        return missions;
-    }
-
-    private JsonNode SavedPrefs()
-    {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(_fixture.DataPath, "PlayerPrefs.json")));
-    }
-
-    private string SavePath(string fileName)
-    {
-        return Path.Combine(_fixture.DataPath, "SaveData", fileName);
-    }
-
-    private Hashtable SavedJson(string fileName)
-    {
-        return (Hashtable)MiniJSON.JsonDecode(File.ReadAllText(SavePath(fileName)));
-    }
-
-    private static int Number(object value)
-    {
-        return (int)(double)value;
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -39,8 +38,8 @@ public class OnlineTests
     {
         _fixture = fixture;
         fixture.Boot();
-        GameFixture.RunUntil(() => MenuUI() != null);
-        _menu = MenuUI();
+        GameFixture.RunUntil(() => LevelScene.MenuUI() != null);
+        _menu = LevelScene.MenuUI();
         if (YetiFacebook.IsLoggedIn)
         {
             LogOut();
@@ -68,7 +67,7 @@ public class OnlineTests
         Assert.Equal(new[] { Anna, Ben, Clara, David }, FacebookTF.Instance.FriendIds);
         Assert.Equal(new[] { Anna, Ben }, FacebookTF.Instance.FriendIdsWithApp);
         Assert.Equal("Anna", FacebookTF.Instance.GetUser(Anna).FirstName);
-        Assert.Equal(1, SavedPrefs()["Ints"]["UserLoggedInToFacebook"].GetValue<int>());
+        Assert.Equal(1, _fixture.SavedPrefs()["Ints"]["UserLoggedInToFacebook"].GetValue<int>());
         GameFixture.RunUntil(() => !_menu.IsUIViewVisible("FacebookOptions") && _menu.IsUIViewVisible("StartMenu"));
 
         _menu.ShowUIView("FacebookOptions");
@@ -79,7 +78,7 @@ public class OnlineTests
         Assert.False(YetiFacebook.IsLoggedIn);
         Assert.Null(FacebookTF.Instance.CurrentUserData);
         Assert.Empty(FacebookTF.Instance.FriendIds);
-        Assert.Equal(0, SavedPrefs()["Ints"]["UserLoggedInToFacebook"].GetValue<int>());
+        Assert.Equal(0, _fixture.SavedPrefs()["Ints"]["UserLoggedInToFacebook"].GetValue<int>());
         Assert.True(options.ConnectButton.gameObject.activeSelf);
         _menu.HideUIView("FacebookOptions");
     }
@@ -90,31 +89,30 @@ public class OnlineTests
         var results = new List<bool>();
         YetiFacebook.LoggedInDelegate record = (facebook, eventArgs) => results.Add(eventArgs.Success);
         YetiFacebook.LoggedInEvent += record;
-        TextWriter console = Console.Out;
-        var log = new StringWriter();
-        Console.SetOut(TextWriter.Synchronized(log));
         try
         {
-            NativeListener listener = UnityEngine.Object.FindObjectOfType<NativeListener>();
-            _menu.ShowUIView("FacebookOptions");
-            View<FacebookOptionsView>("FacebookOptions").OnConnectButtonClicked();
-            // The player leaves for the Facebook dialog twice and is back before it answers (the
-            // publish permission is asked for on the next frame): the fallback starts.
-            listener.BackgroundSwitch("back");
-            listener.BackgroundSwitch("front");
-            listener.BackgroundSwitch("back");
-            listener.BackgroundSwitch("front");
+            string log = GameFixture.Log(() =>
+            {
+                NativeListener listener = UnityEngine.Object.FindObjectOfType<NativeListener>();
+                _menu.ShowUIView("FacebookOptions");
+                View<FacebookOptionsView>("FacebookOptions").OnConnectButtonClicked();
+                // The player leaves for the Facebook dialog twice and is back before it answers
+                // (the publish permission is asked for on the next frame): the fallback starts.
+                listener.BackgroundSwitch("back");
+                listener.BackgroundSwitch("front");
+                listener.BackgroundSwitch("back");
+                listener.BackgroundSwitch("front");
 
-            // Six seconds: the answer has stopped the five-second fallback.
-            EngineLoop.RunFrames(180);
+                // Six seconds: the answer has stopped the five-second fallback.
+                EngineLoop.RunFrames(180);
+            });
 
             Assert.Equal(new[] { true }, results);
             Assert.True(YetiFacebook.IsLoggedIn);
-            Assert.DoesNotContain("NoUrlDelay", log.ToString());
+            Assert.DoesNotContain("NoUrlDelay", log);
         }
         finally
         {
-            Console.SetOut(console);
             YetiFacebook.LoggedInEvent -= record;
             LogOut();
         }
@@ -428,24 +426,19 @@ public class OnlineTests
     public void DeviceTokenReceivedWhileLoggedOutIsSentAtTheNextLogin()
     {
         UnityEngine.Object.FindObjectOfType<NativeListener>().TokenReceived("gcm-token-7");
-        Assert.Equal("-1", SavedPrefs()["Strings"]["DeviceToken"].GetValue<string>());
+        Assert.Equal("-1", _fixture.SavedPrefs()["Strings"]["DeviceToken"].GetValue<string>());
 
         LogIn();
         try
         {
             GameFixture.RunUntil(() => _fixture.Server.DeviceTokens.ContainsKey(Tom));
             Assert.Equal("gcm-token-7", _fixture.Server.DeviceTokens[Tom]);
-            Assert.Equal("gcm-token-7", SavedPrefs()["Strings"]["DeviceToken"].GetValue<string>());
+            Assert.Equal("gcm-token-7", _fixture.SavedPrefs()["Strings"]["DeviceToken"].GetValue<string>());
         }
         finally
         {
             LogOut();
         }
-    }
-
-    private static UIManager MenuUI()
-    {
-        return UnityEngine.Object.FindObjectsOfType(typeof(UIManager)).Cast<UIManager>().FirstOrDefault(ui => ui.GetUIView("Challenges") != null);
     }
 
     private T View<T>(string name) where T : Component
@@ -523,11 +516,6 @@ public class OnlineTests
     private static ChallengeCard Card(ChallengesView view, int challengeId)
     {
         return view.TableContainer.GetComponentsInChildren<ChallengeCard>().FirstOrDefault(c => c.Challenge.ChallengeId == challengeId);
-    }
-
-    private JsonNode SavedPrefs()
-    {
-        return JsonNode.Parse(File.ReadAllText(Path.Combine(_fixture.DataPath, "PlayerPrefs.json")));
     }
 
     private JsonNode SavedStatistics()

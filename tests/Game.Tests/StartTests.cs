@@ -5,7 +5,6 @@ using FennoRo.GamePlay;
 using RalviTra.Library.Localization;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
 
 /// <summary>
 /// The start of the game (J1, J5, J23, J24): the boot through GameManagerAgent to the start menu,
@@ -19,8 +18,8 @@ public class StartTests
     public StartTests(GameFixture fixture)
     {
         fixture.Boot();
-        GameFixture.RunUntil(() => MenuUI() != null);
-        _menu = MenuUI();
+        GameFixture.RunUntil(() => LevelScene.MenuUI() != null);
+        _menu = LevelScene.MenuUI();
     }
 
     [Fact]
@@ -154,10 +153,5 @@ public class StartTests
     {
         PropertyInfo property = typeof(UIView).GetProperty("VisibilityState", BindingFlags.Instance | BindingFlags.NonPublic);
         return (UIViewVisibilityState)property.GetValue(_menu.GetUIView(viewName));
-    }
-
-    private static UIManager MenuUI()
-    {
-        return Object.FindObjectsOfType(typeof(UIManager)).Cast<UIManager>().FirstOrDefault(ui => ui.GetUIView("DailyBonus") != null);
     }
 }

@@ -1,12 +1,10 @@
 using System;
 using System.Collections;
-using System.IO;
 using System.Linq;
 using FennoRo.GamePlay;
-using RalviTra.Library.IO;
 using UnityEngine;
 using Xunit;
-using Object = UnityEngine.Object;
+using static GameFixture;
 
 /// <summary>
 /// The store from the booted start menu: categories, buying with coins, equipping, the in-app
@@ -27,8 +25,8 @@ public class StoreTests
     {
         _fixture = fixture;
         fixture.Boot();
-        GameFixture.RunUntil(() => MenuUI() != null && MenuUI().IsUIViewVisible("StartMenu"));
-        _menu = MenuUI();
+        GameFixture.RunUntil(() => LevelScene.MenuUI() != null && LevelScene.MenuUI().IsUIViewVisible("StartMenu"));
+        _menu = LevelScene.MenuUI();
         _store = View<StoreView>("Store");
         _list = View<StoreListView>("StoreList");
         _popup = View<PopupView>("Popup");
@@ -97,7 +95,7 @@ public class StoreTests
             Assert.Equal(750, Inventory.AvailableCoins);
             Assert.Contains(scarf, Inventory.AvailableItems);
             Assert.Same(scarf, Inventory.GetEquipment(ItemType.Scarf));
-            var saved = SavedInventory();
+            var saved = _fixture.SavedJson("Inventory.json");
             Assert.Equal(750, Number(saved["available_stars"]));
             Assert.Contains(23, ((ArrayList)saved["available_items"]).Cast<Hashtable>().Select(i => Number(i["item_id"])));
             Assert.Contains(23, ((ArrayList)saved["equipment"]).Cast<object>().Select(Number));
@@ -174,7 +172,7 @@ public class StoreTests
 
             AssertPopup("The purchase failed.", _popup.FailureSprite);
             Assert.Equal(2000, Inventory.AvailableCoins);
-            Assert.Equal(2000, Number(SavedInventory()["available_stars"]));
+            Assert.Equal(2000, Number(_fixture.SavedJson("Inventory.json")["available_stars"]));
             Assert.DoesNotContain(hoverboard, Inventory.AvailableItems);
         }
         finally
@@ -202,7 +200,7 @@ public class StoreTests
             Unibiller.CompletePurchaseForTest("YSG_CoinPackSmall_Dev");
 
             Assert.Equal(2600, Inventory.AvailableCoins);
-            Assert.Equal(2600, Number(SavedInventory()["available_stars"]));
+            Assert.Equal(2600, Number(_fixture.SavedJson("Inventory.json")["available_stars"]));
             Assert.Equal("2,600", View<StatisticsView>("Statistics").CoinsLabel.text);
 
             // Restore: the store stand-in has nothing to restore, so no popup says otherwise.
@@ -236,16 +234,16 @@ public class StoreTests
 
             Assert.Equal(rewinds + 1, Inventory.AvailableRewinds);
             Assert.False(rewindCard.BuyButton.gameObject.activeSelf);
-            AssertJustNow(SavedPref("LastAdVideo"));
+            AssertJustNow(_fixture.SavedPrefs()["Strings"]["LastAdVideo"].GetValue<string>());
 
             ShowCategory(_store.CoinsPressed);
             var coinCard = (StoreVideoCard)Cards()[0];
             Tap(coinCard, coinCard.OnBuyButtonClicked);
 
             Assert.Equal(coins + 200, Inventory.AvailableCoins);
-            Assert.Equal(coins + 200, Number(SavedInventory()["available_stars"]));
+            Assert.Equal(coins + 200, Number(_fixture.SavedJson("Inventory.json")["available_stars"]));
             Assert.False(coinCard.BuyButton.gameObject.activeSelf);
-            AssertJustNow(SavedPref("LastAdCoinVideo"));
+            AssertJustNow(_fixture.SavedPrefs()["Strings"]["LastAdCoinVideo"].GetValue<string>());
         }
         finally
         {
@@ -271,6 +269,41 @@ public class StoreTests
 
             ShowCategory(_store.RewindsPressed);
             Assert.True(Cards()[1].BuyButton.gameObject.activeSelf);
+        }
+        finally
+        {
+            LeaveStore();
+        }
+    }
+
+    [Fact]
+    public void AnOwnedBindingIsUpgradedForOneKitAndRefusedWithoutKits()
+    {
+        var bindings = ItemManager.Instance.GetItem(20);
+        Inventory.RemoveItem(bindings);
+        Inventory.AddItem(bindings);
+        Inventory.AvailableUpgradeKits = 1;
+        OpenStore();
+        try
+        {
+            ShowCategory(_store.UpgradesPressed);
+            var card = Card(20);
+            Assert.Equal(new[] { true, true, true }, card.UpgradeStars.Select(s => s.gameObject.activeSelf));
+            Tap(card, card.OnUpgradeButtonClicked);
+
+            Assert.Equal(0, Inventory.AvailableUpgradeKits);
+            Assert.Equal("0", View<StatisticsView>("Statistics").UpgradeKitsLabel.text);
+            var saved = _fixture.SavedJson("Inventory.json");
+            Assert.Equal(0, Number(saved["available_upgrade_kits"]));
+            Assert.Equal(1, Number(((ArrayList)saved["available_items"]).Cast<Hashtable>().Single(i => Number(i["item_id"]) == 20)["upgrades"]));
+            Assert.Equal(new[] { true, false, false }, card.UpgradeStars.Select(s => s.transform.Find("Enabled").gameObject.activeSelf));
+
+            // No kit left: the failure popup, and the binding keeps its one upgrade.
+            Tap(card, card.OnUpgradeButtonClicked);
+
+            AssertPopup("Not enough upgrade kits!", _popup.FailureSprite);
+            Assert.Equal(1, Inventory.GetUpgradeItem(bindings).Upgrades);
+            Assert.Equal(0, Inventory.AvailableUpgradeKits);
         }
         finally
         {
@@ -366,74 +399,18 @@ public class StoreTests
         return Cards().Single(c => c.ItemData != null && c.ItemData.ItemId == itemId);
     }
 
-    private static UIManager MenuUI()
-    {
-        return Object.FindObjectsOfType(typeof(UIManager)).Cast<UIManager>().FirstOrDefault(ui => ui.GetUIView("Store") != null);
-    }
-
     private T View<T>(string name) where T : Component
     {
         return _menu.GetUIView(name).GetComponent<T>();
     }
 
-    private Hashtable SavedInventory()
-    {
-        return (Hashtable)MiniJSON.JsonDecode(File.ReadAllText(Path.Combine(_fixture.DataPath, "SaveData", "Inventory.json")));
-    }
-
     private int[] SavedEquipment()
     {
-        return ((ArrayList)SavedInventory()["equipment"]).Cast<object>().Select(Number).ToArray();
-    }
-
-    private string SavedPref(string key)
-    {
-        var prefs = (Hashtable)MiniJSON.JsonDecode(File.ReadAllText(Path.Combine(_fixture.DataPath, "PlayerPrefs.json")));
-        return (string)((Hashtable)prefs["Strings"])[key];
+        return ((ArrayList)_fixture.SavedJson("Inventory.json")["equipment"]).Cast<object>().Select(Number).ToArray();
     }
 
     private static void AssertJustNow(string savedTime)
     {
         Assert.InRange(DateTime.Now - DateTime.Parse(savedTime), TimeSpan.Zero, TimeSpan.FromMinutes(1));
-    }
-
-    private static int Number(object value)
-    {
-        return Convert.ToInt32(value);
-    }
-
-    [Fact]
-    public void AnOwnedBindingIsUpgradedForOneKitAndRefusedWithoutKits()
-    {
-        var bindings = ItemManager.Instance.GetItem(20);
-        Inventory.RemoveItem(bindings);
-        Inventory.AddItem(bindings);
-        Inventory.AvailableUpgradeKits = 1;
-        OpenStore();
-        try
-        {
-            ShowCategory(_store.UpgradesPressed);
-            var card = Card(20);
-            Assert.Equal(new[] { true, true, true }, card.UpgradeStars.Select(s => s.gameObject.activeSelf));
-            Tap(card, card.OnUpgradeButtonClicked);
-
-            Assert.Equal(0, Inventory.AvailableUpgradeKits);
-            Assert.Equal("0", View<StatisticsView>("Statistics").UpgradeKitsLabel.text);
-            var saved = SavedInventory();
-            Assert.Equal(0, Number(saved["available_upgrade_kits"]));
-            Assert.Equal(1, Number(((ArrayList)saved["available_items"]).Cast<Hashtable>().Single(i => Number(i["item_id"]) == 20)["upgrades"]));
-            Assert.Equal(new[] { true, false, false }, card.UpgradeStars.Select(s => s.transform.Find("Enabled").gameObject.activeSelf));
-
-            // No kit left: the failure popup, and the binding keeps its one upgrade.
-            Tap(card, card.OnUpgradeButtonClicked);
-
-            AssertPopup("Not enough upgrade kits!", _popup.FailureSprite);
-            Assert.Equal(1, Inventory.GetUpgradeItem(bindings).Upgrades);
-            Assert.Equal(0, Inventory.AvailableUpgradeKits);
-        }
-        finally
-        {
-            LeaveStore();
-        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using RalviTra.Library.UI;
 using UnityEngine;
 using Xunit;
+using static GameFixture;
 using Object = UnityEngine.Object;
 
 /// <summary>
@@ -34,7 +35,7 @@ public class UIFrameworkTests : IDisposable
         menuTween.to = Vector3.one;
         menuTween.duration = 0.2f;
         var store = AddView<TestView>("Store");
-        var storeAnimation = Child("Slide In", Panel(store));
+        var storeAnimation = Child(Panel(store), "Slide In");
         storeAnimation.AddComponent<Animation>();
         var slideIn = storeAnimation.AddComponent<UIAnimation>();
         slideIn.Name = "Slide In";
@@ -75,7 +76,7 @@ public class UIFrameworkTests : IDisposable
     public void ModalViewKeepsOtherViewsFromOpeningAndTakesTheirInput()
     {
         var menu = AddView<TestView>("Menu");
-        var playButton = Child("Play", Panel(menu)).AddComponent<UIButton>();
+        var playButton = Child(Panel(menu), "Play").AddComponent<UIButton>();
         AddView<TestView>("Store");
         var quit = AddView<TestView>("Quit");
         quit.IsModal = true;
@@ -102,14 +103,14 @@ public class UIFrameworkTests : IDisposable
     {
         var messageBox = AddView<NGUIMessageBox>("MessageBox (2D)");
         var panel = Panel(messageBox);
-        messageBox.MessageLabel = Child("Message", panel).AddComponent<UILabel>();
-        messageBox.OkButton = Child("Ok", panel);
-        messageBox.CancelButton = Child("Cancel", panel);
-        messageBox.YesButton = Child("Yes", panel);
-        messageBox.NoButton = Child("No", panel);
-        messageBox.AbortButton = Child("Abort", panel);
-        messageBox.RetryButton = Child("Retry", panel);
-        messageBox.IgnoreButton = Child("Ignore", panel);
+        messageBox.MessageLabel = Child(panel, "Message").AddComponent<UILabel>();
+        messageBox.OkButton = Child(panel, "Ok");
+        messageBox.CancelButton = Child(panel, "Cancel");
+        messageBox.YesButton = Child(panel, "Yes");
+        messageBox.NoButton = Child(panel, "No");
+        messageBox.AbortButton = Child(panel, "Abort");
+        messageBox.RetryButton = Child(panel, "Retry");
+        messageBox.IgnoreButton = Child(panel, "Ignore");
         var manager = StartUI();
         var results = new List<DialogResult>();
 
@@ -139,8 +140,8 @@ public class UIFrameworkTests : IDisposable
     /// </summary>
     private T AddView<T>(string name) where T : UIView
     {
-        var viewObject = Child(name, _root);
-        Child(name + " Panel", viewObject).AddComponent<UIPanel>();
+        var viewObject = Child(_root, name);
+        Child(viewObject, name + " Panel").AddComponent<UIPanel>();
         var view = viewObject.AddComponent<T>();
         view.Name = name;
         return view;
@@ -157,13 +158,6 @@ public class UIFrameworkTests : IDisposable
         _root.SetActive(true);
         EngineLoop.RunFrame();
         return manager;
-    }
-
-    private static GameObject Child(string name, GameObject parent)
-    {
-        var child = new GameObject(name);
-        child.transform.parent = parent.transform;
-        return child;
     }
 
     private static GameObject Panel(UIView view)

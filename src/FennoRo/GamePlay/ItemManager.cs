@@ -50,7 +50,7 @@ namespace FennoRo.GamePlay
         #region Properties
 
         /// <summary>
-        /// True once the table has been read successfully.
+        /// True once the table has been read.
         /// </summary>
         public bool ItemsLoaded { get; private set; }
 
@@ -85,76 +85,26 @@ namespace FennoRo.GamePlay
             set
             {
                 _isIAPAvailable = value;
-                OnIAPStateChanged(new IAPStateChangedEventArgs(value));
+                var handler = IAPStateChangedEvent;
+                if (handler != null) handler(this, new IAPStateChangedEventArgs(value));
             }
         }
 
         #endregion
 
-        private void OnItemsLoaded(ItemsLoadedEventArgs eventArgs)
-        {
-            var handler = ItemsLoadedEvent;
-            if (handler != null)
-            {
-                handler(this, eventArgs);
-            }
-        }
-
-        private void OnIAPStateChanged(IAPStateChangedEventArgs eventArgs)
-        {
-            var handler = IAPStateChangedEvent;
-            if (handler != null)
-            {
-                handler(this, eventArgs);
-            }
-        }
-
         /// <summary>
-        /// Reads the item table from Resources and raises ItemsLoadedEvent with the result. Entries
-        /// that ItemData cannot read are skipped.
+        /// Reads the item table from Resources and raises ItemsLoadedEvent. Entries that ItemData
+        /// cannot read are skipped.
         /// </summary>
         public void LoadAllItems()
         {
-            var textAsset = Resources.Load(ItemsResourcePath) as TextAsset;
-
-            if (textAsset == null)
-            {
-                Debug.LogError("Could not load the item table: Resources/" + ItemsResourcePath + " not found.");
-                OnItemsLoaded(new ItemsLoadedEventArgs(false));
-                return;
-            }
-
-            var table = MiniJSON.JsonDecode(textAsset.text) as ArrayList;
-
-            if (table == null)
-            {
-                Debug.LogError("Could not load the item table: Resources/" + ItemsResourcePath + " is not a JSON list.");
-                OnItemsLoaded(new ItemsLoadedEventArgs(false));
-                return;
-            }
-
             _items.Clear();
             _iapProducts.Clear();
-
-            foreach (var entry in table)
-            {
-                var itemTable = entry as Hashtable;
-                if (itemTable == null)
-                {
-                    continue;
-                }
-
-                var itemData = ItemData.CreateItemData(itemTable);
-                if (itemData == null)
-                {
-                    continue;
-                }
-
-                _items.Add(itemData);
-            }
+            _items.AddRange(LoadTable(ItemsResourcePath, ItemData.CreateItemData));
 
             ItemsLoaded = true;
-            OnItemsLoaded(new ItemsLoadedEventArgs(true));
+            var handler = ItemsLoadedEvent;
+            if (handler != null) handler(this, new ItemsLoadedEventArgs(true));
         }
 
         /// <summary>
@@ -189,6 +139,15 @@ namespace FennoRo.GamePlay
             }
 
             _iapProducts[item] = product;
+        }
+
+        /// <summary>
+        /// What create makes of each entry of a JSON list in Resources (the item and missions
+        /// tables); entries it cannot read (null) are left out.
+        /// </summary>
+        internal static IEnumerable<T> LoadTable<T>(string resourcePath, Func<Hashtable, T> create) where T : class
+        {
+            return ((ArrayList)MiniJSON.JsonDecode(((TextAsset)Resources.Load(resourcePath)).text)).Cast<Hashtable>().Select(create).Where(entry => entry != null);
         }
 
         private static StoreCategory GetCategory(ItemType itemType)

@@ -40,11 +40,6 @@ namespace FennoRo.GamePlay
             GameManager.Instance.LevelLoadedEvent += OnLevelLoaded;
         }
 
-        ~Mission()
-        {
-            Dispose(false);
-        }
-
         #region Properties
 
         public MissionData MissionData { get; private set; }
@@ -118,7 +113,6 @@ namespace FennoRo.GamePlay
         public void Dispose()
         {
             Dispose(true);
-            GC.SuppressFinalize(this);
         }
 
         /// <summary>

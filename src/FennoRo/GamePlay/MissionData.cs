@@ -41,9 +41,9 @@ namespace FennoRo.GamePlay
         /// </summary>
         public int StarRating { get; private set; }
 
-        public string NameKey { get; private set; }
+        private string NameKey { get; set; }
 
-        public string DescriptionKey { get; private set; }
+        private string DescriptionKey { get; set; }
 
         /// <summary>
         /// The (localized) name; {0} in the text is the target amount.

@@ -2,8 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 
-using RalviTra.Library.IO;
-
 using UnityEngine;
 
 namespace FennoRo.GamePlay
@@ -41,7 +39,7 @@ namespace FennoRo.GamePlay
         #region Properties
 
         /// <summary>
-        /// True once the table has been read successfully.
+        /// True once the table has been read.
         /// </summary>
         public bool MissionsLoaded { get; private set; }
 
@@ -74,73 +72,24 @@ namespace FennoRo.GamePlay
 
         #endregion
 
-        private void OnMissionsLoaded(MissionsLoadedEventArgs eventArgs)
-        {
-            var handler = MissionsLoadedEvent;
-            if (handler != null)
-            {
-                handler(this, eventArgs);
-            }
-        }
-
-        private void OnNewMissionSelected(NewMissionSelectedEventArgs eventArgs)
-        {
-            var handler = NewMissionSelectedEvent;
-            if (handler != null)
-            {
-                handler(this, eventArgs);
-            }
-        }
-
         /// <summary>
-        /// Reads the missions table from Resources and raises MissionsLoadedEvent with the result.
-        /// Entries that MissionData cannot read are skipped.
+        /// Reads the missions table from Resources and raises MissionsLoadedEvent. Entries that
+        /// MissionData cannot read are skipped.
         /// </summary>
         public void LoadAllMissions()
         {
-            var textAsset = Resources.Load(MissionsResourcePath) as TextAsset;
-
-            if (textAsset == null)
-            {
-                Debug.LogError("Could not load the missions table: Resources/" + MissionsResourcePath + " not found.");
-                OnMissionsLoaded(new MissionsLoadedEventArgs(false));
-                return;
-            }
-
-            var table = MiniJSON.JsonDecode(textAsset.text) as ArrayList;
-
-            if (table == null)
-            {
-                Debug.LogError("Could not load the missions table: Resources/" + MissionsResourcePath + " is not a JSON list.");
-                OnMissionsLoaded(new MissionsLoadedEventArgs(false));
-                return;
-            }
-
             _missionDatas.Clear();
-
-            foreach (var entry in table)
-            {
-                var missionTable = entry as Hashtable;
-                if (missionTable == null)
-                {
-                    continue;
-                }
-
-                var missionData = MissionData.CreateMissionData(missionTable);
-                if (missionData != null)
-                {
-                    _missionDatas.Add(missionData);
-                }
-            }
+            _missionDatas.AddRange(ItemManager.LoadTable(MissionsResourcePath, MissionData.CreateMissionData));
 
             MissionsLoaded = true;
-            OnMissionsLoaded(new MissionsLoadedEventArgs(true));
+            var handler = MissionsLoadedEvent;
+            if (handler != null) handler(this, new MissionsLoadedEventArgs(true));
         }
 
         /// <summary>
         /// Replaces the active missions with saved ones, entries of {"mission_id", "amount"} as
-        /// ActiveMissionsToArrayList writes them. Unknown ids and repeats are skipped. With
-        /// selectMissingMissions the list is then topped up to three with new missions.
+        /// ActiveMissionsToArrayList writes them. Ids the missions table no longer has are skipped.
+        /// With selectMissingMissions the list is then topped up to three with new missions.
         /// </summary>
         public void InitActiveMissions(ArrayList activeMissions, bool selectMissingMissions)
         {
@@ -152,38 +101,16 @@ namespace FennoRo.GamePlay
             _activeMissions.Clear();
             _activeMissionsSelected = true;
 
-            foreach (var entry in activeMissions)
+            foreach (Hashtable entry in activeMissions)
             {
-                if (_activeMissions.Count >= ActiveMissionCount)
-                {
-                    break;
-                }
-
-                var table = entry as Hashtable;
-                if (table == null || !table.ContainsKey("mission_id"))
-                {
-                    continue;
-                }
-
-                int missionId;
-                if (!int.TryParse(table["mission_id"].ToString(), out missionId))
-                {
-                    continue;
-                }
-
-                int amount = 0;
-                if (table.ContainsKey("amount"))
-                {
-                    int.TryParse(table["amount"].ToString(), out amount);
-                }
-
+                int missionId = int.Parse(entry["mission_id"].ToString());
                 var missionData = _missionDatas.FirstOrDefault(data => data.MissionId == missionId);
-                if (missionData == null || _activeMissions.Any(mission => mission.MissionData == missionData))
+                if (missionData == null)
                 {
                     continue;
                 }
 
-                var restored = CreateMission(missionData, amount);
+                var restored = CreateMission(missionData, int.Parse(entry["amount"].ToString()));
                 if (restored != null)
                 {
                     _activeMissions.Add(restored);
@@ -249,7 +176,8 @@ namespace FennoRo.GamePlay
             _activeMissions[index] = newMission;
             oldMission.Dispose();
 
-            OnNewMissionSelected(new NewMissionSelectedEventArgs(newMission, oldMission));
+            var handler = NewMissionSelectedEvent;
+            if (handler != null) handler(this, new NewMissionSelectedEventArgs(newMission, oldMission));
         }
 
         /// <summary>

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Text.Json;
 using System.Text.Json.Nodes;
 using Facebook;
 
@@ -29,7 +30,8 @@ public static class FB
             if (_user == null)
             {
                 string folder = Path.GetDirectoryName(typeof(FB).Assembly.Location);
-                _user = JsonNode.Parse(File.ReadAllText(Path.Combine(folder, UserFileName))).AsObject();
+                JsonDocumentOptions options = new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip };
+                _user = JsonNode.Parse(File.ReadAllText(Path.Combine(folder, UserFileName)), null, options).AsObject();
             }
             return _user;
         }

@@ -10,7 +10,6 @@ namespace Facebook
     public enum HttpMethod
     {
         GET,
-        POST,
-        DELETE
+        POST
     }
 }

@@ -7,7 +7,6 @@ public class SpringPanel : MonoBehaviour
     private Vector3 _target;
     private float _strength;
     private float _threshold;
-    private float _lastRealTime;
 
     public static SpringPanel Begin(GameObject go, Vector3 pos, float strength)
     {
@@ -23,27 +22,18 @@ public class SpringPanel : MonoBehaviour
         return spring;
     }
 
-    private void OnEnable()
-    {
-        _lastRealTime = Time.realtimeSinceStartup;
-    }
-
     /// <summary>
     /// Closes the gap by 1 - e^(-strength * dt) each frame and stops within 0.5% of the start
     /// distance, as NGUI's spring does.
     /// </summary>
     private void Update()
     {
-        float now = Time.realtimeSinceStartup;
-        float delta = now - _lastRealTime;
-        _lastRealTime = now;
-
         Vector3 before = transform.localPosition;
         if (_threshold == 0f)
         {
             _threshold = (_target - before).magnitude * 0.005f;
         }
-        Vector3 after = Vector3.Lerp(before, _target, 1f - Mathf.Exp(-_strength * delta));
+        Vector3 after = Vector3.Lerp(before, _target, 1f - Mathf.Exp(-_strength * Time.unscaledDeltaTime));
         if (_threshold >= (after - _target).magnitude)
         {
             after = _target;

@@ -13,11 +13,10 @@ public class UIDraggablePanel : MonoBehaviour
     public Vector3 currentMomentum = Vector3.zero;
 
     /// <summary>
-    /// Stops any scrolling; the contents are never dragged away from their start here.
+    /// The contents are never dragged away from their start here, so there is nothing to reset.
     /// </summary>
     public void ResetPosition()
     {
-        currentMomentum = Vector3.zero;
     }
 
     public void Press(bool pressed)

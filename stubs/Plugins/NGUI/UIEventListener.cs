@@ -1,5 +1,5 @@
-// Stand-in for NGUI 2's UIEventListener (NGUI not available here): calls its click handlers on the
-// OnClick message; a test taps by calling UIEventListener.Get(go).onClick(go).
+// Stand-in for NGUI 2's UIEventListener (NGUI not available here): holds the click handlers; no
+// touch input sends OnClick here, so a test taps by calling UIEventListener.Get(go).onClick(go).
 using UnityEngine;
 
 public class UIEventListener : MonoBehaviour
@@ -16,13 +16,5 @@ public class UIEventListener : MonoBehaviour
             listener = go.AddComponent<UIEventListener>();
         }
         return listener;
-    }
-
-    private void OnClick()
-    {
-        if (onClick != null)
-        {
-            onClick(gameObject);
-        }
     }
 }

@@ -7,7 +7,7 @@ public class UIPanel : MonoBehaviour
     private Vector4 _clipRange;
 
     /// <summary>
-    /// Center (x, y) and size (z, w) of the clipped area.
+    /// Center (x, y) and width (z) of the clipped area.
     /// </summary>
     public Vector4 clipRange
     {

@@ -14,16 +14,10 @@ public abstract class UITweener : MonoBehaviour
     public int tweenGroup;
     public float duration = 1f;
 
-    /// <summary>
-    /// NGUI's default: the tween runs in unscaled time, so it also plays while the game is paused.
-    /// </summary>
-    public bool ignoreTimeScale = true;
-
     public OnFinished onFinished;
 
     private float _factor;
     private float _direction = 1f;
-    private float _lastRealTime;
 
     protected static T Begin<T>(GameObject go, float duration) where T : UITweener
     {
@@ -67,26 +61,12 @@ public abstract class UITweener : MonoBehaviour
         Reset();
     }
 
-    protected void OnEnable()
-    {
-        _lastRealTime = Time.realtimeSinceStartup;
-    }
-
+    /// <summary>
+    /// Runs in unscaled time (NGUI's default), so the tween also plays while the game is paused.
+    /// </summary>
     protected void Update()
     {
-        float delta;
-        if (ignoreTimeScale)
-        {
-            float now = Time.realtimeSinceStartup;
-            delta = now - _lastRealTime;
-            _lastRealTime = now;
-        }
-        else
-        {
-            delta = Time.deltaTime;
-        }
-
-        _factor += (duration > 0f ? delta / duration : 1f) * _direction;
+        _factor += (duration > 0f ? Time.unscaledDeltaTime / duration : 1f) * _direction;
         if (_direction > 0f ? _factor < 1f : _factor > 0f)
         {
             OnUpdate(_factor);

@@ -43,7 +43,6 @@ public abstract class UIWidget : MonoBehaviour
             }
             return _material;
         }
-        set { _material = value; }
     }
 
     /// <summary>

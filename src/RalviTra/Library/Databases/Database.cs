@@ -68,7 +68,6 @@ namespace RalviTra.Library.Databases
         public void Dispose()
         {
             Dispose(true);
-            GC.SuppressFinalize(this);
         }
 
         protected virtual void Dispose(bool disposing)

@@ -1,15 +1,13 @@
 namespace RalviTra.Library.Databases
 {
     /// <summary>
-    /// The named variables that the game server keeps, read through Database.GetVariable.
+    /// The named variables that the game server keeps (Database.GetVariable). GameManager makes one
+    /// at the start; the game reads none of them.
     /// </summary>
     public class DatabaseVariable
     {
-        private readonly Database _database;
-
         public DatabaseVariable(Database database)
         {
-            _database = database;
         }
     }
 }

@@ -95,10 +95,6 @@ namespace RalviTra.Library.IO
 
                 builder.Append(']');
             }
-            else if (value is char)
-            {
-                WriteString(builder, value.ToString());
-            }
             else if (value is float)
             {
                 builder.Append(((float)value).ToString("R", CultureInfo.InvariantCulture));
@@ -107,8 +103,7 @@ namespace RalviTra.Library.IO
             {
                 builder.Append(((double)value).ToString("R", CultureInfo.InvariantCulture));
             }
-            else if (value is int || value is long || value is short || value is byte || value is sbyte
-                     || value is uint || value is ulong || value is ushort || value is decimal)
+            else if (value is int || value is long)
             {
                 builder.Append(((IFormattable)value).ToString(null, CultureInfo.InvariantCulture));
             }
@@ -222,28 +217,14 @@ namespace RalviTra.Library.IO
 
             private bool TryParseObject(out object value)
             {
-                value = null;
                 var table = new Hashtable();
-                _index++;
-
-                SkipWhiteSpace();
-                if (_index < _json.Length && _json[_index] == '}')
-                {
-                    _index++;
-                    value = table;
-                    return true;
-                }
-
-                while (true)
+                value = table;
+                return TryParseItems('}', () =>
                 {
                     SkipWhiteSpace();
-                    if (_index == _json.Length || _json[_index] != '"')
-                    {
-                        return false;
-                    }
-
                     string key;
-                    if (!TryParseString(out key))
+                    object item;
+                    if (_index == _json.Length || _json[_index] != '"' || !TryParseString(out key))
                     {
                         return false;
                     }
@@ -255,7 +236,6 @@ namespace RalviTra.Library.IO
                     }
                     _index++;
 
-                    object item;
                     if (!TryParseValue(out item))
                     {
                         return false;
@@ -263,45 +243,15 @@ namespace RalviTra.Library.IO
 
                     // A repeated key keeps the last value.
                     table[key] = item;
-
-                    SkipWhiteSpace();
-                    if (_index == _json.Length)
-                    {
-                        return false;
-                    }
-
-                    if (_json[_index] == ',')
-                    {
-                        _index++;
-                        continue;
-                    }
-
-                    if (_json[_index] == '}')
-                    {
-                        _index++;
-                        value = table;
-                        return true;
-                    }
-
-                    return false;
-                }
+                    return true;
+                });
             }
 
             private bool TryParseArray(out object value)
             {
-                value = null;
                 var list = new ArrayList();
-                _index++;
-
-                SkipWhiteSpace();
-                if (_index < _json.Length && _json[_index] == ']')
-                {
-                    _index++;
-                    value = list;
-                    return true;
-                }
-
-                while (true)
+                value = list;
+                return TryParseItems(']', () =>
                 {
                     object item;
                     if (!TryParseValue(out item))
@@ -310,28 +260,45 @@ namespace RalviTra.Library.IO
                     }
 
                     list.Add(item);
+                    return true;
+                });
+            }
 
+            /// <summary>
+            /// Reads the comma-separated items of an object or array, from its opening bracket to
+            /// the closing one.
+            /// </summary>
+            private bool TryParseItems(char closing, Func<bool> tryParseItem)
+            {
+                _index++;
+                SkipWhiteSpace();
+                if (_index < _json.Length && _json[_index] == closing)
+                {
+                    _index++;
+                    return true;
+                }
+
+                while (tryParseItem())
+                {
                     SkipWhiteSpace();
                     if (_index == _json.Length)
                     {
                         return false;
                     }
 
-                    if (_json[_index] == ',')
+                    var next = _json[_index++];
+                    if (next == closing)
                     {
-                        _index++;
-                        continue;
-                    }
-
-                    if (_json[_index] == ']')
-                    {
-                        _index++;
-                        value = list;
                         return true;
                     }
 
-                    return false;
+                    if (next != ',')
+                    {
+                        return false;
+                    }
                 }
+
+                return false;
             }
 
             private bool TryParseString(out string value)

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using RalviTra.Library.Assets;
-using RalviTra.Library.Extensions;
 using UnityEngine;
 
 namespace RalviTra.Library.Localization
@@ -37,13 +36,7 @@ namespace RalviTra.Library.Localization
         /// </summary>
         public void LoadLanguage(string languageCode, TextAsset textAsset)
         {
-            if (textAsset == null)
-            {
-                Debug.LogError("No language file for language " + languageCode + ".");
-                return;
-            }
-
-            AddLanguage(languageCode, textAsset.GetContentsWithoutBom());
+            AddLanguage(languageCode, textAsset.text);
         }
 
         /// <summary>
@@ -108,19 +101,16 @@ namespace RalviTra.Library.Localization
                 return;
             }
 
-            var text = www.text;
-            if (text.Length > 0 && text[0] == '\uFEFF')
-            {
-                text = text.Substring(1);
-            }
-
-            AddLanguage(languageCode, text);
+            AddLanguage(languageCode, www.text);
         }
 
+        /// <summary>
+        /// Reads a language file's text, which may start with a byte order mark.
+        /// </summary>
         private void AddLanguage(string languageCode, string contents)
         {
             var table = new Dictionary<string, string>();
-            foreach (var rawLine in contents.Split('\n'))
+            foreach (var rawLine in contents.TrimStart('\uFEFF').Split('\n'))
             {
                 var line = rawLine.TrimEnd('\r');
                 if (line.Trim().Length == 0 || line.StartsWith("#", StringComparison.Ordinal))

@@ -32,7 +32,7 @@ namespace RalviTra.Library.Social.Facebook
         public delegate void WallPostMadeCallback(bool success, string postId, params object[] values);
 
         /// <summary>
-        /// The fields of a post on the user's wall; a null field is left out of the post.
+        /// The fields of a post on the user's wall.
         /// </summary>
         public class WallPostArguments
         {
@@ -49,16 +49,6 @@ namespace RalviTra.Library.Social.Facebook
 
         private const string UserFields = "id,first_name,last_name,gender,picture";
 
-        private static readonly Dictionary<Permissions, string> PermissionNames = new Dictionary<Permissions, string>
-        {
-            { Permissions.Email, "email" },
-            { Permissions.PublishStream, "publish_stream" },
-            { Permissions.ReadStream, "read_stream" },
-            { Permissions.UserGroups, "user_groups" },
-            { Permissions.UserPhotos, "user_photos" },
-            { Permissions.UserVideos, "user_videos" }
-        };
-
         private bool _isInitialized;
         private string _accessToken;
         private Permissions _requestedPermissions;
@@ -69,7 +59,7 @@ namespace RalviTra.Library.Social.Facebook
         /// </summary>
         private readonly Dictionary<long, FacebookUser> _users = new Dictionary<long, FacebookUser>();
 
-        // Callbacks waiting for the load in progress; null while no load is running.
+        // Callbacks waiting for the load in progress; null while no load is running (see Load).
         private List<Action<bool>> _currentUserDataWaiting;
         private List<Action<bool>> _friendsDataWaiting;
 
@@ -209,16 +199,13 @@ namespace RalviTra.Library.Social.Facebook
         }
 
         /// <summary>
-        /// Signs in asking for the given permissions. Publish permission is asked for separately
-        /// from the read permissions. The answer comes as FacebookLoginResponseEvent.
+        /// Signs in; the game asks only for publish permission, which the platform asks for after
+        /// a sign-in without read permissions. The answer comes as FacebookLoginResponseEvent.
         /// </summary>
         public void Login(Permissions permissions)
         {
             _requestedPermissions = permissions;
-            var readPermissions = PermissionNames
-                .Where(permission => permission.Key != Permissions.PublishStream && permissions.IsSet(permission.Key))
-                .Select(permission => permission.Value);
-            GetAccessToken(string.Join(",", readPermissions.ToArray()), permissions.IsSet(Permissions.PublishStream));
+            GetAccessToken(string.Empty, permissions.IsSet(Permissions.PublishStream));
         }
 
         /// <summary>
@@ -250,43 +237,24 @@ namespace RalviTra.Library.Social.Facebook
 
         public void LoadCurrentUserData(CurrentUserDataLoadedCallback callback, params object[] values)
         {
-            Action<bool> done = success =>
+            Load(ref _currentUserDataWaiting, "/me?fields=" + UserFields, CurrentUserDataReceived, success =>
             {
                 if (callback != null)
                 {
                     callback(success, success ? CurrentUserData : null, values);
                 }
-            };
-
-            // A load is already running: wait for its answer.
-            if (_currentUserDataWaiting != null)
-            {
-                _currentUserDataWaiting.Add(done);
-                return;
-            }
-
-            _currentUserDataWaiting = new List<Action<bool>> { done };
-            FB.API("/me?fields=" + UserFields, HttpMethod.GET, CurrentUserDataReceived);
+            });
         }
 
         public void LoadFriendsData(FriendsDataLoadedCallback callback, params object[] values)
         {
-            Action<bool> done = success =>
+            Load(ref _friendsDataWaiting, "/me/friends?fields=" + UserFields + ",installed", FriendsDataReceived, success =>
             {
                 if (callback != null)
                 {
                     callback(success, success ? FriendsData : null, values);
                 }
-            };
-
-            if (_friendsDataWaiting != null)
-            {
-                _friendsDataWaiting.Add(done);
-                return;
-            }
-
-            _friendsDataWaiting = new List<Action<bool>> { done };
-            FB.API("/me/friends?fields=" + UserFields + ",installed", HttpMethod.GET, FriendsDataReceived);
+            });
         }
 
         /// <summary>
@@ -378,11 +346,13 @@ namespace RalviTra.Library.Social.Facebook
         /// </summary>
         public void MakeWallPostToProfile(WallPostArguments wallPostArguments, WallPostMadeCallback callback, params object[] values)
         {
-            var formData = new Dictionary<string, string>();
-            AddFormField(formData, "name", wallPostArguments.Name);
-            AddFormField(formData, "description", wallPostArguments.Description);
-            AddFormField(formData, "link", wallPostArguments.Link);
-            AddFormField(formData, "picture", wallPostArguments.Picture);
+            var formData = new Dictionary<string, string>
+            {
+                { "name", wallPostArguments.Name },
+                { "description", wallPostArguments.Description },
+                { "link", wallPostArguments.Link },
+                { "picture", wallPostArguments.Picture }
+            };
 
             FB.API("/me/feed", HttpMethod.POST, result =>
             {
@@ -418,6 +388,35 @@ namespace RalviTra.Library.Social.Facebook
 
         protected abstract void DoLogout();
 
+        /// <summary>
+        /// Asks the Graph query unless a load of the same data is running already; done then waits
+        /// for that load's answer.
+        /// </summary>
+        private static void Load(ref List<Action<bool>> waiting, string query, FacebookDelegate received, Action<bool> done)
+        {
+            if (waiting != null)
+            {
+                waiting.Add(done);
+                return;
+            }
+
+            waiting = new List<Action<bool>> { done };
+            FB.API(query, HttpMethod.GET, received);
+        }
+
+        /// <summary>
+        /// Hands the answer to every callback waiting for the load and ends the load.
+        /// </summary>
+        private static void Answer(ref List<Action<bool>> waiting, bool success)
+        {
+            var answered = waiting;
+            waiting = null;
+            foreach (var done in answered)
+            {
+                done(success);
+            }
+        }
+
         private void CurrentUserDataReceived(FBResult result)
         {
             var user = ParseUser(result);
@@ -428,12 +427,7 @@ namespace RalviTra.Library.Social.Facebook
                 CurrentUserDataLoaded = true;
             }
 
-            var waiting = _currentUserDataWaiting;
-            _currentUserDataWaiting = null;
-            foreach (var done in waiting)
-            {
-                done(user != null);
-            }
+            Answer(ref _currentUserDataWaiting, user != null);
         }
 
         private void FriendsDataReceived(FBResult result)
@@ -463,12 +457,7 @@ namespace RalviTra.Library.Social.Facebook
                 FriendsDataLoaded = true;
             }
 
-            var waiting = _friendsDataWaiting;
-            _friendsDataWaiting = null;
-            foreach (var done in waiting)
-            {
-                done(friends != null);
-            }
+            Answer(ref _friendsDataWaiting, friends != null);
         }
 
         private static FacebookUser ParseUser(FBResult result)
@@ -521,14 +510,6 @@ namespace RalviTra.Library.Social.Facebook
                 thumbnailUrl,
                 null,
                 data["installed"] is bool && (bool)data["installed"]);
-        }
-
-        private static void AddFormField(Dictionary<string, string> formData, string name, string value)
-        {
-            if (value != null)
-            {
-                formData.Add(name, value);
-            }
         }
     }
 }

@@ -12,7 +12,6 @@ namespace RalviTra.Library.Social.Facebook
             LastName = lastName;
             Gender = gender;
             ThumbnailUrl = thumbnailUrl;
-            ProfileUrl = profileUrl;
             HasAppInstalled = hasAppInstalled;
         }
 
@@ -28,11 +27,6 @@ namespace RalviTra.Library.Social.Facebook
         /// The URL of the profile picture (with scheme), or null when unknown.
         /// </summary>
         public string ThumbnailUrl { get; private set; }
-
-        /// <summary>
-        /// The URL of the profile page, or null when unknown.
-        /// </summary>
-        public string ProfileUrl { get; private set; }
 
         /// <summary>
         /// True when the user plays the game too.
