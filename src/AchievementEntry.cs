@@ -16,8 +16,9 @@ public class AchievementEntry : MonoBehaviour
         set
         {
             NameLabel.text = value.Name;
-            // A completed achievement shows what was done, an open one what is still to do.
-            DescriptionLabel.text = value.IsCompleted ? value.CompletedDescription : value.IncompleteDescription;
+            // A completed achievement shows what was done, an open one what is still to do. Play
+            // Games sends one description only, so a completed row falls back to it (as the popup does).
+            DescriptionLabel.text = value.IsCompleted ? value.CompletedDescription ?? value.IncompleteDescription : value.IncompleteDescription;
             CompletedIndicator.SetActive(value.IsCompleted);
         }
     }

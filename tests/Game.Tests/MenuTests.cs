@@ -10,9 +10,9 @@ using Xunit;
 using static GameFixture;
 
 /// <summary>
-/// The menu's own jobs (J2-J4, J13, J22, J23, J36, J37) on the booted game, through the views of
-/// the MenuUI prefab: missions, the statistics panel, settings, the prompts of the logo's way to the
-/// menu, quitting and saving on going to the background.
+/// The menu's own jobs (J2-J4, J13, J15, J22, J23, J36, J37) on the booted game, through the views
+/// of the MenuUI prefab: missions, the statistics panel, the achievements screen, settings, the
+/// prompts of the logo's way to the menu, quitting and saving on going to the background.
 /// </summary>
 [Collection("Game")]
 public class MenuTests
@@ -314,6 +314,33 @@ public class MenuTests
         Assert.Equal(777, Number(_fixture.SavedJson("Inventory.json")["available_stars"]));
         Assert.Equal(MissionManager.Instance.ActiveMissions.Select(m => m.MissionData.MissionId),
             ((ArrayList)_fixture.SavedJson("Statistics.json")["active_missions"]).Cast<Hashtable>().Select(m => Number(m["mission_id"])));
+    }
+
+    [Fact]
+    public void TheAchievementsButtonShowsTheCompletedCountAndARowPerAchievementAndBackReturnsToTheStartMenu()
+    {
+        // The game asks Java for the achievements (as at the start); the answer: one of two unlocked.
+        NetworkManager.Instance.AchievementManager.Initialize();
+        GameObject.Find("GameManagerAgent").SendMessage("AchievementsResult",
+            "id:CgkI8bnh8uQGEAIQAA;state:0;name:Chapter 1;description:Finish chapter 1|id:CgkI8bnh8uQGEAIQAg;state:1;name:Challenger;description:Challenge a friend");
+        var view = (LeaderboardsView)_menu.GetUIView("Leaderboards");
+        string[] menu = { "StartMenu", "Statistics", "Missions" };
+
+        ((StartMenuView)_menu.GetUIView("StartMenu")).OnAchievementsButtonClicked();
+        GameFixture.RunUntil(() => _menu.IsUIViewVisible("Leaderboards") && !menu.Any(_menu.IsUIViewVisible));
+        EngineLoop.RunFrame();
+
+        Assert.Equal(GameManager.GameState.Achievements, GameManager.Instance.CurrentGameState);
+        Assert.Equal("1/2", view.CompletedLabel.text);
+        Assert.Equal(new[] { "Chapter 1|Finish chapter 1|True", "Challenger|Challenge a friend|False" },
+            view.AchievementGrid.GetComponentsInChildren<AchievementEntry>().Select(e => e.NameLabel.text + "|" + e.DescriptionLabel.text + "|" + e.CompletedIndicator.activeSelf));
+
+        view.OnBackButtonClicked();
+        GameFixture.RunUntil(() => !_menu.IsUIViewVisible("Leaderboards") && menu.All(_menu.IsUIViewVisible));
+        EngineLoop.RunFrame();
+
+        Assert.Equal(GameManager.GameState.MainMenu, GameManager.Instance.CurrentGameState);
+        Assert.Empty(view.AchievementGrid.GetComponentsInChildren<AchievementEntry>(true));
     }
 
     private LogoView Logo
