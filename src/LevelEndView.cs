@@ -177,6 +177,10 @@ public class LevelEndView : NGUIView
 		this.BestTimeCard.AnimationTrigger.OnAnimationEvent += this.OnFeedbackCardAnimationTrigger;
 		this.DoubleCoinBonusCard.AnimationTrigger.OnAnimationEvent += this.OnFeedbackCardAnimationTrigger;
 		this.DoubleScoreBonusCard.AnimationTrigger.OnAnimationEvent += this.OnFeedbackCardAnimationTrigger;
+		foreach ( AchievementCard achievementCard in this.AchievementCards )
+		{
+			achievementCard.AnimationTrigger.OnAnimationEvent += this.OnFeedbackCardAnimationTrigger;
+		}
     }
     #endregion
 
@@ -918,6 +922,7 @@ public class LevelEndView : NGUIView
                     newAchievementCard = achievementCardObject.GetComponent<AchievementCard>();
                     newAchievementCard.gameObject.transform.parent = CardListTable.transform;
                     newAchievementCard.gameObject.transform.localScale = Vector3.one;
+                    newAchievementCard.AnimationTrigger.OnAnimationEvent += this.OnFeedbackCardAnimationTrigger;
                 }
 
                 newAchievementCard.Achievement = GameManager.Instance.LevelManager.UnlockedAchievements[i];

@@ -264,16 +264,14 @@ public class YetiPlayer : Yeti
 	
 	public override void Crash()
 	{
-		// play crash effects etc
-		base.Crash();
-		
-		// Checked after the base call, so this early return relies on IsCrashing not yet being set
-		// by the base crash; only the first crash ends the trick sequence and counts in
-		// statistics.
+		// Only the first crash ends the trick sequence and counts in statistics.
 		if (IsCrashing)
 		{
 			return;
 		}
+		
+		// play crash effects etc
+		base.Crash();
 		
 		// end trick loop in trickmanager
 		TrickManager.EndSequence(false);

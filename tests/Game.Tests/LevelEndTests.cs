@@ -81,6 +81,20 @@ public class LevelEndTests : IDisposable
         levelEnd.OnFeedbackCardAnimationTrigger("CardListIn");
         EngineLoop.RunFrames(30);
         Assert.Equal(2, levelEnd.LevelCompleteCard.StarSprites.Count(star => star.gameObject.activeSelf));
+        // The next cards follow one by one: each card's Add animation raises CardInPlace on its
+        // trigger once it stands, and the card raises CardFinished when its content has played.
+        var placed = new HashSet<LevelEndCard> { levelEnd.LevelCompleteCard };
+        AchievementCard second = levelEnd.AchievementCards[1];
+        GameFixture.RunUntil(() =>
+        {
+            foreach (LevelEndCard card in levelEnd.CardListTable.GetComponentsInChildren<LevelEndCard>().Where(placed.Add))
+            {
+                card.AnimationTrigger.CallAnimationEventHandler("CardInPlace");
+            }
+            return second.gameObject.activeInHierarchy;
+        });
+        Assert.Equal("Achievement unlocked!", second.Title);
+        Assert.Equal(new[] { RewindNo.ToUpperInvariant(), RewindNo }, new[] { second.AchievementNameLabel.text, second.AchievemenDescriptionLabel.text });
         Assert.True(levelEnd.NormalButtonsContainer.activeSelf);
         Assert.False(levelEnd.EndButtonsContainer.activeSelf);
 
@@ -174,6 +188,7 @@ public class LevelEndTests : IDisposable
 
         Assert.Equal(stars, scene.LevelManager.Stars);
         Assert.Equal(stars, Number(SavedLevel(levelName)["stars"]));
+        Assert.Equal(scene.LevelManager.Score, Number(SavedLevel(levelName)["total_score"]));
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Linq;
 using FennoRo.GamePlay;
 using FennoRo.Network;
@@ -135,18 +136,26 @@ public class LevelTests : IDisposable
         LevelScene scene = LevelScene.Play(_fixture, 1, 2);
         RecordData recorder = scene.LevelManager.PlayerDataRecorder;
         Transform body = scene.YetiPlayer.MainRigidbody.transform;
-        // The rider slides down the slope (what the physics would do), then crashes.
+        int crashes = GameManager.Instance.Statistics.GetLevelInfo("C01L02").TotalCrashes;
+        // The rider slides down the slope (what the physics would do), its air time on the HUD,
+        // then crashes.
         for (int frame = 1; frame <= 30; frame++)
         {
             body.position = new Vector3(frame, -frame, 2f);
             EngineLoop.RunFrame();
         }
+        UIManager ui = LevelScene.LevelUI();
+        TrickInfoView tricks = ui.GetUIView("TrickInfo").GetComponent<TrickInfoView>();
+        Assert.StartsWith("+", tricks.PointsLabel.text);
         scene.YetiPlayer.Crash();
         Settle();
-        UIManager ui = LevelScene.LevelUI();
         Assert.Equal(new[] { "InGameMenu", "RewindInstructions" }, Visible(ui));
         Assert.Equal("3", ui.GetUIView("RewindInstructions").GetComponent<RewindInstructionsView>().NumberLabel.text);
         Assert.Equal(1, scene.LevelManager.TimesCrashed);
+        // The crash ends the trick sequence unscored and counts in the level's statistics.
+        Assert.Equal("", tricks.PointsLabel.text);
+        Assert.Equal(crashes + 1, GameFixture.Number(((ArrayList)_fixture.SavedJson("Statistics.json")["level_infos"])
+            .Cast<Hashtable>().Single(l => (string)l["level_name"] == "C01L02")["total_crashes"]));
 
         // Two fingers close together start the rewind; circling one of them around the screen
         // centre (counter-clockwise goes back) turns time back.

@@ -294,7 +294,7 @@ namespace FennoRo.GamePlay {
 		/// </summary>
 		public void SetHighscore( int score, int stars ) {
 			if( HighScore < score ) {
-				TotalScore += score - HighScore;
+				TotalScore += score - Math.Max( HighScore, 0 );
 
 				HighScore = score;
 
