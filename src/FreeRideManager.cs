@@ -351,7 +351,7 @@ public class FreeRideManager : LevelManager
         {
             TravelledDistance = snapshot.ExtraLerpingValues[snapshot.ExtraLerpingValues.Count - 1].x;
             // Resets the previous position so the next distance delta starts from where the yeti
-            // is now, not from the world origin.
+            // is now.
             _previousYetiPosition = YetiPlayer.Transform.position;
         }
         catch (System.Exception)

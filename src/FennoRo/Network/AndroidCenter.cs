@@ -80,8 +80,7 @@ namespace FennoRo.Network
         return;
       }
 
-      // Each call replaces the handler, so a result reaches only the latest callback instead of
-      // every callback ever given.
+      // Each call replaces the handler, so a result reaches only the latest callback.
       NativeListener.AchievementResultEvent -= _achievementResultHandler;
       _achievementResultHandler = (e) => AchievementResult(e, callback);
       NativeListener.AchievementResultEvent += _achievementResultHandler;

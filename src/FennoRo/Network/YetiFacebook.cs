@@ -175,8 +175,7 @@ namespace FennoRo.Network
                 return;
             }
             // Resuming without a login response within five seconds is treated as a cancelled
-            // login; a second return restarts the wait. Started from the enumerator: a name would
-            // be looked up on CoroutineStarter.
+            // login; a second return restarts the wait.
             CoroutineStarter.Instance.StopCoroutine(_noUrlDelay);
             _noUrlDelay = NoUrlDelay();
             CoroutineStarter.Instance.StartCoroutine(_noUrlDelay);
