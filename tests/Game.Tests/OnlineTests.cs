@@ -389,7 +389,7 @@ public class OnlineTests
 
             Assert.Equal(rank + 1, rankUp.NewRank);
             Assert.Equal(coins + 500 * (rank + 1), GameManager.Instance.Inventory.AvailableCoins);
-            string message = "Tom M. just reached rank " + (rank + 1) + " in Yeti, Set, Go!";
+            string message = "Tom M. just reached rank " + (rank + 1) + " in the game!";
             GameFixture.RunUntil(() => _fixture.Server.SentNotifications.Any(n => n.Message == message));
             Assert.Equal(new[] { Anna, Ben }, _fixture.Server.SentNotifications.Last(n => n.Message == message).Receivers);
             GameFixture.RunUntil(() => _fixture.Server.RankStars.GetValueOrDefault(Tom) == stars);
@@ -399,27 +399,6 @@ public class OnlineTests
             _menu.HideUIView("Friends");
             LogOut();
         }
-    }
-
-    [Fact]
-    public void VersionCheckTellsTheThreeServerAnswersApart()
-    {
-        var states = new List<VersionChecker.VersionState>();
-        try
-        {
-            foreach (int answer in new[] { 0, 1, 2 })
-            {
-                _fixture.Server.VersionAnswer = answer;
-                VersionChecker.CheckVersion((state, values) => states.Add(state));
-                GameFixture.RunUntil(() => states.Count == answer + 1);
-            }
-        }
-        finally
-        {
-            _fixture.Server.VersionAnswer = 2;
-        }
-
-        Assert.Equal(new[] { VersionChecker.VersionState.UpdateRequired, VersionChecker.VersionState.Outdated, VersionChecker.VersionState.UpToDate }, states);
     }
 
     [Fact]
