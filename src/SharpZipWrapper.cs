@@ -58,7 +58,12 @@ public static class SharpZipWrapper
                 using (var entryStream = zipFile.GetInputStream(entry))
                 using (var contents = new MemoryStream())
                 {
-                    entryStream.CopyTo(contents);
+                    var buffer = new byte[4096];
+                    int count;
+                    while ((count = entryStream.Read(buffer, 0, buffer.Length)) > 0)
+                    {
+                        contents.Write(buffer, 0, count);
+                    }
                     return contents.ToArray();
                 }
             }

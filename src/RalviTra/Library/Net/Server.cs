@@ -63,7 +63,12 @@ namespace RalviTra.Library.Net
         /// </summary>
         public static string CreateMd5Hash(string input)
         {
-            return Convert.ToHexStringLower(MD5.HashData(Encoding.UTF8.GetBytes(input)));
+            var builder = new StringBuilder();
+            foreach (byte b in MD5.Create().ComputeHash(Encoding.UTF8.GetBytes(input)))
+            {
+                builder.Append(b.ToString("x2"));
+            }
+            return builder.ToString();
         }
 
         /// <summary>
