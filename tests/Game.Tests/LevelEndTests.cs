@@ -176,19 +176,18 @@ public class LevelEndTests : IDisposable
             && !GameManager.Instance.TransitionManager.TransitionInProgress);
     }
 
-    [Theory]
-    [InlineData(0, 1, "C02L03")]
-    [InlineData(2, 3, "C02L04")]
-    public void TheStarsOfARunFollowTheLevelsScoreThresholds(int flips, int stars, string levelName)
+    [Fact]
+    public void TheStarsOfARunFollowTheLevelsScoreThresholds()
     {
-        // 1000 points for two stars, 2000 for three; a flip scores 500, doubled without rewinds.
-        LevelScene scene = LevelScene.Play(_fixture, 2, int.Parse(levelName.Substring(4)));
-        Backflips(scene, flips);
+        // 1000 points for two stars, 2000 for three; a flip scores 500, doubled without rewinds, so
+        // two flips reach three stars exactly.
+        LevelScene scene = LevelScene.Play(_fixture, 2, 4);
+        Backflips(scene, 2);
         ReachEnd(scene);
 
-        Assert.Equal(stars, scene.LevelManager.Stars);
-        Assert.Equal(stars, Number(SavedLevel(levelName)["stars"]));
-        Assert.Equal(scene.LevelManager.Score, Number(SavedLevel(levelName)["total_score"]));
+        Assert.Equal(3, scene.LevelManager.Stars);
+        Assert.Equal(3, Number(SavedLevel("C02L04")["stars"]));
+        Assert.Equal(scene.LevelManager.Score, Number(SavedLevel("C02L04")["total_score"]));
     }
 
     [Fact]

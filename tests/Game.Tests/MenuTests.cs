@@ -234,7 +234,7 @@ public class MenuTests
     }
 
     [Fact]
-    public void OnlyOnePromptOpensAndNoneWhenFacebookIsConnectedOrTheVersionCheckFails()
+    public void OnlyOnePromptOpensAndNoneWhenFacebookIsConnectedOrTheVersionCheckFailsOrAsksForAnUpdate()
     {
         var settings = GameManager.Instance.Settings;
         int session = settings.SessionCount;
@@ -261,6 +261,11 @@ public class MenuTests
             StartASession(4);
             Assert.DoesNotContain(prompts, _menu.IsUIViewVisible);
             Assert.True(new[] { "StartMenu", "Statistics", "Missions" }.All(_menu.IsUIViewVisible));
+
+            // An update required: only an outdated version opens the update prompt.
+            _fixture.Server.VersionAnswer = 0;
+            StartASession(4);
+            Assert.DoesNotContain(prompts, _menu.IsUIViewVisible);
         }
         finally
         {
