@@ -2,21 +2,15 @@
 // object or below.
 using UnityEngine;
 
-public class TweenColor : UITweener
+public class TweenColor : UITweener<Color>
 {
-    public Color from = Color.white;
-    public Color to = Color.white;
-
     /// <summary>
     /// Tweens the widget of go from its current color to color, reusing go's TweenColor if it has
     /// one.
     /// </summary>
     public static TweenColor Begin(GameObject go, float duration, Color color)
     {
-        TweenColor tween = Begin<TweenColor>(go, duration);
-        tween.from = go.GetComponentInChildren<UIWidget>().color;
-        tween.to = color;
-        return tween;
+        return Begin<TweenColor>(go, duration, go.GetComponentInChildren<UIWidget>().color, color);
     }
 
     protected override void OnUpdate(float factor)

@@ -1,11 +1,8 @@
 // Stand-in for NGUI 2's TweenScale (NGUI not available here): tweens the local scale.
 using UnityEngine;
 
-public class TweenScale : UITweener
+public class TweenScale : UITweener<Vector3>
 {
-    public Vector3 from = Vector3.one;
-    public Vector3 to = Vector3.one;
-
     /// <summary>
     /// Makes the UITable above reposition on each step, so the rows follow the changing size.
     /// </summary>
@@ -13,10 +10,7 @@ public class TweenScale : UITweener
 
     public static TweenScale Begin(GameObject go, float duration, Vector3 scale)
     {
-        TweenScale tween = Begin<TweenScale>(go, duration);
-        tween.from = go.transform.localScale;
-        tween.to = scale;
-        return tween;
+        return Begin<TweenScale>(go, duration, go.transform.localScale, scale);
     }
 
     protected override void OnUpdate(float factor)

@@ -28,16 +28,6 @@ public class UITable : MonoBehaviour
 
     public void Reposition()
     {
-        float y = 0f;
-        for (int i = 0; i < transform.childCount; i++)
-        {
-            Transform child = transform.GetChild(i);
-            if (!child.gameObject.activeSelf)
-            {
-                continue;
-            }
-            child.localPosition = new Vector3(0f, y, child.localPosition.z);
-            y -= cellHeight * child.localScale.y;
-        }
+        UIGrid.Place(transform, child => new Vector3(0f, -cellHeight * child.localScale.y, 0f));
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for NGUI 2's UITweener (NGUI not available here): moves a value from `from` to `to`
 // over `duration` seconds of frames and calls onFinished once at the end; nothing is drawn.
+// UITweener<TValue> is the stand-ins' own: the from, to and Begin of the tweens of one value.
 using UnityEngine;
 
 public abstract class UITweener : MonoBehaviour
@@ -90,4 +91,21 @@ public abstract class UITweener : MonoBehaviour
     /// Applies the tween at factor, from 0 (`from`) to 1 (`to`).
     /// </summary>
     protected abstract void OnUpdate(float factor);
+}
+
+public abstract class UITweener<TValue> : UITweener
+{
+    public TValue from;
+    public TValue to;
+
+    /// <summary>
+    /// Tweens go from current to value, reusing go's tween of type T if it has one.
+    /// </summary>
+    protected static T Begin<T>(GameObject go, float duration, TValue current, TValue value) where T : UITweener<TValue>
+    {
+        T tween = Begin<T>(go, duration);
+        tween.from = current;
+        tween.to = value;
+        return tween;
+    }
 }
