@@ -271,9 +271,9 @@ public class NativeListener : MonoBehaviour
         switch (components[0])
         {
             case "level":
-                // The segment needs at least 6 characters: level digits at index 1-2 and zone
-                // digits at index 4-5. For "l01-z02" this gives level 1 and zone 2.
-                if (components.Length < 2 || components[1].Length < 6)
+                // The segment needs at least 7 characters: level digits at index 1-2 and zone
+                // digits at index 5-6. For "l01-z02" this gives level 1 and zone 2.
+                if (components.Length < 2 || components[1].Length < 7)
                 {
                     return;
                 }
@@ -284,7 +284,7 @@ public class NativeListener : MonoBehaviour
                 }
 
                 int zone;
-                if (!int.TryParse(components[1].Substring(4, 2), out zone))
+                if (!int.TryParse(components[1].Substring(5, 2), out zone))
                 {
                     return;
                 }

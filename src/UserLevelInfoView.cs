@@ -75,7 +75,7 @@ public class UserLevelInfoView : NGUIView
         base.Update();
 
         // GetKey fires on every frame the key is held, not only when it is first pressed.
-        if (Input.GetKey(KeyCode.Escape))
+        if (VisibilityState == UIViewVisibilityState.Visible && Input.GetKey(KeyCode.Escape))
         {
             BackPressed();
         }

@@ -86,7 +86,7 @@ public class UserLevelsView : NGUIView
 
         // GetKey is true on every frame the key is held, so BackPressed can run on several frames
         // in a row.
-        if (Input.GetKey(KeyCode.Escape))
+        if (VisibilityState == UIViewVisibilityState.Visible && Input.GetKey(KeyCode.Escape))
         {
             BackPressed();
         }

@@ -71,6 +71,18 @@ public class LevelTests : IDisposable
     }
 
     [Fact]
+    public void TheDeepLinkOfALevelOpensItBehindTheLoadingScreen()
+    {
+        GameFixture.RunUntil(() => LevelScene.MenuUI() != null && LevelScene.MenuUI().IsUIViewVisible("StartMenu"));
+        LevelScene scene = LevelScene.Expect("C01L02");
+        // The native side hands the link to the agent's NativeListener (UnitySendMessage).
+        GameObject.Find("GameManagerAgent").SendMessage("UrlOpened", "fennoro://level/l01-z02");
+        scene.WaitUntilReady();
+        Assert.Equal("C01L02", GameManager.Instance.CurrentLevelName);
+        scene.TapLoadingScreen();
+    }
+
+    [Fact]
     public void TheHudFollowsPauseTheInGameSettingsAndResume()
     {
         LevelScene scene = LevelScene.Play(_fixture, 1, 2);
@@ -298,6 +310,29 @@ public class LevelTests : IDisposable
             LevelScene.BackToMenu();
             GameManager.Instance.OutgoingChallenge = null;
             LevelScene.MenuUI().GetUIView("FacebookOptions").GetComponent<FacebookOptionsView>().OnDisconnectButtonClicked();
+        }
+    }
+
+    [Fact]
+    public void ALevelStartedInDutchWearsTheEquippedSkinAndPlaysOn()
+    {
+        GameManager.Instance.Settings.CurrentLanguage = Settings.Language.Dutch;
+        try
+        {
+            LevelScene scene = null;
+            string log = GameFixture.Log(() =>
+            {
+                scene = LevelScene.Play(_fixture, 1, 2);
+                EngineLoop.RunFrames(30);
+            });
+
+            Assert.DoesNotContain("Exception", log);
+            Assert.Equal(LevelManager.State.Playing, scene.LevelManager.LevelState);
+            Assert.True(scene.YetiPlayer.AppearanceManager.Skins[0].SkinRenderer.gameObject.activeSelf);
+        }
+        finally
+        {
+            GameManager.Instance.Settings.CurrentLanguage = Settings.Language.English;
         }
     }
 

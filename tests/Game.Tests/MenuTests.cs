@@ -276,12 +276,13 @@ public class MenuTests
     }
 
     [Fact]
-    public void TheBackKeyOnTheStartMenuAsksToQuitAndYesQuits()
+    public void TheBackKeyOnTheStartMenuAsksOnlyToQuitAndYesQuits()
     {
         var quit = (QuitView)_menu.GetUIView("Quit");
         Input.PressKeyForTest(KeyCode.Escape);
         EngineLoop.RunFrame();
-        Assert.True(_menu.IsUIViewVisible("Quit"));
+        // The hidden user-level views stand in the menu too and must not answer the key.
+        Assert.Equal(new[] { "Quit" }, new[] { "Quit", "UserLevels", "UserLevelInfo" }.Where(_menu.IsUIViewVisible));
 
         quit.NoClicked();
         EngineLoop.RunFrame();

@@ -84,6 +84,28 @@ public class OnlineTests
     }
 
     [Fact]
+    public void AConnectedPlayerIsLoggedInAgainAtTheNextStart()
+    {
+        LogIn();
+        // The next start: the Facebook session ends with the process, the connected flag stays in
+        // the PlayerPrefs, and GameManager.Initialize, finding it in the settings, logs in again.
+        // The content (the Inventory the login's page check sets) is loaded at the end of the
+        // start's first frame, before the login ends.
+        FacebookTF.Instance.Logout();
+        Assert.True(new Settings().FacebookConnected);
+        YetiFacebook.LoginAndRetrieveData();
+        EngineLoop.RunFrame();
+        Assert.False(YetiFacebook.IsLoggedIn);
+
+        GameFixture.RunUntil(() => YetiFacebook.IsLoggedIn);
+        Assert.Equal(Tom, FacebookTF.Instance.CurrentUserData.UserId);
+        _menu.ShowUIView("FacebookOptions");
+        EngineLoop.RunFrame();
+        Assert.True(View<FacebookOptionsView>("FacebookOptions").DisconnectButton.gameObject.activeSelf);
+        LogOut();
+    }
+
+    [Fact]
     public void LoginInterruptedByAnAppSwitchEndsOnceWithItsAnswer()
     {
         var results = new List<bool>();

@@ -1,5 +1,6 @@
-// Stand-in for the Facebook Unity SDK's FB (SDK not available here): signs in the stand-in user of
-// facebook-user.json (beside Plugins.dll) and answers requests and Graph calls from that file at once.
+// Stand-in for the Facebook Unity SDK's FB (SDK not available here): initializes and signs in the
+// stand-in user of facebook-user.json (beside Plugins.dll) on a later frame, as the SDK does, and
+// answers requests and Graph calls from that file at once.
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
@@ -44,7 +45,7 @@ public static class FB
 
     public static void Init(InitDelegate onInitComplete, HideUnityDelegate onHideUnity = null, string authResponse = null)
     {
-        onInitComplete();
+        LaterAnswer.Give("FB", 0f, () => onInitComplete());
     }
 
     /// <summary>
@@ -52,15 +53,18 @@ public static class FB
     /// </summary>
     public static void Login(string scope, FacebookDelegate callback)
     {
-        IsLoggedIn = true;
-        AccessToken = "token-" + UserId;
-        JsonObject response = new JsonObject
+        LaterAnswer.Give("FB", 0f, delegate
         {
-            ["is_logged_in"] = true,
-            ["user_id"] = UserId,
-            ["access_token"] = AccessToken
-        };
-        callback(new FBResult(response.ToJsonString()));
+            IsLoggedIn = true;
+            AccessToken = "token-" + UserId;
+            JsonObject response = new JsonObject
+            {
+                ["is_logged_in"] = true,
+                ["user_id"] = UserId,
+                ["access_token"] = AccessToken
+            };
+            callback(new FBResult(response.ToJsonString()));
+        });
     }
 
     public static void Logout()
@@ -153,7 +157,9 @@ public static class FB
     }
 
     /// <summary>
-    /// A person as the Graph API gives it, with "installed" only for a friend who has the game.
+    /// A person as the Graph API gives it, with "installed" only for a friend who has the game. The
+    /// picture's address is on the game's own server host, whose stand-in has no pictures and
+    /// answers Not Found: the game keeps its default picture.
     /// </summary>
     private static JsonObject DescribePerson(JsonObject person)
     {
@@ -166,7 +172,7 @@ public static class FB
             ["gender"] = (string)person["gender"],
             ["picture"] = new JsonObject
             {
-                ["data"] = new JsonObject { ["url"] = "http://graph.facebook.com/" + id + "/picture" }
+                ["data"] = new JsonObject { ["url"] = "http://api-dev.skigame.example/pictures/" + id + ".jpg" }
             }
         };
         if (person["installed"] != null && (bool)person["installed"])

@@ -53,37 +53,19 @@ public static class Unibiller
     }
 
     /// <summary>
-    /// The store answers after a moment, as a real store connection does.
+    /// The store answers half a second later, as a real store connection does.
     /// </summary>
     public static void Initialise()
     {
-        new GameObject("Unibiller").AddComponent<BillerReadyAnswer>();
-    }
-
-    private class BillerReadyAnswer : MonoBehaviour
-    {
-        private const float ConnectionTime = 0.5f;
-
-        private float _startTime = -1f;
-
-        public void Update()
+        LaterAnswer.Give("Unibiller", 0.5f, delegate
         {
-            if (_startTime < 0f)
-            {
-                _startTime = Time.realtimeSinceStartup;
-            }
-            if (Time.realtimeSinceStartup - _startTime < ConnectionTime)
-            {
-                return;
-            }
             Initialised = true;
-            Destroy(gameObject);
             Action<UnibillState> handler = onBillerReady;
             if (handler != null)
             {
                 handler(UnibillState.SUCCESS);
             }
-        }
+        });
     }
 
     /// <summary>
