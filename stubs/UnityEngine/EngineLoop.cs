@@ -35,23 +35,13 @@ namespace UnityEngine
         /// <summary>
         /// One frame: time step, pending Starts, messages posted from native code, FixedUpdate, its coroutines, Update, the coroutines
         /// waiting on null, seconds, other coroutines or downloads, LateUpdate, the deferred destroys,
-        /// then the end-of-frame coroutines.
+        /// the Starts of behaviours made during the frame, then the end-of-frame coroutines.
         /// </summary>
         public static void RunFrame()
         {
             FrameCount++;
             Time.Advance(FrameStep);
-
-            MonoBehaviour[] starting = _pendingStarts.ToArray();
-            _pendingStarts.Clear();
-            foreach (MonoBehaviour behaviour in starting)
-            {
-                if (behaviour._live && !behaviour._started)
-                {
-                    behaviour._started = true;
-                    Messages.Send(behaviour, "Start", null);
-                }
-            }
+            StartPending();
 
             Action[] posted = _posted.ToArray();
             _posted.Clear();
@@ -66,8 +56,27 @@ namespace UnityEngine
             ResumeCoroutines(CoroutinePhase.Update);
             SendToStarted("LateUpdate");
             DestroyPending();
+            StartPending();
             ResumeCoroutines(CoroutinePhase.EndOfFrame);
             DestroyPending();
+        }
+
+        /// <summary>
+        /// Start of the behaviours enabled since the last call. As in Unity, one made during the
+        /// frame has had its Start before the end-of-frame coroutines.
+        /// </summary>
+        private static void StartPending()
+        {
+            MonoBehaviour[] starting = _pendingStarts.ToArray();
+            _pendingStarts.Clear();
+            foreach (MonoBehaviour behaviour in starting)
+            {
+                if (behaviour._live && !behaviour._started)
+                {
+                    behaviour._started = true;
+                    Messages.Send(behaviour, "Start", null);
+                }
+            }
         }
 
         /// <summary>

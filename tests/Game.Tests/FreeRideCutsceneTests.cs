@@ -131,6 +131,18 @@ public class FreeRideCutsceneTests : IDisposable
     }
 
     [Fact]
+    public void FreeRideRestartedFromTheInGameMenuPlaysAfterTheLoadingScreensTap()
+    {
+        FreeRideManager first = PlayFreeRide();
+        UIManager ui = LevelScene.LevelUI();
+        ui.GetUIView("ActionButtons").GetComponent<ActionButtonsView>().PauseButtonPressed();
+        EngineLoop.RunFrame();
+
+        PlayFreeRide(ui.GetUIView("InGameMenu").GetComponent<InGameMenuView>().RestartButtonPressed);
+        Assert.True(first == null);
+    }
+
+    [Fact]
     public void ChapterCutscenePlaysAfterItsLevelButtonAndASecondTapSkipsItToTheChaptersFirstLevel()
     {
         UIManager menu = LevelScene.MenuUI();
@@ -273,9 +285,10 @@ public class FreeRideCutsceneTests : IDisposable
     }
 
     /// <summary>
-    /// The start menu's free ride button, the FreeRide scene, the loading screen's tap.
+    /// The start menu's free ride button (or the given start), the FreeRide scene, the loading
+    /// screen's tap.
     /// </summary>
-    private static FreeRideManager PlayFreeRide()
+    private static FreeRideManager PlayFreeRide(System.Action start = null)
     {
         FreeRideManager freeRide = null;
         Action<string> build = null;
@@ -288,8 +301,12 @@ public class FreeRideCutsceneTests : IDisposable
             }
         };
         Application.LevelLoadRequested += build;
-        LevelScene.MenuUI().GetUIView("StartMenu").GetComponent<StartMenuView>().OnFreeRideButtonClicked();
-        GameFixture.RunUntil(() => freeRide != null && freeRide.LevelState == LevelManager.State.Ready
+        if (start == null)
+        {
+            start = LevelScene.MenuUI().GetUIView("StartMenu").GetComponent<StartMenuView>().OnFreeRideButtonClicked;
+        }
+        start();
+        GameFixture.RunUntil(() => freeRide != null && freeRide.LevelState == LevelManager.State.Ready && LevelScene.LoadingScreen() != null
             && !GameManager.Instance.TransitionManager.TransitionInProgress && LevelScene.LoadingScreen().TapToStartLabel.activeSelf);
         LevelScene.LoadingScreen().OnClick();
         EngineLoop.RunFrame();

@@ -172,7 +172,7 @@ public class LevelEndTests : IDisposable
         LevelEndView levelEnd = Shown(ui, "LevelEnd").GetComponent<LevelEndView>();
 
         levelEnd.OnMainMenuButtonClicked();
-        GameFixture.RunUntil(() => GameManager.Instance.LevelManager == null && LevelScene.MenuUI() != null
+        GameFixture.RunUntil(() => GameManager.Instance.LevelManager == null && LevelScene.MenuShows("StartMenu")
             && !GameManager.Instance.TransitionManager.TransitionInProgress);
     }
 

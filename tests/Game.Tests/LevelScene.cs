@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using FennoRo.GamePlay;
 using UnityEngine;
 using Xunit;
@@ -103,8 +104,8 @@ public sealed class LevelScene
 
     /// <summary>
     /// Back to the start menu the way the in-game menu's button goes (TransitionToMenu), then frames
-    /// until the level is unloaded and the menu stands, as the other test classes expect the game.
-    /// Does nothing when no level is loaded.
+    /// until the level is unloaded and the start menu is shown, as the other test classes expect the
+    /// game. Does nothing when no level is loaded.
     /// </summary>
     public static void BackToMenu()
     {
@@ -113,8 +114,23 @@ public sealed class LevelScene
             return;
         }
         GameManager.Instance.TransitionToMenu();
-        GameFixture.RunUntil(() => GameManager.Instance.LevelManager == null && MenuUI() != null
+        GameFixture.RunUntil(() => GameManager.Instance.LevelManager == null && MenuShows("StartMenu")
             && !GameManager.Instance.TransitionManager.TransitionInProgress);
+    }
+
+    /// <summary>
+    /// The menu UI stands and shows the view: Visible, and its Show has run (NGUIView.Show turns the
+    /// view's panel on).
+    /// </summary>
+    public static bool MenuShows(string viewName)
+    {
+        if (MenuUI() == null)
+        {
+            return false;
+        }
+        UIView view = MenuUI().GetUIView(viewName);
+        PropertyInfo state = typeof(UIView).GetProperty("VisibilityState", BindingFlags.Instance | BindingFlags.NonPublic);
+        return (UIViewVisibilityState)state.GetValue(view) == UIViewVisibilityState.Visible && view.transform.Find("Panel").gameObject.activeSelf;
     }
 
     /// <summary>The level UI (Prefabs/UI/LevelUI) while it stands.</summary>

@@ -134,7 +134,7 @@ public class LevelTests : IDisposable
         ui.GetUIView("ActionButtons").GetComponent<ActionButtonsView>().PauseButtonPressed();
         EngineLoop.RunFrame();
         ui.GetUIView("InGameMenu").GetComponent<InGameMenuView>().MenuButtonPressed();
-        GameFixture.RunUntil(() => LevelScene.MenuUI() != null && LevelScene.MenuUI().IsUIViewVisible("StartMenu"));
+        GameFixture.RunUntil(() => new[] { "StartMenu", "Statistics", "Missions" }.All(LevelScene.MenuShows));
         Assert.Null(GameManager.Instance.LevelManager);
         Assert.True(second.Root == null);
         Assert.Null(LevelScene.LevelUI());

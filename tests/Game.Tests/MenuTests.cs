@@ -406,7 +406,7 @@ public class MenuTests
     {
         var game = GameManager.Instance;
         game.TransitionToMenu("StartMenu");
-        GameFixture.RunUntil(() => !game.TransitionManager.TransitionInProgress && LevelScene.MenuUI() != null && LevelScene.MenuUI().IsUIViewVisible("Missions"));
+        GameFixture.RunUntil(() => !game.TransitionManager.TransitionInProgress && LevelScene.MenuShows("Missions"));
         return LevelScene.MenuUI();
     }
 

@@ -807,7 +807,7 @@ namespace FennoRo.GamePlay
 
             if (LevelManager is FreeRideManager)
             {
-                LoadFreeRideMode();
+                TransitionToFreeRide(StartSeed, SeedChanger);
             }
             else
             {
