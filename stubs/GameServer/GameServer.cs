@@ -129,7 +129,9 @@ namespace StudioServer
                     return;
                 }
 
-                ThreadPool.QueueUserWorkItem(Serve, client);
+                // A thread of its own: Serve blocks reading the request, and on the thread pool it
+                // would starve the pool the game's HTTP client answers on.
+                new Thread(Serve) { IsBackground = true }.Start(client);
             }
         }
 

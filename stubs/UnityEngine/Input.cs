@@ -1,4 +1,4 @@
-// Stand-in for UnityEngine's Input and its types (no device here: no tilt; touches and keys only from a test's own call).
+// Stand-in for UnityEngine's Input and its types (no device here: no tilt; touches and keys only from a test's own call; mouse button 0 is the first touch, as on Android).
 namespace UnityEngine
 {
     public enum KeyCode
@@ -99,14 +99,23 @@ namespace UnityEngine
             return GetKey(key);
         }
 
+        /// <summary>
+        /// As on Android, the first touch stands for mouse button 0: its phase Began is the press,
+        /// Ended the release.
+        /// </summary>
         public static bool GetMouseButtonDown(int button)
         {
-            return false;
+            return FirstTouchIn(button, TouchPhase.Began);
         }
 
         public static bool GetMouseButtonUp(int button)
         {
-            return false;
+            return FirstTouchIn(button, TouchPhase.Ended);
+        }
+
+        private static bool FirstTouchIn(int button, TouchPhase phase)
+        {
+            return button == 0 && _touches.Length > 0 && _touches[0].phase == phase;
         }
     }
 }

@@ -151,9 +151,9 @@ namespace UnityEngine
         /// <summary>
         /// Clones a GameObject (or the GameObject of a component, returning the clone's matching
         /// component; the scripts instantiate nothing else) with its components and children into
-        /// the scene. Fields are copied shallowly; references to objects inside the cloned hierarchy
-        /// (also inside arrays, lists and [Serializable] classes) point to the clones. Awake and
-        /// OnEnable run afterwards.
+        /// the scene. Fields are copied shallowly (of a script, the serialized ones only); references
+        /// to objects inside the cloned hierarchy (also inside arrays, lists and [Serializable]
+        /// classes) point to the clones. Awake and OnEnable run afterwards.
         /// </summary>
         private static Object Clone(Object original, bool place, Vector3 position, Quaternion rotation)
         {
@@ -188,16 +188,20 @@ namespace UnityEngine
         private static void CopyFields(Component from, Component to, Dictionary<Object, Object> clones)
         {
             // MonoBehaviour's own fields are the engine's run state (coroutines, Start done) and
-            // delegates are not serialized, so neither is copied.
+            // delegates are not serialized, so neither is copied. Of a script's other fields only the
+            // serialized ones are (public and not [NonSerialized], or [SerializeField]); the engine's
+            // own components keep all their state.
             for (Type type = from.GetType(); type != typeof(Component); type = type.BaseType)
             {
                 if (type == typeof(MonoBehaviour))
                 {
                     continue;
                 }
+                bool script = type.Assembly != typeof(Object).Assembly;
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    if (!typeof(Delegate).IsAssignableFrom(field.FieldType))
+                    bool serialized = field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField), false);
+                    if (!typeof(Delegate).IsAssignableFrom(field.FieldType) && (serialized || !script))
                     {
                         field.SetValue(to, CopyValue(field.GetValue(from), clones));
                     }

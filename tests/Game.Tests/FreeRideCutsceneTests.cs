@@ -208,8 +208,7 @@ public class FreeRideCutsceneTests : IDisposable
         LoadPlayGamesAchievements();
         LogIn();
         // Anna rode chapter 1 in 50 s; Tom accepted and has ridden levels 1 to 13 in 50 s. What
-        // PlayChallenge and StartChallenge leave, without the ghost preview (the YetiGhost prefab
-        // is not shipped).
+        // PlayChallenge, StartChallenge and those levels leave, the friend's ghost left out.
         StoredChallenge stored = SeedSuperTimeChallenge("01/50");
         IChallenge challenge = NetworkManager.Instance.ChallengeManager.Challenges.Single(c => c.ChallengeId == stored.ChallengeId);
         GameManager.Instance.IncomingChallenge = challenge;

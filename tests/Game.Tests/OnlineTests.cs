@@ -4,13 +4,10 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Text.Json.Nodes;
-using FennoRo;
 using FennoRo.GamePlay;
 using FennoRo.Network;
 using ICSharpCode.SharpZipLib.Zip;
-using RalviTra.Library.Databases;
 using RalviTra.Library.IO;
-using RalviTra.Library.Net;
 using RalviTra.Library.Social.Facebook;
 using StudioServer;
 using UnityEngine;
@@ -19,8 +16,9 @@ using Xunit;
 /// <summary>
 /// The online jobs through the game server stand-in and the Facebook stand-in (signed-in user Tom
 /// Miller; friends Anna and Ben play the game, Clara and David do not). Views come from the menu
-/// prefab; what happens inside a level is driven through the classes the level calls. Each test
-/// that logs in logs out at its end.
+/// and level prefabs; the races against a friend's ghost are played in the scene LevelScene builds,
+/// the rest of what a level does is driven through the classes the level calls. Each test that
+/// logs in logs out at its end.
 /// </summary>
 [Collection("Game")]
 public class OnlineTests
@@ -32,7 +30,7 @@ public class OnlineTests
     private const long David = 100005;
 
     private readonly GameFixture _fixture;
-    private readonly UIManager _menu;
+    private UIManager _menu;
 
     public OnlineTests(GameFixture fixture)
     {
@@ -194,7 +192,7 @@ public class OnlineTests
             Assert.Equal(new object[] { 0, Tom, Anna, "Tom M.", "C01L02/1500", 0, 0 },
                 new object[] { stored.Type, stored.StarterUserId, stored.TargetUserId, stored.SenderName, stored.Data, stored.Status, stored.Winner });
             JsonNode ghost = ReadGhostFile(_fixture.Server.ChallengeGhostFiles[stored.GhostFile + ".ghost"]);
-            Assert.Equal(2.5, ghost["ghost_data"][1]["x"].GetValue<double>());
+            Assert.Equal(2.5, ghost["ghost_data"][1]["extra_lerpings"][0]["x"].GetValue<double>());
             GameFixture.RunUntil(() => Challenges.Challenges.Any(c => c.ChallengeId == stored.ChallengeId));
         }
         finally
@@ -204,7 +202,7 @@ public class OnlineTests
     }
 
     [Fact]
-    public void ReceivedChallengeIsListedAndCompletingItStoresTheWinner()
+    public void AReceivedChallengeIsPlayedAfterThePreviewOfTheFriendsGhostAndShowsItsResult()
     {
         LogIn();
         try
@@ -218,20 +216,46 @@ public class OnlineTests
                 new[] { card.ChallengerNameLabel.text, card.ChallengeeNameLabel.text, card.ChallengeDescriptionLabel.text });
             Assert.True(card.PlayButton.gameObject.activeSelf);
 
-            // The level is not part of the project: its end completes the challenge with the run's
-            // score the way GameManager.CheckChallenge does.
-            Error? result = null;
-            Challenges.CompleteChallenge(stored.ChallengeId, ScoreChallenge.BuildValueString("C01L03", 2500), (error, values) => result = error);
-            GameFixture.RunUntil(() => result != null);
+            LevelScene scene = LevelScene.Expect("C01L03");
+            card.OnPlayButtonPressed();
+            scene.WaitUntilReady();
+            scene.TapLoadingScreen();
+            // The preview: the camera follows Anna's ghost, downloaded and replayed, with only the
+            // preview's view shown.
+            YetiGhost ghost = UnityEngine.Object.FindObjectOfType<YetiGhost>();
+            Assert.Same(scene.Root.transform, ghost.Transform.parent);
+            Assert.Same(ghost.Transform, scene.GameCamera.Target);
+            EngineLoop.RunFrames(30);
+            Assert.InRange(ghost.MainRigidbody.transform.position.x, 9f, 11f);
+            UIManager ui = LevelScene.LevelUI();
+            Assert.True(ui.IsUIViewVisible("GhostPreview") && !ui.IsUIViewVisible("Stats"));
 
-            Assert.Equal(Error.None, result);
-            Assert.Equal(new[] { 2, 2 }, new[] { stored.Status, stored.Winner });
-            GameFixture.RunUntil(() => Card(view, stored.ChallengeId) != null && Card(view, stored.ChallengeId).ResultControlsRoot.gameObject.activeSelf);
-            Assert.Equal("Tom", Card(view, stored.ChallengeId).ResultWinnerNameLabel.text);
-            Assert.Contains(Challenges.WonChallenges, c => c.ChallengeId == stored.ChallengeId);
+            // A tap ends it, and the player's ride begins.
+            Input.SetTouchesForTest(new Touch(0, new Vector2(300f, 200f), TouchPhase.Began));
+            EngineLoop.RunFrame();
+            Input.SetTouchesForTest(new Touch(0, new Vector2(300f, 200f), TouchPhase.Ended));
+            EngineLoop.RunFrame();
+            Input.SetTouchesForTest();
+            GameFixture.RunUntil(() => !GameManager.Instance.ShowGhostPreview && !GameManager.Instance.TransitionManager.TransitionInProgress);
+            Assert.Same(scene.YetiPlayer.Transform, scene.GameCamera.Target);
+            Assert.True(ui.IsUIViewVisible("Stats") && !ui.IsUIViewVisible("GhostPreview"));
+            scene.End.OnTriggerEnter(scene.YetiPlayer.MainRigidbody.GetComponent<Collider>());
+
+            ChallengeResultView result = ui.GetUIView("ChallengeResult").GetComponent<ChallengeResultView>();
+            GameFixture.RunUntil(() => result.WonLostLabel.text != string.Empty && result.transform.Find("Panel").gameObject.activeSelf);
+            Assert.Equal("You lost!", result.WonLostLabel.text);
+            Assert.Equal("2000 points", result.Challenged.Label.text);
+            GameFixture.RunUntil(() => stored.Status == 2);
+            Assert.Equal(1, stored.Winner);
+
+            result.OnContinueButtonClicked();
+            GameFixture.RunUntil(() => GameManager.Instance.LevelManager == null && LevelScene.MenuUI() != null);
         }
         finally
         {
+            GameManager.Instance.GhostFile = null;
+            LevelScene.BackToMenu();
+            _menu = LevelScene.MenuUI();
             _menu.HideUIView("Challenges");
             LogOut();
         }
@@ -314,42 +338,41 @@ public class OnlineTests
     }
 
     [Fact]
-    public void MultiplayerGhostOfTheBestFriendIsUploadedAndFetched()
+    public void TheBestFriendsGhostIsRacedAndBeatingItGivesTheGiftAndTheResult()
     {
         LogIn();
         try
         {
-            const string level = "C03L01";
-            Database database = GameManager.Instance.DatabaseConnection;
             // Anna's game uploads her run at the level end the way LevelManager.EndProcedure does.
-            CoroutineStarter.Instance.StartCoroutine(database.UpdateMultiplayerGhost(Anna, level, 4200, 61.5f, Run(0.5, 7.25), null));
-            GameFixture.RunUntil(() => _fixture.Server.MultiplayerGhosts.Any(g => g.FacebookId == Anna && g.LevelName == level));
-            CoroutineStarter.Instance.StartCoroutine(database.UpdateMultiplayerGhost(Tom, level, 3000, 70f, Run(1.0), null));
-            GameFixture.RunUntil(() => _fixture.Server.MultiplayerGhosts.Any(g => g.FacebookId == Tom && g.LevelName == level));
+            CoroutineStarter.Instance.StartCoroutine(GameManager.Instance.DatabaseConnection.UpdateMultiplayerGhost(Anna, "C03L01", 4200, 61.5f, Run(0, 50, 100), null));
+            GameFixture.RunUntil(() => _fixture.Server.MultiplayerGhosts.Any(g => g.FacebookId == Anna && g.LevelName == "C03L01"));
 
-            MultiplayerGhost stored = _fixture.Server.MultiplayerGhosts.Single(g => g.FacebookId == Anna && g.LevelName == level);
-            Assert.Equal(new object[] { 4200, 61.5f }, new object[] { stored.Score, stored.Time });
-            Assert.Equal(7.25, ReadGhostFile(_fixture.Server.MultiplayerGhostFiles[stored.GhostFile + ".ghost"])["ghost_data"][1]["x"].GetValue<double>());
+            // The level start fetches her ghost, downloads it and replays it beside the player.
+            LevelScene scene = LevelScene.Play(_fixture, 3, 1);
+            YetiGhost ghost = UnityEngine.Object.FindObjectOfType<YetiGhost>();
+            Assert.Same(scene.Root.transform, ghost.Transform.parent);
+            EngineLoop.RunFrames(30);
+            Assert.InRange(ghost.MainRigidbody.transform.position.x, 9f, 11f);
 
-            // The level start (LevelManager.Awake, CallbackBestMatchGhost) and the ghost's download
-            // (YetiGhost.Start, FileDownloadedCallback).
-            Hashtable match = null;
-            database.GetBestGhostMatch(Tom, FacebookTF.Instance.FriendIdsWithApp, level, 3000, 70f, (success, data, values) => match = data as Hashtable);
-            GameFixture.RunUntil(() => match != null);
-            GhostFile ghostFile = GhostFile.Create(match);
-            Assert.Equal(new object[] { Anna, 4200 }, new object[] { ghostFile.FacebookUser, ghostFile.Score });
-
-            byte[] zip = null;
-            FileDownloader downloader = new GameObject("GhostDownload").AddComponent<FileDownloader>();
-            downloader.Download(Protocol.Http, ghostFile.FileName, (success, name, www, values) => zip = www.bytes);
-            GameFixture.RunUntil(() => zip != null);
-            UnityEngine.Object.Destroy(downloader.gameObject);
-            var run = MiniJSON.JsonDecode(Encoding.Unicode.GetString(SharpZipWrapper.GetFileInZip(zip, "ghost"))) as Hashtable;
-            Assert.Equal(7.25, (double)((Hashtable)((ArrayList)run["ghost_data"])[1])["x"]);
-            Assert.Equal(new ArrayList { 3.0, 12.0 }, (ArrayList)run["equipment"]);
+            // Faster than Anna: the gift, then the result.
+            scene.End.OnTriggerEnter(scene.YetiPlayer.MainRigidbody.GetComponent<Collider>());
+            UIManager ui = LevelScene.LevelUI();
+            MultiplayerGiftView gift = ui.GetUIView("MultiplayerGift").GetComponent<MultiplayerGiftView>();
+            GameFixture.RunUntil(() => ui.IsUIViewVisible(gift) && gift.transform.Find("Panel").gameObject.activeSelf);
+            Assert.StartsWith("You won ", gift.RewardLabel.text);
+            gift.OnOpenClicked();
+            gift.OnClaimButtonClicked();
+            MultiplayerResultView result = ui.GetUIView("MultiplayerResult").GetComponent<MultiplayerResultView>();
+            GameFixture.RunUntil(() => ui.IsUIViewVisible(result) && result.transform.Find("Panel").gameObject.activeSelf);
+            Assert.Equal("You were faster than ANNA! Let her know!", result.DescriptionLabel.text);
+            Assert.Equal("+100", result.CoinsLabel.text);
+            GameFixture.RunUntil(() => _fixture.Server.MultiplayerGhosts.Any(g => g.FacebookId == Tom && g.LevelName == "C03L01"));
         }
         finally
         {
+            GameManager.Instance.GhostFile = null;
+            LevelScene.BackToMenu();
+            _menu = LevelScene.MenuUI();
             LogOut();
         }
     }
@@ -464,7 +487,8 @@ public class OnlineTests
     }
 
     /// <summary>
-    /// A challenge a friend's game has created on the server.
+    /// A challenge a friend's game has created on the server, with its ghost file: a run from x 0
+    /// to 100 in ten seconds.
     /// </summary>
     private StoredChallenge SeedChallenge(long starter, long target, string data)
     {
@@ -477,20 +501,27 @@ public class OnlineTests
             GhostFile = "20240101120000000"
         };
         _fixture.Server.Challenges.Add(challenge);
+        _fixture.Server.ChallengeGhostFiles[challenge.GhostFile + ".ghost"] = SharpZipWrapper.CreateZip(Encoding.Unicode.GetBytes(MiniJSON.JsonEncode(Run(0, 50, 100))), "ghost");
         return challenge;
     }
 
     /// <summary>
-    /// A recorded run as LevelManager.GetGhostData gives it: the equipment and one snapshot per x.
+    /// A recorded run as LevelManager.GetGhostData gives it: the equipment (the standard board and
+    /// skin) and a snapshot every five seconds, the yeti's twelve rigidbodies at x.
     /// </summary>
     private static Hashtable Run(params double[] xs)
     {
         var snapshots = new ArrayList();
-        foreach (double x in xs)
+        for (int i = 0; i < xs.Length; i++)
         {
-            snapshots.Add(new Hashtable { { "x", x }, { "y", -x } });
+            var bodies = new ArrayList();
+            for (int body = 0; body < 12; body++)
+            {
+                bodies.Add(new Hashtable { { "x", xs[i] }, { "y", -xs[i] }, { "z", 0 } });
+            }
+            snapshots.Add(new Hashtable { { "time", 5 * i }, { "extra_lerpings", bodies }, { "extra", new ArrayList { false, true, "Default" } } });
         }
-        return new Hashtable { { "equipment", new ArrayList { 3, 12 } }, { "ghost_data", snapshots } };
+        return new Hashtable { { "equipment", new ArrayList { 31, 36 } }, { "ghost_data", snapshots } };
     }
 
     /// <summary>
