@@ -49,7 +49,8 @@ public sealed class GameFixture : IDisposable
 
     /// <summary>
     /// Runs frames until the condition holds; HTTP answers arrive in the background, so frames
-    /// are paced a little and the wait is bounded in real time.
+    /// are paced (the game's own time-outs, such as the ghost's 8 seconds, count frames) and the
+    /// wait is bounded in real time.
     /// </summary>
     public static void RunUntil(Func<bool> condition, double seconds = 15)
     {
@@ -58,7 +59,7 @@ public sealed class GameFixture : IDisposable
         {
             Assert.True(clock.Elapsed.TotalSeconds < seconds, "timed out waiting for the game");
             EngineLoop.RunFrame();
-            Thread.Sleep(1);
+            Thread.Sleep(5);
         }
     }
 

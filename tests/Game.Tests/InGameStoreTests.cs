@@ -77,9 +77,10 @@ public class InGameStoreTests : IDisposable
         Assert.False(ui.IsUIViewVisible("StoreInstructions"));
         Assert.Equal("10", ui.GetUIView("RewindInstructions").GetComponent<RewindInstructionsView>().NumberLabel.text);
 
-        // The timed event of the visit, started and ended under one name (the queue sends one event every 1.1 s).
-        log += LogUntil("JNI: FlurryHelper.EndTimedEventWithParameters(InGame_Store,");
-        Assert.Contains("JNI: FlurryHelper.LogEventWithParameters(InGame_Store, True,", log);
+        // The timed event of the visit, started and ended under one name (the queue sends one event
+        // every 1.1 s, and may still hold an earlier visit's).
+        log = LogUntil(log, "JNI: FlurryHelper.EndTimedEventWithParameters(InGame_Store,");
+        LogUntil(log, "JNI: FlurryHelper.LogEventWithParameters(InGame_Store, True,");
     }
 
     [Fact]
@@ -117,11 +118,10 @@ public class InGameStoreTests : IDisposable
     }
 
     /// <summary>
-    /// The console, frame by frame, until it shows the text.
+    /// The console, frame by frame after what the log already holds, until it shows the text.
     /// </summary>
-    private static string LogUntil(string text)
+    private static string LogUntil(string log, string text)
     {
-        string log = string.Empty;
         for (int frame = 0; !log.Contains(text); frame++)
         {
             Assert.True(frame < 10000, "never logged: " + text);
