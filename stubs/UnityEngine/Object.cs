@@ -200,7 +200,7 @@ namespace UnityEngine
                 bool script = type.Assembly != typeof(Object).Assembly;
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
                 {
-                    bool serialized = field.IsPublic ? !field.IsNotSerialized : field.IsDefined(typeof(SerializeField), false);
+                    bool serialized = field.IsPublic ? !field.IsDefined(typeof(NonSerializedAttribute), false) : field.IsDefined(typeof(SerializeField), false);
                     if (!typeof(Delegate).IsAssignableFrom(field.FieldType) && (serialized || !script))
                     {
                         field.SetValue(to, CopyValue(field.GetValue(from), clones));
