@@ -113,12 +113,13 @@ public class Avalanche : MonoBehaviour, IRewindable
         
         float csp = (_currentX - _startX) / (_endX - _startX);
 
-        // Caps the fraction at the far end; with Reverse the cap is 0, so any value above 0 is
-        // clamped to 0.
-        if (csp > 1- _splineStart)
+        // Caps the progress at the far end, then maps it to a spline fraction in the order given
+        // by Reverse.
+        if (csp > 1)
         {
-            csp = 1- _splineStart;
+            csp = 1;
         }
+        csp = Mathf.Abs(_splineStart - csp);
 
         _splinePositionQueue.Enqueue(csp);
 
@@ -164,6 +165,7 @@ public class Avalanche : MonoBehaviour, IRewindable
     {
         Disable();
         _transform.position = _originalPosition;
+        _currentX = _startX;
         _splinePositionQueue.Clear();
 
         foreach (GameObject o in _triggers)
@@ -201,9 +203,8 @@ public class Avalanche : MonoBehaviour, IRewindable
             Speed = snapshot.AngularVelocities[1];
 
 
-            // Uses the stored queue object itself, so later dequeues change the snapshot too, and
-            // restoring it again will not give the same values.
-            _splinePositionQueue = (Queue<float>)snapshot.Extra[0];
+            // Restores a copy of the stored queue, so later dequeues leave the snapshot as it was.
+            _splinePositionQueue = new Queue<float>((Queue<float>)snapshot.Extra[0]);
 
             if ((bool)snapshot.Extra[1])
             {
