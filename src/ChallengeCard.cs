@@ -212,7 +212,8 @@ public class ChallengeCard : MonoBehaviour
             case ChallengeStatus.Completed:
                 ResultControlsRoot.gameObject.SetActive(true);
                 PlayButton.gameObject.SetActive(false);
-                ResultWinnerNameLabel.text = _challenge.Winner == ChallengeWinner.Starter ? _challengerUserData.FirstName : _challengeeUserData.FirstName;
+                FacebookUser winnerUserData = _challenge.Winner == ChallengeWinner.Starter ? _challengerUserData : _challengeeUserData;
+                ResultWinnerNameLabel.text = winnerUserData != null ? winnerUserData.FirstName : "?";
                 break;   
             case ChallengeStatus.Unaccepted:
                 // A challenge the user sent shows the waiting controls. One the user received
