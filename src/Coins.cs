@@ -11,12 +11,17 @@ public class Coins : MonoBehaviour {
 
         this._label.text = GameManager.Instance.Inventory.AvailableCoins.ToString(CultureInfo.InvariantCulture);
 
-        // Subscribed for the component's lifetime; nothing here removes the handler.
+        // Subscribed for the component's lifetime; the handler is removed in OnDestroy.
         GameManager.Instance.Inventory.CoinsUpdatedEvent +=
             new FennoRo.GamePlay.Inventory.CoinsUpdatedHandler(CoinsUpdated);
     }
 
     private void CoinsUpdated(FennoRo.GamePlay.Inventory inventory, Inventory.CoinsEventArgs eventArgs) {
         this._label.text = inventory.AvailableCoins.ToString(CultureInfo.InvariantCulture);
+    }
+
+    public void OnDestroy() {
+        GameManager.Instance.Inventory.CoinsUpdatedEvent -=
+            new FennoRo.GamePlay.Inventory.CoinsUpdatedHandler(CoinsUpdated);
     }
 }
