@@ -112,9 +112,9 @@ public class FacebookFriendCard : MonoBehaviour
             if (Thumbnail.mainTexture == null && !_downloadingThumbnail)
             {
                 _downloadingThumbnail = true;
-                // The first seven characters are dropped because the protocol is passed as a
+                // The scheme prefix is dropped because the protocol is passed as a
                 // separate argument.
-                Downloader.Download(RalviTra.Library.Net.Protocol.Http, User.ThumbnailUrl.Substring(7, User.ThumbnailUrl.Length - 7), ThumbnailDownloaded);
+                Downloader.Download(RalviTra.Library.Net.Protocol.Http, User.ThumbnailUrl.Substring(User.ThumbnailUrl.IndexOf("://") + 3), ThumbnailDownloaded);
             }
         }
         else
@@ -144,10 +144,12 @@ public class FacebookFriendCard : MonoBehaviour
     {
         if (visible)
         {
+            Destroy(Thumbnail.mainTexture);
             Thumbnail.mainTexture = null;
         }
         else if (!_thumbnailObject.activeSelf)
         {
+            Destroy(Thumbnail.mainTexture);
             Thumbnail.mainTexture = null;
         }
     }
