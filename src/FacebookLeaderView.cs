@@ -10,6 +10,7 @@ public class FacebookLeaderView : NGUIView
 	public GameObject LeaderEntryPrefab;
 	public UIGrid LeaderBoardGrid;
 	public UIDraggablePanel DraggablePanel;
+	private Vector3 draggableScale;
 
 	public override void Awake() 
 	{
@@ -28,11 +29,16 @@ public class FacebookLeaderView : NGUIView
 		{
 			Debug.LogError("Error in FacebookLeaderView: draggable panel not set in the inspector.", this.gameObject);
 		}
+		else
+		{
+			this.draggableScale = this.DraggablePanel.scale;
+		}
 	}
 
 	protected override void Show(UIViewVisibilityState previousVisibilityState)
 	{
 		base.Show(previousVisibilityState);
+		this.DraggablePanel.scale = this.draggableScale;
 		// The callback can arrive after the view is hidden again; rows added then stay until the
 		// next hide.
 		FacebookLeaderboards.GetFriendsLeaderboard(GameManager.Instance.CurrentLevelName, this.FacebookLeaderboardCallback);
