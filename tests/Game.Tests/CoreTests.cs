@@ -231,6 +231,12 @@ public class CoreTests
         Assert.DoesNotContain(protection, inventory.AvailableItems);
         Assert.False(inventory.HasItemEquiped(protection));
         Assert.DoesNotContain(15, ((ArrayList)_fixture.SavedJson("Inventory.json")["available_items"]).Cast<Hashtable>().Select(i => Number(i["item_id"])));
+
+        // Bought again, each use still counts once.
+        inventory.AddItem(protection);
+        protection.Use();
+        Assert.Equal(2, inventory.GetCurrentUses(protection));
+        inventory.RemoveItem(protection);
     }
 
     /// <summary>

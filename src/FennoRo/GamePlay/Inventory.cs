@@ -767,6 +767,7 @@ namespace FennoRo.GamePlay
 
             if (_availableItems.Remove(invitem))
             {
+                item.ItemUsedEvent -= ItemUsedEvent;
                 OnAvailableItemsChanged(new ItemsChangedEventArgs(item, false));
             }
 
