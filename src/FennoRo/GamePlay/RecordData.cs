@@ -62,6 +62,7 @@ namespace FennoRo.GamePlay
         private float _rewindTimer;
         private float _lastRewindTime;
         private float _minInternalTimer = 0f;
+        private RecordState _stateBeforePause = RecordState.Recording;
 
         private bool _isDisposed = false;
 
@@ -202,6 +203,9 @@ namespace FennoRo.GamePlay
             if (State != RecordState.Recording && State != RecordState.Rewinding)
                 return;
 
+            if (State == RecordState.Rewinding)
+                StopRewind();
+
             // Take an extra snapshot before ending the recording
             TakeSnapshot();
 
@@ -217,6 +221,7 @@ namespace FennoRo.GamePlay
             if (State != RecordState.Recording && State != RecordState.Rewinding)
                 return;
 
+            _stateBeforePause = State;
             State = RecordState.Paused;
         }
 
@@ -225,8 +230,11 @@ namespace FennoRo.GamePlay
             if (State != RecordState.Paused)
                 return;
 
-            // A pause taken during a rewind resumes as recording or playing, not as rewinding.
-            State = ReadOnly ? RecordState.Playing : RecordState.Recording;
+            // A pause taken during a rewind resumes as rewinding, otherwise as recording or playing.
+            if (_stateBeforePause == RecordState.Rewinding)
+                State = RecordState.Rewinding;
+            else
+                State = ReadOnly ? RecordState.Playing : RecordState.Recording;
         }
 
         public void StartRewind()
