@@ -310,9 +310,9 @@ namespace FennoRo.GamePlay {
                 return this._language;
             }
             set {
-                // Setting the same language again does nothing; no event, no Localization call and
-                // no save.
-                if (_language == value) {
+                // Setting the same language again does nothing outside loading; no event, no
+                // Localization call and no save.
+                if (_language == value && !_savingDisabled) {
                     return;
                 }
                 Settings.Language temp = this._language;
@@ -377,7 +377,7 @@ namespace FennoRo.GamePlay {
                 this.InputType = (InputControllers)PlayerPrefs.GetInt("InputController", (int)InputControllers.GyroController);
                 // Stored values outside 0 to 1 are clamped by the setter, for example 1.7 becomes
                 // 1.
-                this.AccelerometerSensitivity = PlayerPrefs.GetFloat("AccelerometerSensitivity", 0f);
+                this.AccelerometerSensitivity = PlayerPrefs.GetFloat("AccelerometerSensitivity", 0.5f);
                 this.WheelSize = PlayerPrefs.GetFloat("WheelSize", 0.30f);
                 this.HandMode = (HandType)PlayerPrefs.GetInt("HandMode", (int)HandType.RightHand);
                 this.FacebookConnected = PlayerPrefs.GetInt("UserLoggedInToFacebook", 0) == 1;
