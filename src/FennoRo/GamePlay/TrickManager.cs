@@ -466,8 +466,8 @@ namespace FennoRo.GamePlay
             snapshot.Extra.Add(_lastPerformedTrick);
             snapshot.Extra.Add(_lastAirTimeTrick);
             snapshot.Extra.Add(new List<TrickInfo>(_sequenceTricks));
-            // The flag array goes in without a copy, and Reset clears it in place.
-            snapshot.Extra.Add(_uniqueTricks);
+            // The flag array goes in as a copy, since Reset clears it in place.
+            snapshot.Extra.Add((bool[]) _uniqueTricks.Clone());
             snapshot.Extra.Add(_sequenceShouldEnd);
             snapshot.Extra.Add(_backflipCount);
             snapshot.Extra.Add(_frontflipCount);
@@ -487,8 +487,8 @@ namespace FennoRo.GamePlay
                 _lastPerformedTrick.Counter = snapshot.AngularVelocities[3];
                 _lastAirTimeTrick = (TrickInfo) snapshot.Extra[1];
                 _lastAirTimeTrick.Counter = snapshot.AngularVelocities[4];
-                _sequenceTricks = (List<TrickInfo>) snapshot.Extra[2];
-                _uniqueTricks = (bool[]) snapshot.Extra[3];
+                _sequenceTricks = new List<TrickInfo>((List<TrickInfo>) snapshot.Extra[2]);
+                _uniqueTricks = (bool[]) ((bool[]) snapshot.Extra[3]).Clone();
                 _sequenceShouldEnd = (bool) snapshot.Extra[4];
                 _backflipCount = (int) snapshot.Extra[5];
                 _frontflipCount = (int) snapshot.Extra[6];
