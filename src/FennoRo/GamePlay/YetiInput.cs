@@ -70,6 +70,7 @@ namespace FennoRo.GamePlay
         /// </summary>
         public void Dispose()
         {
+            if (_yeti is YetiPlayer) GameManager.Instance.Settings.InputChangedEvent -= InputChangedEvent;
             _controllerSystem.Dispose();
         }
 
