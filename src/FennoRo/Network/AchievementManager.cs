@@ -231,15 +231,31 @@ namespace FennoRo.Network
             OnAchievementsLoadedEvent (new AchievementsLoadedArgs (true));
 
 
-            // Only one queued request is replayed per load. Its post triggers another reload,
-            // whose callback then dequeues the next one, so the queue drains in order.
+            ReplayNextQueued ();
+        }
+
+        /// <summary>
+        /// Only one queued request is replayed per load. Its post triggers another reload,
+        /// whose callback then dequeues the next one; if it ends with an error, the next one is
+        /// replayed at once, so the queue drains in order.
+        /// </summary>
+        private void ReplayNextQueued ()
+        {
             if (_achievementQueue.Count == 0)
                 return;
 
             AchievementQueue achievement = _achievementQueue.Dequeue ();
+            Action<Error, object[]> callback = achievement.Callback;
             // Every queued item is replayed as a progress update; an unlock is queued with
             // progress 1, which gives the same result.
-            UpdateAchievement (achievement.AchievementId, achievement.Progress, achievement.Callback, achievement.Params);
+            UpdateAchievement (achievement.AchievementId, achievement.Progress, (error, p) =>
+            {
+                if (callback != null)
+                    callback (error, p);
+
+                if (error != Error.None)
+                    ReplayNextQueued ();
+            }, achievement.Params);
         }
 
         #endregion
