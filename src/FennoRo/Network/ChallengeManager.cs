@@ -445,7 +445,13 @@ namespace FennoRo.Network
 
         private void ChallengeIdReserved(bool success, object list, params object[] values)
         {
-            if (!success) return;
+            if (!success)
+            {
+                var failCallback = values[3] as Action<Error, object[]>;
+                if (failCallback != null)
+                    failCallback(Error.PostFailed, values[4] as object[]);
+                return;
+            }
 
             // The reserve call returns the new id in its result object. values is the payload
             // passed through from CreateChallengeWithRequest: targets, challenge, ghostData,
