@@ -18,6 +18,8 @@ namespace FennoRo.Network
         /// </summary>
         private static bool _isAuthenticated;
 
+        private static User _localUser;
+
         private static readonly List<Achievement> Achievements = new List<Achievement>();
 
         private static readonly List<Leaderboard> Leaderboards = new List<Leaderboard>();
@@ -241,12 +243,14 @@ namespace FennoRo.Network
             {
                 _isAuthenticated = true;
 
-                LocalUser = new User {
+                _localUser = new User {
                     UserId = "ID:10053",
                     UserName = "Fred",
                     Image = GetDefaultTexture(Color.green)
                 };
             }
+
+            LocalUser = _localUser;
 
             if (callback != null)
                 callback(Error.None);
