@@ -69,13 +69,13 @@ namespace FennoRo.Network
             }
             else
             {
-                // Here the callback runs before LocalUser is set, so a callback reading LocalUser
-                // on this path still sees the previous value.
+                // LocalUser is set before the callback, so a callback reading LocalUser on this
+                // path sees the current user.
+                LocalUser = new User(Social.localUser);
                 if (callback != null)
                 {
                     callback(Error.None);
                 }
-                LocalUser = new User(Social.localUser);
             }
         }
 
@@ -196,16 +196,16 @@ namespace FennoRo.Network
                     callback(new List<Leaderboard>(), Error.NotAuthenticated);
                     return;
                 }
-                // The board list is shared instance state; a second call before the first finishes
-                // clears it and both chains then add to the same list.
+                // Each call collects into its own list, so overlapping calls do not share results.
                 _leaderBoards.Clear();
+                var boards = new List<Leaderboard>();
                 // Starts a chain: each finished load triggers the next id, so only one request is
                 // in flight at a time.
-                LoadScores(LeaderboardIds[0], (s, e) => InitScoresLoaded(s, e, 0, callback));
+                LoadScores(LeaderboardIds[0], (s, e) => InitScoresLoaded(s, e, 0, boards, callback));
             }
         }
 
-        private void InitScoresLoaded(List<Score> scores, Error error, int index, LeaderboardCallback callback)
+        private void InitScoresLoaded(List<Score> scores, Error error, int index, List<Leaderboard> boards, LeaderboardCallback callback)
         {
             // A board that fails to load is skipped rather than stopping the chain, so the final
             // list can be shorter than LeaderboardIds and still report Error.None.
@@ -216,20 +216,20 @@ namespace FennoRo.Network
                     BoardScores = scores,
                     LeaderboardId = LeaderboardIds[index],
                 };
-                _leaderBoards.Add(leaderboard);
+                boards.Add(leaderboard);
             }
             if (index < LeaderboardIds.Length - 1)
             {
                 // The lambda captures this incremented copy, so the next callback receives the
                 // index of the board it actually loaded.
                 index++;
-                LoadScores(LeaderboardIds[index], (s, e) => InitScoresLoaded(s, e, index, callback));
+                LoadScores(LeaderboardIds[index], (s, e) => InitScoresLoaded(s, e, index, boards, callback));
             }
             else
             {
                 if (callback != null)
                 {
-                    callback(_leaderBoards, Error.None);
+                    callback(boards, Error.None);
                 }
             }
         }
@@ -356,7 +356,7 @@ namespace FennoRo.Network
 
         private static void UserInfoLoaded(UnityEngine.SocialPlatforms.IUserProfile[] profiles, List<Score> formatted, ScoreCallback callback)
         {
-            if (profiles.Length == 0)
+            if (profiles.Length == 0 && formatted.Count > 0)
             {
                 callback(formatted, Error.LoadFailed);
             }
