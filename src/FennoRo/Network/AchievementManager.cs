@@ -227,7 +227,7 @@ namespace FennoRo.Network
 			// The list is replaced wholesale; any references taken from the old list are not
 			// refreshed.
 			_achievements = achievements;
-			Status.Remove (Network.Status.OutOfSync);
+			Status = Status.Remove (Network.Status.OutOfSync);
             OnAchievementsLoadedEvent (new AchievementsLoadedArgs (true));
 
 
@@ -316,7 +316,7 @@ namespace FennoRo.Network
                 OnAchievementUnlockedEvent (new AchievementArgs (achievement));
 
             // Marks the data stale and reloads, so local state picks up the server change.
-            Status.Add (Network.Status.OutOfSync);
+            Status = Status.Add (Network.Status.OutOfSync);
             LoadAllAchievements();
         }
 
@@ -381,7 +381,7 @@ namespace FennoRo.Network
             // null.
             OnAchievementUpdatedEvent (new AchievementArgs (achievement));
 
-            Status.Add (Network.Status.OutOfSync);
+            Status = Status.Add (Network.Status.OutOfSync);
             LoadAllAchievements();
 		}
 

@@ -110,7 +110,7 @@ namespace FennoRo.Network
 
       _leaderboards = leaderboards;
 
-      Status.Remove(Status.OutOfSync);
+      Status = Status.Remove(Status.OutOfSync);
       OnLeaderboardsLoadedEvent(new LeaderboardsLoadedArgs(true));
     }
 
@@ -140,7 +140,7 @@ namespace FennoRo.Network
         return;
       }
 
-      Status.Add(Status.OutOfSync);
+      Status = Status.Add(Status.OutOfSync);
       _networkParent.SocialCenter.LoadScores(boardId, (scores, error2) => ScoresLoaded(boardId, scores, error2, callback, param));
     }
 
@@ -163,7 +163,7 @@ namespace FennoRo.Network
       leaderboard.BoardScores = scores;
       OnLeaderboardUpdatedEvent(new LeaderboardUpdatedArgs(leaderboard));
 
-      Status.Remove(Status.OutOfSync);
+      Status = Status.Remove(Status.OutOfSync);
     }
 
     public ILeaderboard GetLeaderBoard(string id)
