@@ -15,7 +15,9 @@ namespace FennoRo.Network
         {
             get
             {
-                return int.Parse(ChallengeValue.Split(new[] { '/' })[0]);
+                int chapter;
+                int.TryParse(ChallengeValue.Split(new[] { '/' })[0], out chapter);
+                return chapter;
             }
             set
             {
@@ -33,7 +35,7 @@ namespace FennoRo.Network
             }
             set
             {
-                // Reads Chapter first, which throws while the default "none" value is still in
+                // Reads Chapter first, which is 0 while the default "none" value is still in
                 // place.
                 ChallengeValue = string.Format("{0:D2}/{1}", Chapter, value);
             }
