@@ -187,7 +187,7 @@ public class GameCamera : MonoBehaviour, IRewindable
             return;
         }
 
-        if (_movingBehavior == MovingBehavior.LerpFromCustomOffset)
+        if (_movingBehavior == MovingBehavior.LerpTowardsCustomOffset || _movingBehavior == MovingBehavior.LerpFromCustomOffset)
         {
             _currentOffset = Vector3.Lerp(_interpolateFrom, _interpolateTowards, _interpolationAmount);
             // Amount is not clamped; Vector3.Lerp clamps it to one, so the offset holds at the
@@ -195,12 +195,14 @@ public class GameCamera : MonoBehaviour, IRewindable
             _interpolationAmount += Time.deltaTime * _interpolationSpeed;
         }
 
+        Vector3 shake = Vector3.zero;
         if (_isShaking)
         {
-            // Shake jitter is added to _currentOffset and builds up frame by frame.
-            _currentOffset.x += Random.Range(-1f, 1f) * _shakeIntensity;
-            _currentOffset.y += Random.Range(-1f, 1f) * _shakeIntensity;
-            _currentOffset.z += Random.Range(-1f, 1f) * _shakeIntensity;
+            // Shake jitter is added to _currentOffset for this frame only and removed after positioning.
+            shake.x = Random.Range(-1f, 1f) * _shakeIntensity;
+            shake.y = Random.Range(-1f, 1f) * _shakeIntensity;
+            shake.z = Random.Range(-1f, 1f) * _shakeIntensity;
+            _currentOffset += shake;
 
             // A zero duration means the shake lasts until toggled off.
             if (_shakeDuration > 0f)
@@ -216,6 +218,8 @@ public class GameCamera : MonoBehaviour, IRewindable
         switch (_movingBehavior)
         {
             case MovingBehavior.FollowingPlayer:
+            case MovingBehavior.LerpTowardsCustomOffset:
+            case MovingBehavior.LerpFromCustomOffset:
                 _transform.position = CalculateCameraPosition();
                 break;
 
@@ -239,6 +243,7 @@ public class GameCamera : MonoBehaviour, IRewindable
                 break;
         }
 
+        _currentOffset -= shake;
 
         // Post effect stays on while grayscale is set or time is slowed below normal speed.
         _postRewindEffect.enabled = GameManager.Instance.LevelManager.Grayscale || Time.timeScale < 1f;
@@ -350,6 +355,7 @@ public class GameCamera : MonoBehaviour, IRewindable
     {
         _shakeIntensity = intensity;
         _shakeDuration = duration;
+        _shakeTime = 0f;
         _isShaking = true;
     }
 

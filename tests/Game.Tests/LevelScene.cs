@@ -216,6 +216,8 @@ public sealed class LevelScene
         cameraObject.AddComponent<RewindEffect>();
         cameraObject.AddComponent<PostRewindEffect>();
         GameCamera = cameraObject.AddComponent<GameCamera>();
+        // A level's camera averages at least its newest offset; with none it would average an empty queue.
+        GameCamera.OffsetQueueCount = 1;
 
         YetiPlayer = BuildYeti(Child(Root, "YetiPlayer"));
 

@@ -116,6 +116,36 @@ public class LevelTests : IDisposable
     }
 
     [Fact]
+    public void ACameraOffsetTriggerBlendsTheFollowingCameraToItsOffsetAndBackAfterAShake()
+    {
+        LevelScene scene = LevelScene.Play(_fixture, 1, 2);
+        Transform camera = scene.GameCamera.transform;
+        Transform player = scene.YetiPlayer.Transform;
+        Collider body = scene.YetiPlayer.MainRigidbody.GetComponent<Collider>();
+        CameraOffsetTrigger trigger = GameFixture.Child(scene.Root, "CameraOffset").AddComponent<CameraOffsetTrigger>();
+        trigger.Offset = new Vector3(0f, 4f, 0f);
+        trigger.MoveDuration = 0.25f;
+
+        // A shake leaves the camera where it was.
+        scene.GameCamera.AddShake(1f, 0.1f);
+        EngineLoop.RunFrames(30);
+        Assert.InRange(camera.position.y - player.position.y, -0.001f, 0.001f);
+
+        trigger.OnTriggerEnter(body);
+        EngineLoop.RunFrames(60);
+        Assert.InRange(camera.position.y - player.position.y, 3.9f, 4.1f);
+
+        // A second shake shakes for its own time.
+        scene.GameCamera.AddShake(1f, 0.1f);
+        EngineLoop.RunFrames(3);
+        Assert.False(Mathf.Abs(camera.position.y - player.position.y - 4f) < 0.001f);
+        EngineLoop.RunFrames(30);
+        trigger.OnTriggerExit(body);
+        EngineLoop.RunFrames(60);
+        Assert.InRange(camera.position.y - player.position.y, -0.1f, 0.1f);
+    }
+
+    [Fact]
     public void TheInGameMenuRestartsTheLevelAndGoesBackToTheMenu()
     {
         LevelScene first = LevelScene.Play(_fixture, 1, 2);
