@@ -899,8 +899,7 @@ public class LevelEndView : NGUIView
         if( GameManager.Instance.LevelManager.UnlockedAchievements.Count > 0 )
         {
             // Reuses the existing achievement cards first and creates more from the prefab when
-            // needed. New cards are not added to AchievementCards, so later showings create them
-            // again.
+            // needed. New cards are added to AchievementCards, so later showings reuse them.
             int nrOfExitingAchievementCards = AchievementCards.Count;
             for( int i = 0; i < GameManager.Instance.LevelManager.UnlockedAchievements.Count; i++ )
             {
@@ -922,6 +921,7 @@ public class LevelEndView : NGUIView
                     newAchievementCard = achievementCardObject.GetComponent<AchievementCard>();
                     newAchievementCard.gameObject.transform.parent = CardListTable.transform;
                     newAchievementCard.gameObject.transform.localScale = Vector3.one;
+                    AchievementCards.Add(newAchievementCard);
                     newAchievementCard.AnimationTrigger.OnAnimationEvent += this.OnFeedbackCardAnimationTrigger;
                 }
 
