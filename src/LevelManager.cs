@@ -755,7 +755,7 @@ public class LevelManager : MonoBehaviour, IRewindable
         // Leaving either pause state, or entering Finished, restores normal time first, so the
         // next state starts from timeScale 1. Paused and PausedWithModalView set it back to 0
         // below.
-        if (LevelState == State.Paused || LevelState == State.PausedWithModalView || newState == State.Finished)
+        if (((LevelState == State.Paused || LevelState == State.PausedWithModalView) && newState != State.Paused) || newState == State.Finished)
         {
             Time.timeScale = 1f;
         }

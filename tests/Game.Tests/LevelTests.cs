@@ -334,6 +334,12 @@ public class LevelTests : IDisposable
             Assert.Equal(LevelManager.State.PausedWithModalView, scene.LevelManager.LevelState);
             Settle();
             Assert.Contains("TutorialPopup", Visible(ui));
+
+            // The back key behind the hint leaves the level stopped.
+            Input.PressKeyForTest(KeyCode.Escape);
+            EngineLoop.RunFrames(2);
+            Assert.Equal(LevelManager.State.PausedWithModalView, scene.LevelManager.LevelState);
+            Assert.Equal(0f, Time.timeScale);
         }
         finally
         {
