@@ -21,6 +21,7 @@ public class LiquidBody : MonoBehaviour, IRewindable
     private bool _triggered;
     private bool _triggeredOnce;
     private bool _snapshotTaken;
+    private bool _dragApplied;
     private Collider _collider;
     private float _previousDrag;
     private float _previousAngularDrag;
@@ -71,6 +72,7 @@ public class LiquidBody : MonoBehaviour, IRewindable
 
         _triggered = true;
         _triggeredOnce = true;
+        _dragApplied = true;
 
         _yetiPlayer.Crash();
 
@@ -112,6 +114,7 @@ public class LiquidBody : MonoBehaviour, IRewindable
         if (!_triggeredOnce) return;
 
         _triggered = false;
+        _dragApplied = false;
         _yetiPlayer.MainRigidbody.drag = _previousDrag;
         _yetiPlayer.MainRigidbody.angularDrag = _previousAngularDrag;
 
@@ -132,8 +135,12 @@ public class LiquidBody : MonoBehaviour, IRewindable
         _triggeredOnce = false;
         _triggered = false;
         _snapshotTaken = false;
-        _yetiPlayer.MainRigidbody.drag = _previousDrag;
-        _yetiPlayer.MainRigidbody.angularDrag = _previousAngularDrag;
+        if (_dragApplied)
+        {
+            _yetiPlayer.MainRigidbody.drag = _previousDrag;
+            _yetiPlayer.MainRigidbody.angularDrag = _previousAngularDrag;
+        }
+        _dragApplied = false;
 
         _previousDrag = 0;
         _previousAngularDrag = 0;
@@ -153,7 +160,7 @@ public class LiquidBody : MonoBehaviour, IRewindable
         _collider.enabled = true;
         // After rewind buoyancy resumes only if the player is still below the recorded entry
         // height.
-        if (!_triggeredOnce) return;
+        if (!_triggeredOnce || !_dragApplied) return;
 
         var playerY = _yetiPlayer.Transform.position.y;
 
