@@ -31,6 +31,7 @@ public class MultiplayerGiftView : NGUIView
 
 	private int _reward;
 	private bool _opened;
+	private bool _claimed;
 
 	public override void Awake()
 	{
@@ -42,6 +43,7 @@ public class MultiplayerGiftView : NGUIView
 		base.Show(previousVisibilityState);
 
 		this._opened = false;
+		this._claimed = false;
 		// The seed is whole seconds since startup, so gifts shown within the same second pick the
 		// same reward. An empty Rewards list throws at the indexing below.
 		this._reward = new System.Random((int)Time.realtimeSinceStartup).Next(this.Rewards.Count);
@@ -112,7 +114,13 @@ public class MultiplayerGiftView : NGUIView
 
 	public void OnClaimButtonClicked()
 	{
-		// The claim button is not guarded; each press adds the reward again until the view hides.
+		// The _claimed flag makes repeated presses grant the reward only once per showing.
+		if(this._claimed)
+		{
+			return;
+		}
+
+		this._claimed = true;
 		switch (this.Rewards[this._reward].RewardType)
 		{
 		case DailyBonusDay.RewardType.Coin:

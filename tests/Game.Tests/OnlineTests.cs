@@ -362,6 +362,10 @@ public class OnlineTests
             Assert.StartsWith("You won ", gift.RewardLabel.text);
             gift.OnOpenClicked();
             gift.OnClaimButtonClicked();
+            Inventory inventory = GameManager.Instance.Inventory;
+            int[] claimed = { inventory.AvailableCoins, inventory.AvailableRewinds, inventory.AvailableUpgradeKits };
+            gift.OnClaimButtonClicked();
+            Assert.Equal(claimed, new[] { inventory.AvailableCoins, inventory.AvailableRewinds, inventory.AvailableUpgradeKits });
             MultiplayerResultView result = ui.GetUIView("MultiplayerResult").GetComponent<MultiplayerResultView>();
             GameFixture.RunUntil(() => ui.IsUIViewVisible(result) && result.transform.Find("Panel").gameObject.activeSelf);
             Assert.Equal("You were faster than ANNA! Let her know!", result.DescriptionLabel.text);
