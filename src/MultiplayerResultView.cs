@@ -214,6 +214,13 @@ public class MultiplayerResultView : NGUIView {
         
         GhostFile ghostFile = GameManager.Instance.GhostFile;
         FacebookUser gameUser = FacebookTF.Instance.GetUser(ghostFile.FacebookUser);
+        if (gameUser == null) {
+            Debug.LogError("Couldn't get Facebook data for multiplayer opponent.");
+            ChallengeLoading.SetActive(false);
+            ChallengeFailed.SetActive(true);
+            ChallengeButton.isEnabled = true;
+            return;
+        }
         LevelManager levelManager = GameManager.Instance.LevelManager;
         
         bool greaterScore = levelManager.Score > ghostFile.Score;
