@@ -84,14 +84,16 @@ public class PopupView : NGUIView
         
         _visible = false;
 
-        // Cleared after calling so it cannot run twice.
-        if (_callback != null)
-        {
-            _callback();
-            _callback = null;
-        }
+        // Cleared before calling so it cannot run twice.
+        Action callback = _callback;
+        _callback = null;
 
         UIManager.HideUIView(Name);
+
+        if (callback != null)
+        {
+            callback();
+        }
     }
 
     public override void Update()
