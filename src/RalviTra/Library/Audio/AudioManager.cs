@@ -208,7 +208,7 @@ namespace RalviTra.Library.Audio
                 }
 
                 transform.parent = _audioListenerTransform;
-                transform.position = Vector3.zero;
+                transform.localPosition = Vector3.zero;
             }
 
             /// <summary>
@@ -1060,9 +1060,9 @@ namespace RalviTra.Library.Audio
         public void Update()
         {
             // Stopped sources are only cleaned up here, so this must be called every frame. Music
-            // callbacks run inside this loop; a callback that adds or removes a group changes
-            // _audioGroups during enumeration, and the dictionary throws.
-            foreach (var audioGroup in _audioGroups.Values)
+            // callbacks run inside this loop; a callback may add or remove a group, so a snapshot
+            // of _audioGroups is enumerated.
+            foreach (var audioGroup in _audioGroups.Values.ToList())
             {
                 audioGroup.Update();
             }
