@@ -406,7 +406,7 @@ namespace RalviTra.Library.Databases
 			{
 				if ( databaseCallback != null )
 				{
-					databaseCallback( false, null, values[5] );
+					databaseCallback( false, values[6] as object[] );
 				}
 
 				return;
@@ -428,7 +428,7 @@ namespace RalviTra.Library.Databases
 				{ "ghost_file", ghostFile }
 			};
 
-			this._server.GetRequest( "multiplayer/update_ghost", parameters, DefaultServerCallback, databaseCallback, values );
+			this._server.GetRequest( "multiplayer/update_ghost", parameters, DefaultServerCallback, databaseCallback, values[6] );
 		}
 
 		public override bool GetBestGhostMatch( long facebookId, List<long> facebookFriends, string levelName, int score, float time, DatabaseWithResponse databaseCallback, params object[] values )
