@@ -113,7 +113,7 @@ namespace RalviTra.Library.Social.Facebook
 			}
 			else
 			{
-				UnityEngine.Debug.LogWarning("Got acces token: " + FB.AccessToken);
+				UnityEngine.Debug.LogWarning("Got acces token");
 				AccessToken = FB.AccessToken;
 			}
 		}
