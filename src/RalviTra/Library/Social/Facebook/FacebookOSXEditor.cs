@@ -37,6 +37,7 @@ namespace RalviTra.Library.Social.Facebook
 		private string GetAccessTokenThroughPythonScript(string permissions)
 		{
 			string pythonPath = string.Empty;
+			string pythonExe = "python.exe";
 			string search = Environment.GetEnvironmentVariable("PATH");
 
 			if (string.IsNullOrEmpty(search))
@@ -45,9 +46,8 @@ namespace RalviTra.Library.Social.Facebook
 				return null;
 			}
 
-			// Splits on ';' only, so a colon-separated PATH yields one entry that is usually not a
-			// directory and python.exe is not found.
-			string[] pathArray = search.Split(';');
+			// Splits on the platform's PATH separator (';' on Windows, ':' on OSX).
+			string[] pathArray = search.Split(System.IO.Path.PathSeparator);
 			bool found = false;
 			
 			// Stops at the first PATH directory holding python.exe, so PATH order decides which
@@ -59,12 +59,14 @@ namespace RalviTra.Library.Social.Facebook
 				if(string.IsNullOrEmpty(path) || !System.IO.Directory.Exists(path)) continue;
 					
 				string[] pythonLoc = System.IO.Directory.GetFiles(path, "python.exe");
+				if (pythonLoc.Length == 0) pythonLoc = System.IO.Directory.GetFiles(path, "python");
 				
 				if(pythonLoc.Length > 0)
 				{
 					pythonPath = path;
-					// Ensures the folder can be joined directly with "python.exe".
-					if (!pythonPath.EndsWith(@"\")) pythonPath += "\\";
+					pythonExe = System.IO.Path.GetFileName(pythonLoc[0]);
+					// Ensures the folder can be joined directly with the interpreter name.
+					if (!pythonPath.EndsWith(System.IO.Path.DirectorySeparatorChar.ToString())) pythonPath += System.IO.Path.DirectorySeparatorChar;
 					found = true;
 				}
 			}
@@ -82,10 +84,10 @@ namespace RalviTra.Library.Social.Facebook
 			string safePermissions = "\"" + (permissions ?? string.Empty).Replace("\"", string.Empty).Replace("\\", string.Empty) + "\"";
 			string arguments = script + " " + AppId.ToString(CultureInfo.InvariantCulture) + " " + safePermissions;
 			
-			Debug.Log ("Executing " + pythonPath + "python.exe " + arguments);
+			Debug.Log ("Executing " + pythonPath + pythonExe + " " + arguments);
 			
 			var startInfo = new System.Diagnostics.ProcessStartInfo();
-			startInfo.FileName = pythonPath + "python.exe";
+			startInfo.FileName = pythonPath + pythonExe;
 			startInfo.Arguments = arguments;
 			startInfo.UseShellExecute = false;
 			startInfo.CreateNoWindow = true;
