@@ -38,8 +38,8 @@ namespace RalviTra.Library.Utilities
                 return flurryDict;
             foreach (var kvp in arguments)
             {
-                // Each value is turned to text with ToString, so a null value throws here.
-                flurryDict.Add(kvp.Key, kvp.Value.ToString());
+                // Each value is turned to text with ToString; a null value becomes an empty string.
+                flurryDict.Add(kvp.Key, kvp.Value != null ? kvp.Value.ToString() : string.Empty);
             }
             return flurryDict;
         }
