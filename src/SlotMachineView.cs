@@ -146,6 +146,8 @@ public class SlotMachineView : NGUIView
 	{
 		base.Show(previousVisibilityState);
 
+		this._isSpinning = false;
+
 		// Resets the lights left in the winning state from the previous spin.
 		this.IdleLights.Play(true);
 		this.WinningLights.Stop(true);
@@ -348,6 +350,8 @@ public class SlotMachineView : NGUIView
 	/// </summary>
 	private void MessageHidden()
 	{
+		this._isSpinning = false;
+
 		// Leaves the slot machine for LevelEnd or, sometimes, LowRewinds.
 		this.UIManager.HideUIView(this.Name);
 		this.UIManager.ShowUIView(this.NextScreen());
