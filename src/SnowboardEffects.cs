@@ -341,23 +341,32 @@ public class SnowboardEffects : MonoBehaviour
     }
     private void DetermineGrindEffect(SurfaceType surfaceType)
     {
+        ParticleSystem previousGrindEffect = this._currentGrindEffect;
         switch (surfaceType)
         {
         case SurfaceType.GrindMetal:
             this._currentGrindEffect = this.GrindMetalEmitter;
-            return;
+            break;
         case SurfaceType.GrindRock:
             this._currentGrindEffect = this.GrindStoneEmitter;
-            return;
+            break;
         case SurfaceType.GrindWood:
             this._currentGrindEffect = this.GrindWoodEmitter;
-            return;
+            break;
         case SurfaceType.GrindIce:
             this._currentGrindEffect = this.GrindIceEmitter;
-            return;
+            break;
         // Unknown surfaces keep the previous emitter.
         default:
             return;
+        }
+        if (this._grindEffectsEnabled && previousGrindEffect != this._currentGrindEffect)
+        {
+            // Stop the old emitter and its loop; the caller enables the new one afterwards.
+            ParticleSystem nextGrindEffect = this._currentGrindEffect;
+            this._currentGrindEffect = previousGrindEffect;
+            this.GrindEffectsEnabled = false;
+            this._currentGrindEffect = nextGrindEffect;
         }
     }
     private void UpdateGrindEffects(float yetiSpeed)
