@@ -99,8 +99,9 @@ public class StoreItemsView : NGUIView
     {
         foreach(StoreItemCard item in ShopItems)
         {
-            // Destroy takes effect at the end of the frame, so old cards may still be present
-            // while the new ones are added.
+            // Destroy takes effect at the end of the frame, so old cards are detached from the
+            // table first and are not laid out with the new ones.
+            item.transform.parent = null;
             Destroy(item.gameObject);
         }
 
