@@ -35,6 +35,7 @@ public class StoreView : NGUIView
         base.OnDestroy();
 
         // Also unsubscribed here, because the view may be destroyed while it is still shown.
+        GamePlay.ItemManager.Instance.IAPStateChangedEvent -= IAPStateChanged;
         NativeListener.ItemsRestoredEvent -= IAPRestored;
     }
 
