@@ -336,7 +336,7 @@ public sealed class UIManager : MonoBehaviour
 		{
 			return;
 		}
-		if (Input.GetMouseButtonDown(0))
+		if (Input.GetMouseButtonDown(0) && UICamera2D != null)
 		{
 			UIView clickedUIView = null;
 			float distance = float.PositiveInfinity;
