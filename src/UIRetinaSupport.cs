@@ -17,6 +17,10 @@ public class UIRetinaSupport : MonoBehaviour
 			Debug.Log("Screen height is above retina treshold, setting HD atlases and fonts.");
 			SetRetinaAtlasesAndFonts();
 		}
+		else
+		{
+			SetNormalAtlasesAndFonts();
+		}
 	}
 	
 	private void SetRetinaAtlasesAndFonts()
