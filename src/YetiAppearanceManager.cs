@@ -34,6 +34,7 @@ public class YetiAppearanceManager : MonoBehaviour
     private Costume _currentCostume;
     private Snowboard _currentSnowboard;
     private Material _trailMaterial;
+    private Coroutine _defaultSnowboardRoutine;
 
     #region Properties
     public string ActiveSkin
@@ -77,7 +78,9 @@ public class YetiAppearanceManager : MonoBehaviour
             if (gear == null)
             {
                 // No gear is active any more, so show the costume again
-                ActiveCostume = _currentCostume != null ? _currentCostume.Name : string.Empty;
+                var hiddenCostume = _currentCostume;
+                _currentCostume = null;
+                ActiveCostume = hiddenCostume != null ? hiddenCostume.Name : string.Empty;
             }
             else
             {
@@ -324,9 +327,8 @@ public class YetiAppearanceManager : MonoBehaviour
 
     public void SnowboardChanged(ItemData item)
     {
-        // Also stops a pending AddDefaultSkin, so the snowboard and skin default paths can cancel
-        // each other.
-        StopAllCoroutines();
+        // Only stops a pending AddDefaultSnowboard; a pending AddDefaultSkin keeps running.
+        if (_defaultSnowboardRoutine != null) { StopCoroutine(_defaultSnowboardRoutine); }
         if (item != null)
         {
             var itemSnowboard = item.CreateUsableItem() as ItemSnowboard;
@@ -334,16 +336,16 @@ public class YetiAppearanceManager : MonoBehaviour
         }
         else
         {
-            StartCoroutine(AddDefaultSnowboard());
+            _defaultSnowboardRoutine = StartCoroutine(AddDefaultSnowboard());
         }
     }
 
     public virtual void SnowboardChanged(ItemSnowboard snowboard)
     {
-        StopAllCoroutines();
+        if (_defaultSnowboardRoutine != null) { StopCoroutine(_defaultSnowboardRoutine); }
         if (snowboard == null)
         {
-            StartCoroutine(AddDefaultSnowboard());
+            _defaultSnowboardRoutine = StartCoroutine(AddDefaultSnowboard());
             return;
         }
 

@@ -116,6 +116,11 @@ namespace UnityEngine
             EngineLoop.StopCoroutines(c => ReferenceEquals(c._owner, this) && c._routine == routine);
         }
 
+        public void StopCoroutine(Coroutine routine)
+        {
+            EngineLoop.StopCoroutines(c => c == routine);
+        }
+
         /// <summary>
         /// Stops the coroutines started by this name, as in Unity.
         /// </summary>
