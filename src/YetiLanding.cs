@@ -98,14 +98,14 @@ public class YetiLanding : MonoBehaviour
 			{
 				// Turns the emitters to face the other way when moving left, so spray goes behind
 				// the rider.
-				_transform.Rotate(Vector3.up, Mathf.PI);
+				_transform.Rotate(Vector3.up, 180f);
 			}
 
 			float zAngle = GameManager.Instance.LevelManager.YetiPlayer.Transform.rotation.eulerAngles.z;
 			// Upside-down rider (z between 90 and 270 degrees) flips the emitters again.
 			if (zAngle > 90 && zAngle < 270)
 			{
-				_transform.Rotate(Vector3.up, Mathf.PI);
+				_transform.Rotate(Vector3.up, 180f);
 			}
 
 			float dist = Mathf.Abs(_previousDistance - _currentDistance);
