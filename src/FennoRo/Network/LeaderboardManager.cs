@@ -1,212 +1,214 @@
 using System;
-using System.Linq;
-using System.Collections;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using RalviTra.Library.Databases;
-using RalviTra.Library.Social.Facebook;
-using FennoRo.GamePlay;
+using System.Linq;
+using RalviTra.Library.Extensions;
 
 namespace FennoRo.Network
 {
+  /// <summary>
+  /// Keeps the leaderboards fetched from NetworkManager.SocialCenter and raises events when the
+  /// whole set loads or one board's scores change.
+  /// </summary>
+  public class LeaderboardManager
+  {
+    public delegate void LeaderboardsLoadedHandler(LeaderboardManager manager, LeaderboardsLoadedArgs eventArgs);
+
+    public delegate void LeaderboardUpdatedHandler(LeaderboardManager manager, LeaderboardUpdatedArgs eventArgs);
+
+    private readonly NetworkManager _networkParent;
+
+    private List<Leaderboard> _leaderboards;
+
+    public LeaderboardManager(NetworkManager parent)
+    {
+      _networkParent = parent;
+      Status = Status.OutOfSync;
+    }
+
+    public Status Status { get; private set; }
+
     /// <summary>
-    /// Static helpers that post scores and read friend or world boards through the game database.
-    /// Every failure path reports false to the callback instead of throwing.
+    /// Builds a new read-only copy on every read, so callers cannot add or remove boards. It throws
+    /// if Initialize or a successful load has not yet set the list.
     /// </summary>
-    public class FacebookLeaderboards
+    public ReadOnlyCollection<ILeaderboard> Leaderboards
     {
-        public delegate void LeaderboardCallback(bool success, ILeaderboard leaderboard, params object[] values);
-
-        public FacebookLeaderboards() {}
-
-        /// <summary>
-        /// Submit a score to the Facebook score service. This score will take effect for both the database and
-        /// facebook if facebook is constructed.
-        /// </summary>
-        /// <param name="levelName">The level name to submit the score to (should be level index as string)</param>
-        /// <param name="score">The score value to post</param>
-        /// <param name="callback">A callback function to be called when complete. This will provide a bool value yay or nay for a success.</param>
-        /// <param name="values">Optional parameters that will be passed back with the callback.</param>
-        public static void PostScore(string levelName, int score, DatabaseCallback callback = null, params object[] values)
-        {
-            if (!YetiFacebook.IsLoggedIn || string.IsNullOrEmpty(levelName))
-            {
-                if (callback != null)
-                    callback(false, values);
-                return;
-            }
-
-            // A false return means the request was never sent, so the callback fires here.
-            // Otherwise the database invokes it later.
-            if (!GameManager.Instance.DatabaseConnection.PostScoreToFacebook(levelName, score, FacebookTF.Instance.CurrentUserId, callback, values))
-            {
-                if (callback != null)
-                    callback(false, values);
-            }
-        }
-
-        /// <summary>
-        /// Retrieve all the friends who play the game and their scores in a leaderboard received by the passed in callback.
-        /// </summary>
-        /// <param name="levelName">Level Name is currently a direct entry for the level index ( needs to be 0-Whatever )</param>
-        /// <param name="callback">A callback for when the scores are all loaded.</param>
-        /// <param name="values">Optional parameters that will be passed back once the callback is initiated.</param>
-        public static void GetFriendsLeaderboard(string levelName, LeaderboardCallback callback, params object[] values)
-        {
-            if (!YetiFacebook.IsLoggedIn || string.IsNullOrEmpty(levelName))
-            {
-                if (callback != null)
-                    callback(false, null, values);
-                return;
-            }
-
-            //Load list of facebook id's to get scores of
-            var targetUsers = new List<long>(FacebookTF.Instance.FriendIdsWithApp) { FacebookTF.Instance.CurrentUserId };
-
-            // The caller's callback and values travel as extra arguments. FacebookReadCallback
-            // expects them at values[0] and values[1].
-            if (!GameManager.Instance.DatabaseConnection.ReadFacebookLeaderboard(levelName, targetUsers, FacebookReadCallback, callback, values))
-            {
-                if (callback != null)
-                    callback(false, null, values);
-            }
-        }
-
-        /// <summary>
-        /// Retrieve the world leaderboard for a level in a leaderboard received by the passed in callback.
-        /// </summary>
-        public static void GetWorldLeaderboard(string levelName, LeaderboardCallback callback, params object[] values)
-        {
-            if (!GameManager.Instance.DatabaseConnection.ReadWorldLeaderboard(levelName, FacebookReadCallback, callback, values))
-            {
-                if (callback != null)
-                    callback(false, null, values);
-            }
-        }
-
-        private static void FacebookReadCallback(bool success, object list, params object[] values)
-        {
-            //Incase this is called badly...
-            if (values.Length <= 1) return;;
-
-            var callback = values[0] as LeaderboardCallback;
-            if (callback == null) return;
-
-            var callbackVals = values[1] as object[];
-
-            if (!success) {
-                //Something went wrong converting?
-                callback.Invoke(false, null, callbackVals);
-                return;
-            }
-
-            var leaderboard = new Leaderboard 
-            {
-                BoardScores = new List<Score>()
-            };
-
-            var friendList = list as List<object>;
-            if (friendList == null) {
-
-                // The callback fires with failure and no board. The same outer callback may fire
-                // again at the end.
-                callback.Invoke(false, null, callbackVals);
-                return;
-            }
-
-            foreach (var friendObj in friendList)
-            {
-                var friendScores = friendObj as ArrayList;
-
-                if (friendScores == null) {
-                    // A bad entry reports failure but the loop keeps going, so the callback can be
-                    // invoked several times with false and then once with true.
-                    callback.Invoke(false, null, callbackVals);
-                    continue;
-                }
-
-                foreach (var obj in friendScores)
-                {
-                    var table = obj as Hashtable;
-
-                    //This should never fail... but just incase bra...
-                    long id;
-                    int val;
-                    // Rows missing an id or value, or holding non-numeric ones, are skipped on
-                    // their own.
-                    if (!IsValidLeaderTable(table, out id, out val)) continue;
-
-                    var user = new User {
-                        UserId = table["facebook_id"].ToString(),
-                    };
-
-                    var score = new Score {
-                        ScoreValue = val,
-                        User = user
-                    };
-
-                    //Add our user to our score board!
-                    leaderboard.BoardScores.Add(score);
-                }
-            }
-
-            // Sorts highest score first. OrderByDescending is stable, so tied scores keep the
-            // order they had in the server response.
-            leaderboard.SortScores();
-
-            callback.Invoke(true, leaderboard, callbackVals);
-        }
-
-        private static bool IsValidLeaderTable(Hashtable table, out long id, out int value)
-        {
-            // A null table throws here instead of returning false.
-            if (!table.Contains("facebook_id") || !table.Contains("value")) {
-                id = 0;
-                value = 0;
-                return false;
-            }
-
-            if (!long.TryParse(table["facebook_id"].ToString(), out id)) {
-                value = 0;
-                return false;
-            }
-
-            if (!int.TryParse(table["value"].ToString(), out value)) {
-                return false;
-            }
-
-            return true;
-        }
+      get { return new ReadOnlyCollection<ILeaderboard>(_leaderboards.Select(l => (ILeaderboard) l).ToList()); }
     }
 
+    public event LeaderboardsLoadedHandler LeaderboardsLoadedEvent;
 
-
-    public class Leaderboard : ILeaderboard
+    public event LeaderboardUpdatedHandler LeaderboardUpdatedEvent;
+    
+    private void OnLeaderboardsLoadedEvent(LeaderboardsLoadedArgs eventargs)
     {
-        public Leaderboard()
-        {
-            BoardScores = new List<Score>();
-        }
-
-        public string LeaderboardId { get; set; }
-
-        public string Name { get; set; }
-
-        public string Description { get; set; }
-
-        public ReadOnlyCollection<IScore> Scores
-        {
-            // Returns a new snapshot list on each access.
-            get { return new ReadOnlyCollection<IScore>((from s in BoardScores select s as IScore).ToList()); }
-        }
-
-        public List<Score> BoardScores { get; set; }
-
-        public void SortScores()
-        {
-            // Replaces the list with a new one, so any reference taken earlier to BoardScores
-            // keeps the old, unsorted order.
-            BoardScores = BoardScores.OrderByDescending(s => s.ScoreValue).ToList();
-        }
+      var handler = LeaderboardsLoadedEvent;
+      if(handler != null)
+        handler(this, eventargs);
     }
+
+    private void OnLeaderboardUpdatedEvent(LeaderboardUpdatedArgs eventargs)
+    {
+      var handler = LeaderboardUpdatedEvent;
+      if(handler != null)
+        handler(this, eventargs);
+    }
+
+    /// <summary>
+    /// Runs from NetworkManager only after sign-in succeeds. Until then the list is null and the
+    /// Leaderboards property cannot be read.
+    /// </summary>
+    public void Initialize()
+    {
+      _leaderboards = new List<Leaderboard>();
+    }
+
+    public void LoadLeaderboards()
+    {
+      _networkParent.SocialCenter.GetAllLeaderboards(LeaderboardsLoaded);
+    }
+
+    /// <summary>
+    /// Refreshes a single board by id and adds the board if it is not yet known. No event is
+    /// raised, and a failed load is dropped without notice.
+    /// </summary>
+    public void UpdateLeaderboard(string id)
+    {
+      _networkParent.SocialCenter.LoadScores(id, (s, e) => LeaderboardUpdated(s, e, id));
+    }
+    
+    private void LeaderboardUpdated(List<Score> scores, Error error, string id)
+    {
+      if (error != Error.None)
+        return;
+      
+      var board = DoesLeaderboardExist(id);
+      if (board == null)
+      {
+        board = new Leaderboard() {BoardScores = scores, LeaderboardId = id};
+        _leaderboards.Add(board);
+      }
+      else
+      {
+        board.BoardScores = scores;
+      }
+    }
+
+    /// <summary>
+    /// On failure the previous list is kept and only Status changes. On success the backend's list
+    /// replaces it wholesale.
+    /// </summary>
+    private void LeaderboardsLoaded(List<Leaderboard> leaderboards, Error error)
+    {
+      if (error != Error.None)
+      {
+        Status = Status.LoadFailed;
+        OnLeaderboardsLoadedEvent(new LeaderboardsLoadedArgs(false));
+        return;
+      }
+
+      _leaderboards = leaderboards;
+
+      Status = Status.Remove(Status.OutOfSync);
+      OnLeaderboardsLoadedEvent(new LeaderboardsLoadedArgs(true));
+    }
+
+    /// <summary>
+    /// The callback gets IdNotFound and nothing is posted if the board is not in the local list.
+    /// LoadLeaderboards or UpdateLeaderboard must have brought it in first.
+    /// </summary>
+    public void PostScore(string boardId, int score, Action<Error, object[]> callback = null, params object[] param)
+    {
+      if (DoesLeaderboardExist(boardId, callback, param) == null)
+        return;
+
+      _networkParent.SocialCenter.PostScore(boardId, score, (error) => ScorePosted(boardId, error, callback, param));
+    }
+
+    /// <summary>
+    /// After a successful post the board's scores are fetched again, so the caller's callback fires
+    /// only once that reload finishes.
+    /// </summary>
+    private void ScorePosted(string boardId, Error error, Action<Error, object[]> callback, params object[] param)
+    {
+      if (error != Error.None)
+      {
+        if (callback != null)
+          callback(error, param);
+
+        return;
+      }
+
+      Status = Status.Add(Status.OutOfSync);
+      _networkParent.SocialCenter.LoadScores(boardId, (scores, error2) => ScoresLoaded(boardId, scores, error2, callback, param));
+    }
+
+    /// <summary>
+    /// The callback fires before the local board is updated, so it runs even when the board has
+    /// since vanished from the list.
+    /// </summary>
+    private void ScoresLoaded(string boardId, List<Score> scores, Error error, Action<Error, object[]> callback, params object[] param)
+    {
+      if (callback != null)
+        callback(error, param);
+
+      if (error != Error.None)
+        return;
+
+      var leaderboard = _leaderboards.FirstOrDefault(b => b.LeaderboardId == boardId);
+      if (leaderboard == null)
+        return;
+
+      leaderboard.BoardScores = scores;
+      OnLeaderboardUpdatedEvent(new LeaderboardUpdatedArgs(leaderboard));
+
+      Status = Status.Remove(Status.OutOfSync);
+    }
+
+    public ILeaderboard GetLeaderBoard(string id)
+    {
+      return DoesLeaderboardExist(id);
+    }
+
+    /// <summary>
+    /// Returns null for an unknown id or an uninitialised list. When a callback is given, it first
+    /// reports IdNotFound with the caller's params.
+    /// </summary>
+    private Leaderboard DoesLeaderboardExist(string boardId, Action<Error, object[]> callback = null, params object[] param)
+    {
+      Leaderboard board = null;
+      if (_leaderboards != null)
+        board = _leaderboards.FirstOrDefault(l => l.LeaderboardId == boardId);
+
+      if (board == null)
+      {
+        if (callback != null)
+          callback(Error.IdNotFound, param);
+        return null;
+      }
+
+      return board;
+    }
+  }
+
+  public class LeaderboardsLoadedArgs : EventArgs
+  {
+    public LeaderboardsLoadedArgs(bool success)
+    {
+      Success = success;
+    }
+
+    public bool Success { get; private set; }
+  }
+
+  public class LeaderboardUpdatedArgs : EventArgs
+  {
+    public LeaderboardUpdatedArgs(ILeaderboard leaderboard)
+    {
+      Leaderboard = leaderboard;
+    }
+
+    public ILeaderboard Leaderboard { get; private set; }
+  }
 }
