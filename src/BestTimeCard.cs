@@ -38,9 +38,9 @@ public class BestTimeCard : LevelEndCard
         int secs = (int)(_timeDifference - (mins * 60));
         // The third field is hundredths of a second: 75.25 gives 1, 15 and 25, shown as
         // "-1:15:25".
-        int millisecs = (int)((_timeDifference % 1f) * 100f);
+        int hundredths = (int)((_timeDifference % 1f) * 100f);
 
-        TimeLabel.text = string.Format("-{0}:{1:00}:{2:00}", mins, secs, millisecs);
+        TimeLabel.text = string.Format("-{0}:{1:00}:{2:00}", mins, secs, hundredths);
         MessageLabel.text = Localization.Instance.GetLocalizedString("card_best_time_message");
     }
 }

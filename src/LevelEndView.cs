@@ -128,7 +128,7 @@ public class LevelEndView : NGUIView
 
 		// If Awake returned early because the missions view was missing, _missionView is null
 		// here.
-		this._missionView.MissionClickedEvent -= this.MissionButtonCLicked;
+		this._missionView.MissionClickedEvent -= this.MissionButtonClicked;
 		this.ChallengeButton.ShowChallengeEvent -= this.ShowChallengeScreen;
     }
 
@@ -162,7 +162,7 @@ public class LevelEndView : NGUIView
 			this.ChallengeButton.ShowChallengeEvent += this.ShowChallengeScreen;
 		}
 
-		this._missionView.MissionClickedEvent += this.MissionButtonCLicked;
+		this._missionView.MissionClickedEvent += this.MissionButtonClicked;
 	}
 
 	public override void Start()
@@ -657,7 +657,7 @@ public class LevelEndView : NGUIView
 	/// Slides the card list out while the mission list is shown and back in when it is hidden. The
 	/// short delay on the way back gives the mission list time to start closing.
 	/// </summary>
-	private void MissionButtonCLicked( MissionsView sender, MissionsView.MissionClickedArgs eventArgs )
+	private void MissionButtonClicked( MissionsView sender, MissionsView.MissionClickedArgs eventArgs )
 	{
 		if( !eventArgs.NewVisibility )
         {
@@ -839,13 +839,13 @@ public class LevelEndView : NGUIView
                 ShowCardList();
             }
 
-            // The last field is hundredths, not milliseconds. A time of 83.45 s gives 1 minute, 23
+            // The last field is hundredths. A time of 83.45 s gives 1 minute, 23
             // seconds and 45 hundredths, shown as "01:23:45".
             int minutes = (int)displayTimer / 60;
             int seconds = (int)displayTimer - (minutes * 60);
-            int milliseconds = (int)(displayTimer % 1 * 100);
+            int hundredths = (int)(displayTimer % 1 * 100);
 
-            BigStatsTimeValueLabel.text = string.Format("{0:00}:{1:00}:{2:00}", minutes, seconds, milliseconds);
+            BigStatsTimeValueLabel.text = string.Format("{0:00}:{1:00}:{2:00}", minutes, seconds, hundredths);
         }
 
         if ( this._statsTickTimerRunning )
@@ -900,12 +900,12 @@ public class LevelEndView : NGUIView
         {
             // Reuses the existing achievement cards first and creates more from the prefab when
             // needed. New cards are added to AchievementCards, so later showings reuse them.
-            int nrOfExitingAchievementCards = AchievementCards.Count;
+            int existingAchievementCardCount = AchievementCards.Count;
             for( int i = 0; i < GameManager.Instance.LevelManager.UnlockedAchievements.Count; i++ )
             {
                 AchievementCard newAchievementCard;
 
-                if (i < nrOfExitingAchievementCards)
+                if (i < existingAchievementCardCount)
                 {
                     newAchievementCard = AchievementCards[i];
                 }

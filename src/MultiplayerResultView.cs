@@ -147,13 +147,12 @@ public class MultiplayerResultView : NGUIView {
         
 
         if (facebook) {
-            // Splits PlayTime the way the share text expects it. For 125.37 this gives hours 2,
-            // minutes 5 and sec 37, so the text reads "2:05:37". The last field is the hundredths
-            // of a second.
-            int hours = (int)GameManager.Instance.LevelManager.PlayTime / 60;
-            int minutes = (int)GameManager.Instance.LevelManager.PlayTime - hours * 60;
-            int sec = (int)(GameManager.Instance.LevelManager.PlayTime % 1 * 100);
-            string playTime = string.Format("{0}:{1:00}:{2:00}", hours, minutes, sec);
+            // Splits PlayTime the way the share text expects it. For 125.37 this gives minutes 2,
+            // seconds 5 and hundredths 37, so the text reads "2:05:37".
+            int minutes = (int)GameManager.Instance.LevelManager.PlayTime / 60;
+            int seconds = (int)GameManager.Instance.LevelManager.PlayTime - minutes * 60;
+            int hundredths = (int)(GameManager.Instance.LevelManager.PlayTime % 1 * 100);
+            string playTime = string.Format("{0}:{1:00}:{2:00}", minutes, seconds, hundredths);
             // The invariant culture keeps the number format the same whatever the device locale.
             string score = GameManager.Instance.LevelManager.Score.ToString(System.Globalization.CultureInfo.InvariantCulture);
             

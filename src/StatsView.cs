@@ -282,11 +282,11 @@ public class StatsView : NGUIView
 		CurrentScoreLabel.text = GameManager.Instance.LevelManager.Score.ToString("D6");
 
 		// Update play time display
-		int hours = (int)GameManager.Instance.LevelManager.PlayTime / 60;
-		int minutes = (int)GameManager.Instance.LevelManager.PlayTime - (hours * 60);
-		int decresedMinutes = (int)((GameManager.Instance.LevelManager.PlayTime % 1) * 100);
+		int minutes = (int)GameManager.Instance.LevelManager.PlayTime / 60;
+		int seconds = (int)GameManager.Instance.LevelManager.PlayTime - (minutes * 60);
+		int hundredths = (int)((GameManager.Instance.LevelManager.PlayTime % 1) * 100);
 
-		this.PlayTimeLabel.text = string.Format("{0}:{1:00}:{2:00}", hours, minutes, decresedMinutes);
+		this.PlayTimeLabel.text = string.Format("{0}:{1:00}:{2:00}", minutes, seconds, hundredths);
 
 		// Update player collected coins display
 		this.CollectedCoinsLabel.text = GameManager.Instance.LevelManager.CollectedCoins.ToString(CultureInfo.InvariantCulture);

@@ -1473,11 +1473,11 @@ namespace FennoRo.GamePlay
                     break;
 
                 case ChallengeType.SuperTimeAttack:
-                    var movie300Challenge = challenge as SuperTimeChallenge;
-                    if (movie300Challenge == null) return;
+                    var superTimeChallenge = challenge as SuperTimeChallenge;
+                    if (superTimeChallenge == null) return;
                     // SuperTimeAttack always starts at the first level of the chapter. The
                     // accumulated time and ghosts are reset for the new run.
-                    LoadChallengeLevel(string.Format("C{0:D2}L01", movie300Challenge.Chapter));
+                    LoadChallengeLevel(string.Format("C{0:D2}L01", superTimeChallenge.Chapter));
                     ExtraChallengeValue = 0;
                     GhostData.Clear();
                     break;
@@ -1597,10 +1597,10 @@ namespace FennoRo.GamePlay
                     break;
 
                 case ChallengeType.SuperTimeAttack:
-                    var movie300Challenge = OutgoingChallenge as SuperTimeChallenge;
-                    if (movie300Challenge != null)
+                    var superTimeChallenge = OutgoingChallenge as SuperTimeChallenge;
+                    if (superTimeChallenge != null)
                     {
-                        movie300Challenge.Time += LevelManager.PlayTime;
+                        superTimeChallenge.Time += LevelManager.PlayTime;
                     }
 
                     GhostData.Add(LevelManager.GetGhostData());
