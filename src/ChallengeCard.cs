@@ -258,10 +258,10 @@ public class ChallengeCard : MonoBehaviour
         TweenPosition moveTween = TweenPosition.Begin(gameObject, DeleteMoveTweenDuration, localPosition);
         localPosition.x += 1024;
         moveTween.to = localPosition;
-        moveTween.onFinished = DeleteMoveANimatinoDone;
+        moveTween.onFinished = DeleteMoveAnimationDone;
     }
 
-    private void DeleteMoveANimatinoDone(UITweener tween)
+    private void DeleteMoveAnimationDone(UITweener tween)
     {
         // Once the card has slid out, its content is hidden so the collapse that follows does not
         // show squashed widgets.

@@ -103,8 +103,8 @@ public class ChallengesView : NGUIView
         Transform tableTransform = TableContainer.transform;
         // With this comparer, descending order lists open challenges the user did not start first,
         // then ones the user started, and completed ones last.
-        IEnumerable<IChallenge> orderedChallanges = manager.Challenges.OrderByDescending(c => c, new ChallengeSort());
-        foreach (IChallenge challenge in orderedChallanges)
+        IEnumerable<IChallenge> orderedChallenges = manager.Challenges.OrderByDescending(c => c, new ChallengeSort());
+        foreach (IChallenge challenge in orderedChallenges)
         {
             GameObject card = Instantiate(ChallengeCardPrefab) as GameObject;
             if (card == null)

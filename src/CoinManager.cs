@@ -28,10 +28,10 @@ public class CoinManager : MonoBehaviour
 		// Reset first so a range left over from an earlier level does not carry over when no
 		// magnet is equipped.
 		AttractionTrigger.AttractionRange = 0;
-		ItemData briefcase = GameManager.Instance.Inventory.GetEquipment(ItemType.Magnet);
-		if(briefcase != null)
+		ItemData magnetItem = GameManager.Instance.Inventory.GetEquipment(ItemType.Magnet);
+		if(magnetItem != null)
 		{
-			ItemMagnet magnet = briefcase.CreateUsableItem() as ItemMagnet;
+			ItemMagnet magnet = magnetItem.CreateUsableItem() as ItemMagnet;
 			// Returns when the item is not an ItemMagnet, leaving the range at zero.
 			if(magnet == null) return;
 				AttractionTrigger.AttractionRange = magnet.Range;

@@ -57,7 +57,7 @@ public class FreeRideCollisionStreaming : MonoBehaviour
     public void StartStreaming()
     {
         CreateRootColliderObject();
-        StartCoroutine(SteamColliders());
+        StartCoroutine(StreamColliders());
     }
 
     public void CreateAllColliders()
@@ -73,7 +73,7 @@ public class FreeRideCollisionStreaming : MonoBehaviour
         Destroy(this);
     }
 
-    private IEnumerator SteamColliders()
+    private IEnumerator StreamColliders()
     {
         foreach (CollisionData data in Collisions)
         {

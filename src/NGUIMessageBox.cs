@@ -191,10 +191,10 @@ public class NGUIMessageBox : NGUIView
             return;
         }
 
-        var interleave = ButtonWidth + ButtonSpacing;
+        var step = ButtonWidth + ButtonSpacing;
         // Centers the row on x = 0. With width 100 and spacing 10, the step is 110, so three
         // buttons sit at -110, 0 and 110, and two sit at -55 and 55.
-        float xPos = -(interleave / 2.0f) * (numButtons - 1);
+        float xPos = -(step / 2.0f) * (numButtons - 1);
 
         foreach (var button in buttons)
         {
@@ -204,7 +204,7 @@ public class NGUIMessageBox : NGUIView
             tmpPos.x = xPos;
             button.transform.localPosition = tmpPos;
 
-            xPos += interleave;
+            xPos += step;
         }
     }
 

@@ -82,11 +82,11 @@ public class StartMenuView : NGUIView
             // otherwise it is checked at once.
             if (logoView.IsBlockingMenu)
             {
-                logoView.BlockingChangedEvent += LogoViewBLockingChanged;
+                logoView.BlockingChangedEvent += LogoViewBlockingChanged;
             }
             else
             {
-                LogoViewBLockingChanged(logoView, null);
+                LogoViewBlockingChanged(logoView, null);
             }
         }
     }
@@ -106,10 +106,10 @@ public class StartMenuView : NGUIView
         }
     }
 
-    private void LogoViewBLockingChanged(LogoView sender, LogoView.BlockingChangedArgs eventArgs)
+    private void LogoViewBlockingChanged(LogoView sender, LogoView.BlockingChangedArgs eventArgs)
     {
         // Unsubscribes first so each Show triggers the daily-bonus check at most once.
-        sender.BlockingChangedEvent -= LogoViewBLockingChanged;
+        sender.BlockingChangedEvent -= LogoViewBlockingChanged;
 
         if (!DailyRewardManager.RewardClaimed)
         {

@@ -25,7 +25,7 @@ public class StatisticsView : NGUIView
         inventory.RewindsUpdatedEvent += this.InventoryRewindsUpdated;
         inventory.UnlimitedRewindsEvent += this.UnlimitedRewindsChanged;
         inventory.FluxRocketsUpdatedEvent += this.FluxRocketsUpdated;
-        inventory.UpgradeKitsUpdatedEvent += this.UpgradeKyesUpdated;
+        inventory.UpgradeKitsUpdatedEvent += this.UpgradeKitsUpdated;
 
         NetworkManager.Instance.AchievementManager.AchievementUpdatedEvent += this.AchievementsUpdated;
         NetworkManager.Instance.AchievementManager.AchievementsLoadedEvent += this.AchievementsLoaded;
@@ -51,7 +51,7 @@ public class StatisticsView : NGUIView
         GameManager.Instance.Inventory.RewindsUpdatedEvent -= this.InventoryRewindsUpdated;
         GameManager.Instance.Inventory.UnlimitedRewindsEvent -= this.UnlimitedRewindsChanged;
         GameManager.Instance.Inventory.FluxRocketsUpdatedEvent -= this.FluxRocketsUpdated;
-        GameManager.Instance.Inventory.UpgradeKitsUpdatedEvent -= this.UpgradeKyesUpdated;
+        GameManager.Instance.Inventory.UpgradeKitsUpdatedEvent -= this.UpgradeKitsUpdated;
         NetworkManager.Instance.AchievementManager.AchievementUpdatedEvent -= this.AchievementsUpdated;
         NetworkManager.Instance.AchievementManager.AchievementsLoadedEvent -= this.AchievementsLoaded;
     }
@@ -88,7 +88,7 @@ public class StatisticsView : NGUIView
         this.RewindsLabel.gameObject.SetActive(!eventArgs.New);
     }
 
-    private void UpgradeKyesUpdated(Inventory sender, Inventory.UpgradeKitsUpdatedArgs eventArgs)
+    private void UpgradeKitsUpdated(Inventory sender, Inventory.UpgradeKitsUpdatedArgs eventArgs)
     {
         this.UpgradeKitsLabel.text = eventArgs.NewAmount.ToString(CultureInfo.InvariantCulture);
     }

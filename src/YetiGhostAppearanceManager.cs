@@ -96,9 +96,9 @@ public class YetiGhostAppearanceManager : YetiAppearanceManager
                     ScarfChanged(scarf);
                     break;
                 case ItemType.Protection:
-                    ItemProtection proctection = item.CreateUsableItem() as ItemProtection;
-                    if (proctection != null) { proctection.TurnGhost(); }
-                    ProtectionChanged(proctection);
+                    ItemProtection protection = item.CreateUsableItem() as ItemProtection;
+                    if (protection != null) { protection.TurnGhost(); }
+                    ProtectionChanged(protection);
                     break;
                 case ItemType.Skin:
                     ItemSkin skin = item.CreateUsableItem() as ItemSkin;

@@ -478,12 +478,12 @@ namespace FennoRo.GamePlay
             Application.targetFrameRate = 30;
 
             // Wide screens are scaled down to 1280 pixels wide, keeping the aspect ratio. For
-            // example, 1920x1080 gives dif = 1280/1920 ≈ 0.667 and a new height of 720. Screens
+            // example, 1920x1080 gives scale = 1280/1920 ≈ 0.667 and a new height of 720. Screens
             // 1280 or narrower are left untouched.
             if (Screen.width > MaxAndroidResolution)
             {
-                float dif = MaxAndroidResolution / (float)Screen.width;
-                Screen.SetResolution(MaxAndroidResolution, (int)(Screen.height * dif), true);
+                float scale = MaxAndroidResolution / (float)Screen.width;
+                Screen.SetResolution(MaxAndroidResolution, (int)(Screen.height * scale), true);
             }
 
             // Items and missions are loaded before Inventory and Statistics are created, so those

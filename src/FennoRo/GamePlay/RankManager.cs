@@ -66,10 +66,10 @@ namespace FennoRo.GamePlay
                         string nameWithLastName = FacebookTF.Instance.CurrentUserData.FirstName + " " +
                                                   FacebookTF.Instance.CurrentUserData.LastName.Substring(0, 1) + ".";
 
-                        string testString = Localization.Instance.GetLocalizedString("other_rank_notification",
+                        string notificationMessage = Localization.Instance.GetLocalizedString("other_rank_notification",
                             nameWithLastName, _currentRank.ToString(CultureInfo.InvariantCulture));
                         //Send push notification
-                        GameManager.Instance.DatabaseConnection.SendPushNNotification(testString,
+                        GameManager.Instance.DatabaseConnection.SendPushNNotification(notificationMessage,
                             FacebookTF.Instance.FriendIdsWithApp);
                     }
 

@@ -61,28 +61,28 @@ namespace FennoRo.GamePlay {
 		public void LoadStatistics() {
 			_isLoading = true;
 
-			string xmlFilePath = AssetCacheManager.Instance.GetLocalDataPath() + JSONFilePath;
+			string jsonFilePath = AssetCacheManager.Instance.GetLocalDataPath() + JSONFilePath;
 
 			// With no file, a fresh save is written and total stars start at 0.
-			if( !File.Exists( xmlFilePath ) ) {
+			if( !File.Exists( jsonFilePath ) ) {
 				SaveStatistics();
 				RankManager.SetTotalStarsFromSave( 0 );
 				_isLoading = false;
 				return;
 			}
 
-			Hashtable obj = MiniJSON.JsonDecode( File.ReadAllText( xmlFilePath ) ) as Hashtable;
+			Hashtable saveData = MiniJSON.JsonDecode( File.ReadAllText( jsonFilePath ) ) as Hashtable;
 
 			// Unparsable content is overwritten with the current in-memory state, and total stars
 			// are left unchanged.
-			if( obj == null ) {
+			if( saveData == null ) {
 				SaveStatistics();
 				_isLoading = false;
 				return;
 			}
 
-			if( obj.ContainsKey( "level_infos" ) ) {
-				ArrayList levelInfos = obj["level_infos"] as ArrayList;
+			if( saveData.ContainsKey( "level_infos" ) ) {
+				ArrayList levelInfos = saveData["level_infos"] as ArrayList;
 
 				if( levelInfos != null ) {
 					_levelInfo.Clear();
@@ -99,34 +99,34 @@ namespace FennoRo.GamePlay {
 			}
 
 			int totalStars;
-			if( obj.ContainsKey( "total_stars" ) && int.TryParse( obj["total_stars"].ToString(), out totalStars ) ) {
+			if( saveData.ContainsKey( "total_stars" ) && int.TryParse( saveData["total_stars"].ToString(), out totalStars ) ) {
 				RankManager.SetTotalStarsFromSave( totalStars );
 			}
 
-			if( obj.ContainsKey( "active_missions" ) ) {
-				var active = obj["active_missions"] as ArrayList;
+			if( saveData.ContainsKey( "active_missions" ) ) {
+				var active = saveData["active_missions"] as ArrayList;
 
 				if( active != null ) {
 					MissionManager.Instance.InitActiveMissions( active, true );
 				}
 			}
 
-			if( obj.ContainsKey( "deleted_challenges" ) ) {
-				var challenges = obj["deleted_challenges"] as ArrayList;
+			if( saveData.ContainsKey( "deleted_challenges" ) ) {
+				var challenges = saveData["deleted_challenges"] as ArrayList;
 
 				if( challenges != null ) {
 					NetworkManager.Instance.ChallengeManager.DeletedChallenges.Clear();
 
-					foreach( var fb_challenge_ID in challenges ) {
+					foreach( var challengeId in challenges ) {
 						// A non-numeric entry makes int.Parse throw out of LoadStatistics.
-						NetworkManager.Instance.ChallengeManager.DeletedChallenges.Add( int.Parse( fb_challenge_ID.ToString() ) );
+						NetworkManager.Instance.ChallengeManager.DeletedChallenges.Add( int.Parse( challengeId.ToString() ) );
 					}
 				}
 			}
 
 			_invitedFriends.Clear();
-			if( obj.ContainsKey( "invited_friends" ) ) {
-				var friends = obj["invited_friends"] as ArrayList;
+			if( saveData.ContainsKey( "invited_friends" ) ) {
+				var friends = saveData["invited_friends"] as ArrayList;
 
 				if( friends != null ) {
 					foreach( var friend in friends ) {

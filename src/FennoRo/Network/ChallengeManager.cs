@@ -468,7 +468,7 @@ namespace FennoRo.Network
         {
             var challengeId = (int)values[0];
             var challenge = values[1] as Challenge;
-            var gosts = values[2] as List<Hashtable>;
+            var ghosts = values[2] as List<Hashtable>;
             var callback = values[3] as Action<Error, object[]>;
             var parameters = values[4] as object[];   
 
@@ -485,7 +485,7 @@ namespace FennoRo.Network
             }
 
             //Accepted, create challenge in database.
-            CreateChallenge(challengeId, challenge, gosts, callback, parameters);
+            CreateChallenge(challengeId, challenge, ghosts, callback, parameters);
         }
 
         /// <summary>
