@@ -277,16 +277,16 @@ public class SnowboardEffects : MonoBehaviour
             this.WaterEffectsEnabled = false;
             return;
         }
-        float num = Mathf.Abs(this._yeti.MainRigidbody.velocity.magnitude);
+        float yetiSpeed = Mathf.Abs(this._yeti.MainRigidbody.velocity.magnitude);
         // Below the minimum speed the effects keep their last state rather than being turned off.
-        if (num < this.MinimumPlayerSpeed)
+        if (yetiSpeed < this.MinimumPlayerSpeed)
         {
             return;
         }
         this.GroundEffectsEnabled = (this._noseSurface.Surface == SurfaceType.Ground || this._tailSurface.Surface == SurfaceType.Ground);
         if (this.GroundEffectsEnabled)
         {
-            this.UpdateGroundEffects(num);
+            this.UpdateGroundEffects(yetiSpeed);
         }
         if (this._noseSurface.IsOnGrindableSurface() && this._tailSurface.IsOnGrindableSurface())
         {
@@ -315,22 +315,22 @@ public class SnowboardEffects : MonoBehaviour
         }
         if (this.GrindEffectsEnabled)
         {
-            this.UpdateGrindEffects(num);
+            this.UpdateGrindEffects(yetiSpeed);
         }
         this.WaterEffectsEnabled = (this._noseSurface.Surface == SurfaceType.Water || this._tailSurface.Surface == SurfaceType.Water);
         if (this.WaterEffectsEnabled)
         {
-            this.UpdateLiquidEffects(num);
+            this.UpdateLiquidEffects(yetiSpeed);
         }
     }
     private void UpdateGroundEffects(float yetiSpeed)
     {
         // The crash factor cannot apply here, since Update returns early while crashing. At speed
         // 10 and multiplier 0.13: 1.3, giving an emission rate of 26 and a lifetime of 1.3.
-        float num = yetiSpeed * this.ParticleEffectSpeedMultiplier * (GameManager.Instance.LevelManager.YetiPlayer.IsCrashing ? 0.5f : 1f);
-        this.SnowPuffEmitter.emissionRate = num * 20f;
-        this.SnowPuffEmitter.startLifetime = num;
-        this.SnowPuffEmitter.startSize = 0.05f + Random.value * num;
+        float intensity = yetiSpeed * this.ParticleEffectSpeedMultiplier * (GameManager.Instance.LevelManager.YetiPlayer.IsCrashing ? 0.5f : 1f);
+        this.SnowPuffEmitter.emissionRate = intensity * 20f;
+        this.SnowPuffEmitter.startLifetime = intensity;
+        this.SnowPuffEmitter.startSize = 0.05f + Random.value * intensity;
         AudioSource snowTouchAudioSource = this.SnowTouchAudioSource;
         if (snowTouchAudioSource != null)
         {
@@ -396,12 +396,12 @@ public class SnowboardEffects : MonoBehaviour
         }
         // Jitter of ±1 before scaling, then clamped to 0..1; at speed 5 and multiplier 0.13 the
         // factor is about 0.52 to 0.78.
-        float num = (yetiSpeed + Random.Range(-1f, 1f)) * this.ParticleEffectSpeedMultiplier;
-        num = Mathf.Clamp(num, 0f, 1f);
-        this._currentGrindEffect.startSpeed = this.ParticleStartSpeed * num;
-        this._currentGrindEffect.startLifetime = this.ParticleStartLifetime * num;
-        this._currentGrindEffect.startSize = this.ParticleStartSize * num;
-        this._currentGrindEffect.emissionRate = this.ParticleEmissionRate * num;
+        float intensity = (yetiSpeed + Random.Range(-1f, 1f)) * this.ParticleEffectSpeedMultiplier;
+        intensity = Mathf.Clamp(intensity, 0f, 1f);
+        this._currentGrindEffect.startSpeed = this.ParticleStartSpeed * intensity;
+        this._currentGrindEffect.startLifetime = this.ParticleStartLifetime * intensity;
+        this._currentGrindEffect.startSize = this.ParticleStartSize * intensity;
+        this._currentGrindEffect.emissionRate = this.ParticleEmissionRate * intensity;
     }
     private void UpdateLiquidEffects(float yetiSpeed)
     {
@@ -426,12 +426,12 @@ public class SnowboardEffects : MonoBehaviour
             }
             this.WaterTrailEmitter.transform.localScale = localScale;
         }
-        float num = (yetiSpeed + Random.Range(-1f, 1f)) * this.ParticleEffectSpeedMultiplier;
-        num = Mathf.Clamp(num, 0f, 1f);
-        this.WaterTrailEmitter.startSpeed = this.LiquidParticleStartSpeed * num;
-        this.WaterTrailEmitter.startLifetime = this.LiquidParticleStartLifetime * num;
-        this.WaterTrailEmitter.startSize = this.LiquidParticleStartSize * num;
-        this.WaterTrailEmitter.emissionRate = this.LiquidParticleEmissionRate * num;
+        float intensity = (yetiSpeed + Random.Range(-1f, 1f)) * this.ParticleEffectSpeedMultiplier;
+        intensity = Mathf.Clamp(intensity, 0f, 1f);
+        this.WaterTrailEmitter.startSpeed = this.LiquidParticleStartSpeed * intensity;
+        this.WaterTrailEmitter.startLifetime = this.LiquidParticleStartLifetime * intensity;
+        this.WaterTrailEmitter.startSize = this.LiquidParticleStartSize * intensity;
+        this.WaterTrailEmitter.emissionRate = this.LiquidParticleEmissionRate * intensity;
     }
     private void RewindStarted(RecordData data, RewindEventArgs args)
     {

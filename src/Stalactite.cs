@@ -105,8 +105,8 @@ public class Stalactite : MonoBehaviour, IRewindable
             _animation.Play();
             if (LoosenParticleSystem != null)
             {
-                var obj = Instantiate(LoosenParticleSystem, _topPosition, Quaternion.identity) as GameObject;
-                if (obj != null) obj.transform.parent = _transform.parent;
+                var loosenParticles = Instantiate(LoosenParticleSystem, _topPosition, Quaternion.identity) as GameObject;
+                if (loosenParticles != null) loosenParticles.transform.parent = _transform.parent;
             }
             IsStalactiteLoose = true;
             collider.enabled = false;

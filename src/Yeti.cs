@@ -621,40 +621,40 @@ public abstract class Yeti : MonoBehaviour, IRewindable
 
     private void SetCrashPoseInfo()
     {
-        SoftJointLimit limit;
-        SoftJointLimit limit2;
-        limit = new SoftJointLimit();
-        limit2 = new SoftJointLimit();
-        limit.limit = -CrashJointLimitValue;
-        limit2.limit = CrashJointLimitValue;
+        SoftJointLimit lowLimit;
+        SoftJointLimit highLimit;
+        lowLimit = new SoftJointLimit();
+        highLimit = new SoftJointLimit();
+        lowLimit.limit = -CrashJointLimitValue;
+        highLimit.limit = CrashJointLimitValue;
 
-        Spine.lowAngularXLimit = limit;
-        Spine.highAngularXLimit = limit2;
+        Spine.lowAngularXLimit = lowLimit;
+        Spine.highAngularXLimit = highLimit;
 
-        LeftJoints.LowerArm.lowAngularXLimit = limit;
-        LeftJoints.LowerArm.highAngularXLimit = limit2;
-        LeftJoints.UpperArm.lowAngularXLimit = limit;
-        LeftJoints.UpperArm.highAngularXLimit = limit2;
+        LeftJoints.LowerArm.lowAngularXLimit = lowLimit;
+        LeftJoints.LowerArm.highAngularXLimit = highLimit;
+        LeftJoints.UpperArm.lowAngularXLimit = lowLimit;
+        LeftJoints.UpperArm.highAngularXLimit = highLimit;
 
-        RightJoints.LowerArm.lowAngularXLimit = limit;
-        RightJoints.LowerArm.highAngularXLimit = limit2;
-        RightJoints.UpperArm.lowAngularXLimit = limit;
-        RightJoints.UpperArm.highAngularXLimit = limit2;
+        RightJoints.LowerArm.lowAngularXLimit = lowLimit;
+        RightJoints.LowerArm.highAngularXLimit = highLimit;
+        RightJoints.UpperArm.lowAngularXLimit = lowLimit;
+        RightJoints.UpperArm.highAngularXLimit = highLimit;
 
-        LeftJoints.UpperLeg.lowAngularXLimit = limit;
-        LeftJoints.UpperLeg.highAngularXLimit = limit2;
-        LeftJoints.LowerLeg.lowAngularXLimit = limit;
-        LeftJoints.LowerLeg.highAngularXLimit = limit2;
+        LeftJoints.UpperLeg.lowAngularXLimit = lowLimit;
+        LeftJoints.UpperLeg.highAngularXLimit = highLimit;
+        LeftJoints.LowerLeg.lowAngularXLimit = lowLimit;
+        LeftJoints.LowerLeg.highAngularXLimit = highLimit;
 
-        RightJoints.UpperLeg.lowAngularXLimit = limit;
-        RightJoints.UpperLeg.highAngularXLimit = limit2;
-        RightJoints.LowerLeg.lowAngularXLimit = limit;
-        RightJoints.LowerLeg.highAngularXLimit = limit2;
+        RightJoints.UpperLeg.lowAngularXLimit = lowLimit;
+        RightJoints.UpperLeg.highAngularXLimit = highLimit;
+        RightJoints.LowerLeg.lowAngularXLimit = lowLimit;
+        RightJoints.LowerLeg.highAngularXLimit = highLimit;
 
-        LeftJoints.Foot.lowAngularXLimit = limit;
-        LeftJoints.Foot.highAngularXLimit = limit2;
-        RightJoints.Foot.lowAngularXLimit = limit;
-        RightJoints.Foot.highAngularXLimit = limit2;
+        LeftJoints.Foot.lowAngularXLimit = lowLimit;
+        LeftJoints.Foot.highAngularXLimit = highLimit;
+        RightJoints.Foot.lowAngularXLimit = lowLimit;
+        RightJoints.Foot.highAngularXLimit = highLimit;
     }
 
     /// <summary>

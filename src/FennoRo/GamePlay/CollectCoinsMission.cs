@@ -22,10 +22,10 @@ namespace FennoRo.GamePlay
         {
             // Coin change since the last update; a drop (spending) gives a negative delta and is
             // ignored, so only gains count. Example: 40 to 55 adds 15, 55 to 30 adds nothing.
-            int num = coinsEventArgs.NewAmount - coinsEventArgs.OldAmount;
-            if (num >= 0)
+            int gained = coinsEventArgs.NewAmount - coinsEventArgs.OldAmount;
+            if (gained >= 0)
             {
-                base.Amount += num;
+                base.Amount += gained;
             }
         }
     }

@@ -26,10 +26,10 @@ namespace FennoRo.GamePlay
             if (GameManager.Instance.LevelManager != null)
             {
                 // Same gain-only rule as the overall mission: 10 to 14 adds 4, a decrease adds 0.
-                int num = coinsEventArgs.NewAmount - coinsEventArgs.OldAmount;
-                if (num >= 0)
+                int gained = coinsEventArgs.NewAmount - coinsEventArgs.OldAmount;
+                if (gained >= 0)
                 {
-                    base.Amount += num;
+                    base.Amount += gained;
                 }
             }
         }

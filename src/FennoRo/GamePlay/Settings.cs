@@ -184,12 +184,12 @@ namespace FennoRo.GamePlay {
             }
             set {
                 if (this._inputType != value) {
-                    InputControllers temp = this._inputType;
+                    InputControllers oldInputType = this._inputType;
                     this._inputType = value;
                     
                     // Listeners run before the save, so an exception in a handler skips persisting
                     // the new value while the field keeps it.
-                    OnInputChangedEvent(new InputChangedArgs(temp, _inputType));
+                    OnInputChangedEvent(new InputChangedArgs(oldInputType, _inputType));
                     this.SaveSettings();
                 }
             }
@@ -291,10 +291,10 @@ namespace FennoRo.GamePlay {
             }
             set {
                 if (this._handMode != value) {
-                    HandType temp = this._handMode;
+                    HandType oldHandMode = this._handMode;
                     this._handMode = value;
                     // As with input type, the event comes before the save.
-                    OnHandModeChangedEvent(new HandModeChangedArgs(temp, _handMode));
+                    OnHandModeChangedEvent(new HandModeChangedArgs(oldHandMode, _handMode));
                     this.SaveSettings();
                 }
             }
@@ -315,11 +315,11 @@ namespace FennoRo.GamePlay {
                 if (_language == value && !_savingDisabled) {
                     return;
                 }
-                Settings.Language temp = this._language;
+                Settings.Language oldLanguage = this._language;
                 this._language = value;
                 // Listeners are notified before Localization switches, so a handler that reads
                 // localized text during the event still gets the old language.
-                OnLanguageChanged(new LanguageChangedArgs(temp, _language));
+                OnLanguageChanged(new LanguageChangedArgs(oldLanguage, _language));
                 // A language value with no named member is stored but activates no language in
                 // Localization.
                 switch (_language) {
