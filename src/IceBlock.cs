@@ -90,8 +90,7 @@ public class IceBlock : MonoBehaviour, IRewindable
             // Fixed depth for the block; SetSnapshot forces the same z so rewinds keep it on this
             // plane.
             position.z = 0.5f;
-            Vector3 vector = position;
-            this._iceBlock = new IceBlock.IceBlockObject(UnityEngine.Object.Instantiate(this.IceBlockPrefab, vector, Quaternion.identity) as GameObject);
+            this._iceBlock = new IceBlock.IceBlockObject(UnityEngine.Object.Instantiate(this.IceBlockPrefab, position, Quaternion.identity) as GameObject);
             IceBlock.IsIceBlockActive = true;
             if (this._iceBlock != null)
             {
@@ -114,7 +113,7 @@ public class IceBlock : MonoBehaviour, IRewindable
         if (IceBlock.IsIceBlockActive && this._iceBlock != null)
         {
             objectSnapshot.Position = new Vector2(this._iceBlock.Transform.position.x, this._iceBlock.Transform.position.y);
-            objectSnapshot.ZRotation = new float?(this._iceBlock.Transform.rotation.eulerAngles.z);
+            objectSnapshot.ZRotation = this._iceBlock.Transform.rotation.eulerAngles.z;
             objectSnapshot.Velocities = new List<Vector2>
             {
                 this._iceBlock.Rigidbody.velocity

@@ -32,7 +32,7 @@ public class StatisticsView : NGUIView
 
         // The coin count uses the "n0" format: whole number with group separators, so 12345 shows
         // as "12,345" in an English culture.
-        this.CoinsLabel.text = this.CoinsLabel.text = String.Format("{0:n0}", inventory.AvailableCoins);
+        this.CoinsLabel.text = String.Format("{0:n0}", inventory.AvailableCoins);
         this.RewindsLabel.text = inventory.AvailableRewinds.ToString(CultureInfo.InvariantCulture);
         // The displayed gold rewinds are 3 plus the stored count, plus 1 with the extra rewind: 2
         // stored with the extra gives 6.

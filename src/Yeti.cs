@@ -80,7 +80,7 @@ public abstract class Yeti : MonoBehaviour, IRewindable
         public float RightFootLimit;
         public JointInfo Clone()
         {
-            JointInfo joint = new JointInfo
+            return new JointInfo
             {
                 SpineLimit = SpineLimit,
                 LowerLeftArmLimit = LowerLeftArmLimit,
@@ -94,7 +94,6 @@ public abstract class Yeti : MonoBehaviour, IRewindable
                 LeftFootLimit = LeftFootLimit,
                 RightFootLimit = RightFootLimit
             };
-            return joint;
         }
         public override string ToString()
         {
@@ -113,7 +112,7 @@ public abstract class Yeti : MonoBehaviour, IRewindable
 
         public static JointInfo operator +(JointInfo joint0, JointInfo joint1)
         {
-            JointInfo jointInfo = new JointInfo
+            return new JointInfo
             {
                 SpineLimit = joint0.SpineLimit + joint1.SpineLimit,
                 LowerLeftArmLimit = joint0.LowerLeftArmLimit + joint1.LowerLeftArmLimit,
@@ -127,11 +126,10 @@ public abstract class Yeti : MonoBehaviour, IRewindable
                 LeftFootLimit = joint0.LeftFootLimit + joint1.LeftFootLimit,
                 RightFootLimit = joint0.RightFootLimit + joint1.RightFootLimit
             };
-            return jointInfo;
         }
         public static JointInfo operator -(JointInfo joint0, JointInfo joint1)
         {
-            JointInfo jointInfo = new JointInfo
+            return new JointInfo
             {
                 SpineLimit = joint0.SpineLimit - joint1.SpineLimit,
                 LowerLeftArmLimit = joint0.LowerLeftArmLimit - joint1.LowerLeftArmLimit,
@@ -145,11 +143,10 @@ public abstract class Yeti : MonoBehaviour, IRewindable
                 LeftFootLimit = joint0.LeftFootLimit - joint1.LeftFootLimit,
                 RightFootLimit = joint0.RightFootLimit - joint1.RightFootLimit
             };
-            return jointInfo;
         }
         public static JointInfo operator /(JointInfo joint0, JointInfo joint1)
         {
-            JointInfo jointInfo = new JointInfo
+            return new JointInfo
             {
                 SpineLimit = joint0.SpineLimit / joint1.SpineLimit,
                 LowerLeftArmLimit = joint0.LowerLeftArmLimit / joint1.LowerLeftArmLimit,
@@ -163,11 +160,10 @@ public abstract class Yeti : MonoBehaviour, IRewindable
                 LeftFootLimit = joint0.LeftFootLimit / joint1.LeftFootLimit,
                 RightFootLimit = joint0.RightFootLimit / joint1.RightFootLimit
             };
-            return jointInfo;
         }
         public static JointInfo operator *(JointInfo joint0, JointInfo joint1)
         {
-            JointInfo jointInfo = new JointInfo
+            return new JointInfo
             {
                 SpineLimit = joint0.SpineLimit * joint1.SpineLimit,
                 LowerLeftArmLimit = joint0.LowerLeftArmLimit * joint1.LowerLeftArmLimit,
@@ -181,11 +177,10 @@ public abstract class Yeti : MonoBehaviour, IRewindable
                 LeftFootLimit = joint0.LeftFootLimit * joint1.LeftFootLimit,
                 RightFootLimit = joint0.RightFootLimit * joint1.RightFootLimit
             };
-            return jointInfo;
         }
         public static JointInfo operator *(JointInfo joint0, float floatValue)
         {
-            JointInfo jointInfo = new JointInfo
+            return new JointInfo
             {
                 SpineLimit = joint0.SpineLimit * floatValue,
                 LowerLeftArmLimit = joint0.LowerLeftArmLimit * floatValue,
@@ -199,11 +194,10 @@ public abstract class Yeti : MonoBehaviour, IRewindable
                 LeftFootLimit = joint0.LeftFootLimit * floatValue,
                 RightFootLimit = joint0.RightFootLimit * floatValue
             };
-            return jointInfo;
         }
         public static JointInfo operator /(JointInfo joint0, float floatValue)
         {
-            JointInfo jointInfo = new JointInfo
+            return new JointInfo
             {
                 SpineLimit = joint0.SpineLimit / floatValue,
                 LowerLeftArmLimit = joint0.LowerLeftArmLimit / floatValue,
@@ -217,7 +211,6 @@ public abstract class Yeti : MonoBehaviour, IRewindable
                 LeftFootLimit = joint0.LeftFootLimit / floatValue,
                 RightFootLimit = joint0.RightFootLimit / floatValue
             };
-            return jointInfo;
         }
     }
 

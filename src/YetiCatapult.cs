@@ -144,7 +144,7 @@ public class YetiCatapult : MonoBehaviour, IRewindable
     {
         return new ObjectSnapshot(1)
         {
-            Extra = {(object) _collider.enabled}
+            Extra = {_collider.enabled}
         };
     }
 

@@ -111,7 +111,7 @@ public class YetiGeyser : MonoBehaviour, IRewindable
     {
         return new ObjectSnapshot(1)
         {
-            Extra = { (object)_collider.enabled }
+            Extra = { _collider.enabled }
         };
     }
 

@@ -192,7 +192,7 @@ namespace FennoRo.GamePlay
             bool inAir = false;
 
             // Air is only when both nose and tail report Air.
-            if (noseSurface == tailSurface && (int) noseSurface == (int) SurfaceType.Air)
+            if (noseSurface == tailSurface && noseSurface == SurfaceType.Air)
             {
                 ActivateTrick(Trick.AirTime, TrickData.Air, ref _lastAirTimeTrick);
                 inAir = true;
