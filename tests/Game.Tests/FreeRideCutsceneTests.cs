@@ -8,7 +8,7 @@ using Xunit;
 using static GameFixture;
 
 /// <summary>
-/// Issue 8, second part: free ride, cutscenes, achievements through Play Games (the Android centre
+/// Free ride, cutscenes, achievements through Play Games (the Android centre
 /// and its Java side), and the super-time challenge across a chapter's levels. The FreeRide and
 /// cutscene scenes are built here the way LevelScene builds a story level: only what the scene
 /// holds, when the game asks for it. Each test leaves the game in the menu, logged out.

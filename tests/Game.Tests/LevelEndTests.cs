@@ -10,7 +10,7 @@ using static GameFixture;
 using Object = UnityEngine.Object;
 
 /// <summary>
-/// Finishing a story level (issue 8, second part): the End checkpoint, what the finish stores and
+/// Finishing a story level: the End checkpoint, what the finish stores and
 /// unlocks, achievements, missions and rank, the slot machine and the level-end screen. Each test
 /// leaves the game in the menu.
 /// </summary>

@@ -8,7 +8,7 @@ using UnityEngine;
 using Xunit;
 
 /// <summary>
-/// Story levels (issue 8, first part): level select to playing, the HUD, pause and the in-game
+/// Story levels: level select to playing, the HUD, pause and the in-game
 /// menu, crash, rewind, tricks, tutorial and challenge hints. Each test leaves the game in the menu.
 /// </summary>
 [Collection("Game")]
