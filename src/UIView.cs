@@ -306,9 +306,11 @@ public abstract class UIView : MonoBehaviour
             // play the disappear animation and then set this view to hidden
             PlayDisappearAnimation(DisappearAnimationFinishedCallback);
             // The disappear animation is started before the state becomes Disappearing. A callback
-            // that fires at once sets Hidden first, and the assignment here then overwrites it
-            // with Disappearing, so the view never reaches Hidden.
-            VisibilityState = UIViewVisibilityState.Disappearing;
+            // that fires at once has set Hidden already, and that state is kept.
+            if (VisibilityState != UIViewVisibilityState.Hidden)
+            {
+                VisibilityState = UIViewVisibilityState.Disappearing;
+            }
 
             // disable input on disappearing views if they do not want to allow input while transitioning
             if (AllowInputDuringTransitions == false)

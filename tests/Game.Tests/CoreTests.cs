@@ -8,7 +8,8 @@ using Xunit;
 using static GameFixture;
 
 /// <summary>
-/// The game core on the booted game: missions, the inventory and the save files.
+/// The game core on the booted game: missions, the inventory, the save files and the screen
+/// transitions.
 /// </summary>
 [Collection("Game")]
 public class CoreTests
@@ -69,6 +70,29 @@ public class CoreTests
         Assert.Equal(coins + 200, inventory.AvailableCoins);
         Assert.Equal(rewinds + 5, inventory.AvailableRewinds);
         Assert.Equal(new[] { 4, 3, 1 }, MissionManager.Instance.ActiveMissions.Select(m => m.MissionData.MissionId));
+    }
+
+    [Fact]
+    public void ATransitionStartedAsTheLastOneEndsRunsInItsTurn()
+    {
+        TransitionManager transitions = GameManager.Instance.TransitionManager;
+        var chainedCalls = new ArrayList();
+        transitions.StartTransition((finished, values) =>
+        {
+            if (finished)
+            {
+                transitions.StartTransition((chainedFinished, chainedValues) =>
+                {
+                    chainedCalls.Add(chainedFinished);
+                    transitions.ContinueTransition();
+                });
+            }
+            transitions.ContinueTransition();
+        });
+
+        RunUntil(() => chainedCalls.Count == 2);
+        Assert.Equal(new object[] { false, true }, chainedCalls.ToArray());
+        Assert.False(transitions.TransitionInProgress);
     }
 
     [Fact]

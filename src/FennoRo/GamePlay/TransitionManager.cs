@@ -82,8 +82,9 @@ namespace FennoRo.GamePlay
 
             transition.TransitionCallback(true, transition.Values);
             // Clearing the reference stops the repeated finished events that
-            // FullscreenTransition.Update would otherwise raise.
-            _activeTransition = null;
+            // FullscreenTransition.Update would otherwise raise. A transition the callback started
+            // stays active.
+            if (_activeTransition == transition) _activeTransition = null;
         }
     }
 }

@@ -142,8 +142,9 @@ namespace FennoRo.Network
     }
 
     /// <summary>
-    /// Rebuilds one fixed board with one score for the local user. This happens even when not
-    /// signed in or without a callback, and the board's score resets to 2000.
+    /// Rebuilds one fixed board with one score for the local user. This happens even without a
+    /// callback, and the board's score resets to 2000. Before sign-in there is no local user, so
+    /// the cache is only cleared.
     /// </summary>
     public void GetAllLeaderboards(LeaderboardCallback callback)
     {
@@ -162,7 +163,8 @@ namespace FennoRo.Network
       };
       
       leaderboard.SortScores();
-      Leaderboards.Add(leaderboard);
+      if (_isAuthenticated)
+        Leaderboards.Add(leaderboard);
       
       if (callback == null)
         return;
